@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Newtonsoft.Json;
+using SimpleHttpServer.Models;
+using GarroTra.Core.Data;
+using GarroTra.Core.Model;
+using GarroTra.Core.Remote;
+using GarroTra.Utilities;
+
+namespace GarroTra.Core.LocalServer {
+    public class DownloadFileListRouteHandler {
+        Log _log = new Log("DownloadFileListRouteHandler", ServerManager.Log4netWrapper);
+
+        public DownloadFileListRouteHandler() {
+        }
+
+        public HttpResponse Handle(HttpRequest request) {
+            try {
+                ObservableCollection<FileStructure> observableCollection = new ObservableCollection<FileStructure>();
+                List<string> list = new List<string>();
+                string targetDeviceId = string.Empty;
+                ServerUtils.GetHeaderValue(request, "Device-Id", out targetDeviceId);
+                SettingManager.Instance.DeviceSendFileList.TryGetValue(targetDeviceId, out observableCollection);
+                if (observableCollection != null && observableCollection.Count > 0) {
+                    foreach (FileStructure item in observableCollection) {
+                        if (!(((!item.is_transfer) ? true : false) & ((!item.is_folder) ? true : false))) continue;
+                        item.is_transfer = true;
+                        item.path = item.path.Replace("\\", "/");
+                        list.Add(JsonConvert.SerializeObject(item));
+                        item.path = item.path.Replace("/", "\\");
+                    }
+                }
+
+                AnalyticsHelper.TrackSimpleEvent("FileTransfer", "GetDownloadListRequest");
+                return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<SendFilePath<List<string>>>(0, "", new SendFilePath<List<string>>(list))));
+            }
+            catch (Exception ex) {
+                return ServerUtils.CreateResponse(HttpStatusCode.InternalServerError, ex.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using SimpleHttpServer.Models;
+
+namespace GarroTra.Core.LocalServer {
+    public class _fenneRelServiceDescHandler {
+        private readonly string ServiceDescriptor;
+
+        public _fenneRelServiceDescHandler() {
+            var assembly = Assembly.GetExecutingAssembly();
+
+            var resourceName = assembly.GetManifestResourceNames().FirstOrDefault(i => i.Contains("ServiceDescriptor"));
+
+            var stream = assembly.GetManifestResourceStream(resourceName);
+
+            using (var ms = new MemoryStream()) {
+                stream.CopyTo(ms);
+                ms.Seek(0, SeekOrigin.Begin);
+
+                var byteArray = ms.ToArray();
+                var jsonData = Encoding.UTF8.GetString(byteArray);
+
+                ServiceDescriptor = jsonData;
+            }
+        }
+
+        public HttpResponse Handle(HttpRequest request) {
+            var response = new HttpResponse(ServiceDescriptor) {
+                WriteDelay = System.TimeSpan.FromSeconds(2),
+                StatusCode = "200",
+                Headers = { { "Content-Type", "text/xml" } },
+            };
+            return response;
+        }
+    }
+}

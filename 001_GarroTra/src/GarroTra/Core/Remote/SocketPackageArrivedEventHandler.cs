@@ -1,0 +1,9 @@
+using SimpleHttpServer;
+
+namespace GarroTra.Core.Remote
+{
+    /// <summary>
+    /// Raised once for each package parsed from the socket.
+    /// </summary>
+    public delegate void SocketPackageArrivedEventHandler(PackageInfo data);
+}
