@@ -98,6 +98,7 @@ namespace GarroTra
         public static string AppDataTempMirror => AppDataTemp + @"\Mirror";
         public static string AppDataUpdate => AppData + @"\Update";
         public static string AppDataCache => AppData + @"\Cache";
+        public static string AppDataDB => AppData + @"\DB";
         /// <summary>
         /// Received files go under the user's Documents folder, not under AppData.
         /// </summary>

@@ -5,7 +5,7 @@ using GarroTra.Core.Model;
 namespace GarroTra.Core
 {
     /// <summary>
-    /// Per-port window state. One instance is kept for each port key.
+    /// Per-client window state. One instance is kept for each clientId key.
     /// </summary>
     public class MultiWindowSettingManager
     {
@@ -34,31 +34,33 @@ namespace GarroTra.Core
             }
         }
 
-        private static Dictionary<int, MultiWindowSettingManager> _windows = new Dictionary<int, MultiWindowSettingManager>();
+        public static MultiWindowSettingManager Instance { get; } = new MultiWindowSettingManager();
+
+        private static Dictionary<string, MultiWindowSettingManager> _windows = new Dictionary<string, MultiWindowSettingManager>();
 
         /// <summary>
-        /// Lazily creates and caches an instance for the port. The dictionary has no locking, so
+        /// Lazily creates and caches an instance for the client. The dictionary has no locking, so
         /// calls are expected from one thread.
         /// </summary>
-        public static MultiWindowSettingManager GetInstance(int port)
+        public MultiWindowSettingManager GetWindowSettingInfo(string clientId)
         {
-            if(!_windows.ContainsKey(port))
+            if(!_windows.ContainsKey(clientId))
             {
                 MultiWindowSettingManager manager = new MultiWindowSettingManager();
-                _windows.Add(port, manager); 
+                _windows.Add(clientId, manager); 
             }
-            return _windows[port];
+            return _windows[clientId];
         }
 
         /// <summary>
-        /// Removing an absent port is a no-op.
+        /// Removing an absent client is a no-op.
         /// </summary>
-        public static void Stop(int port)
+        public void Stop(string clientId)
         {
-            _windows.Remove(port);
+            _windows.Remove(clientId);
         }
 
-        public static void StopAll()
+        public void StopAll()
         {
             _windows.Clear();
         }

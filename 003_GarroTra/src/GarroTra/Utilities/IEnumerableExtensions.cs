@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GarroTra.Utilities
 {
@@ -23,6 +24,14 @@ namespace GarroTra.Utilities
             }
             var set = new HashSet<string>(source, StringComparer.InvariantCultureIgnoreCase);
             return set.SetEquals(other);
+        }
+
+        /// <summary>
+        /// True when the sequence is null or has no items, so there is nothing to use.
+        /// </summary>
+        public static bool IsNull<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
         }
 
     }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Newtonsoft.Json;
 
 using System.Text;
@@ -56,6 +57,22 @@ namespace GarroTra.Utilities
         {
             return Deserialize<T>(Encoding.UTF8.GetString(data));
 
+        }
+
+        /// <summary>
+        /// Writes the object as UTF-8 JSON, replacing the file. Errors are thrown to the caller.
+        /// </summary>
+        public static void WriteToFile<T>(this T obj, string path)
+        {
+            File.WriteAllText(path, JsonConvert.SerializeObject(obj), new UTF8Encoding(false));
+        }
+
+        /// <summary>
+        /// Reads a file written by WriteToFile. Errors are thrown to the caller.
+        /// </summary>
+        public static T ReadFromFile<T>(this string path)
+        {
+            return Deserialize<T>(File.ReadAllText(path, Encoding.UTF8));
         }
     }
 }

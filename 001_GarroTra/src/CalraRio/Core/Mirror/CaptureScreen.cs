@@ -107,7 +107,7 @@ namespace CalraRio.Core.Mirror
             calcuTask.Start();
 
             tasks = new Task[ThreadCount];
-            firstFrameTime = DateTime.Now.Millisecond / 10000;
+            firstFrameTime = DateTime.Now.Ticks / 10000;
             for (int ii = 0; ii < tasks.Length; ++ii)
             {
                 int index = ii;
@@ -168,7 +168,7 @@ namespace CalraRio.Core.Mirror
                                 }
 
                                 OnFrameReached mirrorDelegate = OnFrameReachedEvent;
-                                mirrorDelegate?.Invoke(new MirrorFrameData(frame, MirrorDataType.Frame, frameIndex++, presentationTime));
+                                mirrorDelegate?.Invoke(new MirrorFrameData(frame, MirrorDataType.KeyFrame, frameIndex++, presentationTime));
                                 _log.I(string.Format("finish..{0}", frameIndex));
                             }
                         }
@@ -217,7 +217,7 @@ namespace CalraRio.Core.Mirror
 
         public MirrorBeginRequestProcessor GetMirrorBeginRequestProcessor()
         {
-            return new MirrorBeginRequestProcessor(Width, Height, 1.0f);
+            return new MirrorBeginRequestProcessor(Width, Height, 1f, false, null, 0, 0);
         }
 
 

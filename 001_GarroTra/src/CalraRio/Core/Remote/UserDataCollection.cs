@@ -462,7 +462,7 @@ namespace CalraRio.Core.Remote
                 Message message = new Message
                 {
                     Content = JsonConvert.SerializeObject(userFeedback, Formatting.Indented),
-                    Type = (int)UserDataType.UserFeedBack,
+                    Type = (int)UserDataType.Feedback,
                     DeviceId = MachineGUID.ToUpper(),
                     ClientDateMS = (long)(DateTime.UtcNow - mDateTimeStart).TotalMilliseconds,
                     SessionId = CurrentSessionId,

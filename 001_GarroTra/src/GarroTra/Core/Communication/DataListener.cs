@@ -8,7 +8,8 @@
 using GarroTra.Core.MessageDispatch;
 using GarroTra.Core.Model;
 using GarroTra.Core.Remote;
-using GarroTra.SimpleHttpServer;
+using SimpleHttpServer;
+using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
 using GarroTra.Utilities;
 using System;
 using System.Threading.Tasks;

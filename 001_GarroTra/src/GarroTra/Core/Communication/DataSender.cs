@@ -10,7 +10,7 @@
 using GarroTra.Core.Data;
 using GarroTra.Core.Model;
 using GarroTra.Core.Remote;
-using GarroTra.SimpleHttpServer;
+using SimpleHttpServer;
 using GarroTra.Utilities;
 using System;
 using System.Linq;

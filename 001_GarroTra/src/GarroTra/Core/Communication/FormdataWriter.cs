@@ -7,7 +7,6 @@
  * and the boundary live in fields shared by all helpers, so the helpers only work between the
  * GetRequestStream call in Start and the Close that follows it.
  */
-using GarroTra.Core.DDAS;
 using GarroTra.Utilities;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@
  */
 using GarroTra.Core.MessageDispatch;
 using GarroTra.Core.Model;
-using GarroTra.Resources;
 using GarroTra.Utilities;
 using System.Threading.Tasks;
 using System.Windows;

@@ -194,26 +194,4 @@ namespace GarroTra.Core.Communication
             _cts.Cancel();
         }
     }
-
-    /// <summary>
-    /// Finished and Total are byte counts and Percent is 0 to 100; Downloader leaves Total unset
-    /// and uses -1 for Percent when the total length is unknown.
-    /// </summary>
-    public class ProgressInfo
-    {
-        public long Finished
-        {
-            get; set;
-        }
-
-        public double Percent
-        {
-            get; set;
-        }
-
-        public long Total
-        {
-            get; set;
-        }
-    }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using NAudio.Wave;
 using GarroTra.Core.Model;
 using GarroTra.Utilities;
-using GarroTra.Core.Controls;
 using Newtonsoft.Json;
 using System.Threading;
 using GarroTra.Core.LocalServer;

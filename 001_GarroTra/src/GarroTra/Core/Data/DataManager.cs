@@ -4,9 +4,7 @@
  * audio format info; both are null when not supplied.
  */
 using GarroTra.Core.Model;
-using GarroTra.Resources;
 using GarroTra.Utilities;
-using System.Security.Policy;
 
 namespace GarroTra.Core.Data
 {
@@ -26,5 +24,5 @@ namespace GarroTra.Core.Data
         AudioPlay
 
     }
-    public delegate void OnScreenMirrorActionEventHandle(string clientId, ActionTypes actionType, ScreenMirrrorBeginDataInfo screenMirrrorBeginDataInfo = null, AudioInfoEntity audioInfo = null);
+    public delegate void OnScreenMirrorActionEventHandle(string clientId, ActionTypes actionType, ScreenMirrrorBeginDataInfo screenMirrrorBeginDataInfo = null, AudioInfoEntity audio = null);
 }

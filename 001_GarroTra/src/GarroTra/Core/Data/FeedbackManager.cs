@@ -7,7 +7,6 @@
  * polling until Update delivers a reply for the same id.
  */
 using GarroTra.Core.Communication;
-using GarroTra.Core.Exstension;
 using GarroTra.Core.MessageDispatch;
 using GarroTra.Core.Model;
 using GarroTra.Utilities;
@@ -92,8 +91,8 @@ namespace GarroTra.Core.Data
         /// <summary>
         /// The feedback is built and sent on a background task, and the method returns true at
         /// once, so the result says only that the work was queued. A null id ends the task without
-        /// sending anything. A non-null result makes the type Result regardless of isSuccess;
-        /// otherwise the type is Success or Refuse.
+        /// sending anything. A non-null result makes the type Data regardless of isSuccess;
+        /// otherwise the type is Received or Refuse. A feedback from WiFi goes back over the LAN.
         /// </summary>
         public bool Send(string client, byte[] id, bool isSuccess, bool isFromWiFi, bool isFeedbackToServer = false, byte[] result = null)
         {
@@ -104,9 +103,9 @@ namespace GarroTra.Core.Data
                     return false;
                 }
                 FeedbackInfo f = new FeedbackInfo();
-                f.type = result == null ? (isSuccess ? FeedbackTypes.Success :
+                f.type = result == null ? (isSuccess ? FeedbackTypes.Received :
                                                     FeedbackTypes.Refuse)
-                                        : FeedbackTypes.Result;
+                                        : FeedbackTypes.Data;
                 f.message = string.Empty;
                 f.result = result;
                 f.request_id = id;
@@ -117,7 +116,7 @@ namespace GarroTra.Core.Data
 
                 byte[] sendbyte = GoogleProtoBufHelper.SerializeToByte(f);
                 _log.I("Send:{0}", f);
-                return DataSender.SendToTarget(sendbyte, newid, BodyTypes.Feedback, client);
+                return DataSender.SendToTarget(sendbyte, newid, BodyTypes.Feedback, client, isOnlyLAN: isFromWiFi);
             });
 
             return true;

@@ -41,7 +41,7 @@ namespace GarroTra.Core.Data
             /// Filled only by SelectInfos for display. Records built by SaveReceiveFile leave it
             /// null.
             /// </summary>
-            public BitmapImage ImagePath { get; set; }
+            public object ImagePath { get; set; }
             /// <summary>
             /// Filled only by SelectInfos, from update_time. Elsewhere it stays at
             /// DateTime.MinValue.

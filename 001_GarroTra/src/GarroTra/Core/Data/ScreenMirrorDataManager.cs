@@ -4,10 +4,8 @@ using System.Linq;
 using GarroTra.Utilities;
 using GarroTra.Core.Model;
 using System.Timers;
-using GarroTra.Core.Controls;
 using Newtonsoft.Json;
 using GarroTra.Core.LocalServer;
-using GarroTra.Core.Session;
 
 namespace GarroTra.Core.Data
 {

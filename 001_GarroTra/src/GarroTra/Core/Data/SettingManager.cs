@@ -8,8 +8,6 @@
  */
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CalraRio.Core.Options;
-using GarroTra.Core.Options;
 using GarroTra.Utilities;
 using System;
 using System.Collections.Generic;
@@ -231,7 +229,7 @@ namespace GarroTra.Core.Data
 
         public string file_size { get; set; } = string.Empty;
 
-        public BitmapImage ImagePath { get; set; }
+        public object ImagePath { get; set; }
     }
 
     /// <summary>

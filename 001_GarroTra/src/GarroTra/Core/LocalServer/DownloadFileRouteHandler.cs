@@ -52,7 +52,7 @@ namespace GarroTra.Core.LocalServer {
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");
 
                 if (IsOpen)
-                    return ServerUtils.CreateResponse(HttpStatusCode.Method_Not_Allowed, "Close the file to resend");
+                    return ServerUtils.CreateResponse(HttpStatusCode.MethodNotAllowed, "Close the file to resend");
 
                 FileInfo FileExtension = new FileInfo(filename);
                 string type = FileExtension.Extension;

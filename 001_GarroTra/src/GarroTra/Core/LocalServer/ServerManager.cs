@@ -6,9 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using SimpleHttpServer;
 using SimpleHttpServer.Models;
-using GarroTra.Core.Controls;
 using GarroTra.Core.Model;
-using GarroTra.Core.Session;
 using GarroTra.Utilities;
 
 
@@ -269,7 +267,7 @@ namespace GarroTra.Core.LocalServer
 		{
 			try
 			{
-				Log4netWrapper.I(string.Format("start http server. try listen in port:{0}", _defaultPort));
+				_log.I(string.Format("start http server. try listen in port:{0}", _defaultPort));
 				HttpServer httpServer = new HttpServer(_defaultPort, _route_config);
 				int port = 0;
 				lock (_httpServerList)

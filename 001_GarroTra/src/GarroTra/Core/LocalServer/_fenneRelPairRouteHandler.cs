@@ -13,7 +13,7 @@ using GarroTra.Utilities;
 
 namespace GarroTra.Core.LocalServer {
     public class _fenneRelPairRouteHandler {
-        public static Core.PairEventHandler PairDevicePopup;
+        public static PairEventHandler PairDevicePopup;
         public static bool PairDeviceSuccess;
 
         public static HistoryDeviceInfo PairDevice;

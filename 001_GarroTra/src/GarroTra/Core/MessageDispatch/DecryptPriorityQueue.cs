@@ -4,6 +4,7 @@ using System.Linq;
 using GarroTra.Core.Model;
 using GarroTra.Utilities;
 using SimpleHttpServer;
+using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
 
 
 namespace GarroTra.Core.MessageDispatch

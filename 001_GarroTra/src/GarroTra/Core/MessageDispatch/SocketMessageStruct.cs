@@ -1,4 +1,5 @@
 using SimpleHttpServer;
+using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
 using GarroTra.Core.Model;
 
 namespace GarroTra.Core.MessageDispatch

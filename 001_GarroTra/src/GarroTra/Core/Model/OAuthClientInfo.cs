@@ -1,6 +1,5 @@
 using ProtoBuf;
 using System;
-using GarroTra.Core.ExtensionMethods;
 using GarroTra.Utilities;
 
 namespace GarroTra.Core.Model

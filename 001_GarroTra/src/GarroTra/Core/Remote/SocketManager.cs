@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using SimpleHttpServer;
+using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
 using GarroTra.Utilities;
 using Log = GarroTra.Utilities.Log;
 

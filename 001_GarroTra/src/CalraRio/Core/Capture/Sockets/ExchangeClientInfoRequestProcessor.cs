@@ -8,7 +8,6 @@
 using System;
 using CalraRio.Core.Capture.Core;
 using CalraRio.Core.Remote;
-using CalraRio.Core.Resource;
 using GarroTra.Core.Model;
 using GarroTra.Utilities;
 
@@ -66,7 +65,7 @@ namespace CalraRio.Core.Capture.Sockets
                 }
             }
 
-            mgr.Service.StopMirror(error: MirrorError.Unknown, isUserRequest: false);
+            mgr.Service.StopMirror(error: MirrorError.Unknown, isStopByClick: false);
 
 
         }

@@ -48,7 +48,7 @@ namespace CalraRio.Core.Capture.Sockets
         public override void OnResult(FeedbackInfo feedback)
         {
             // Both conditions must hold to go on: a Refuse reply, or a non-refuse reply with any
-            // nonzero error, stops the session as UnsupportedOperation with isUserRequest false.
+            // nonzero error, stops the session as UnsupportedOperation with isStopByClick false.
             if (feedback.type != FeedbackTypes.Refuse && feedback.error == 0)
             {
                 MirrorManager.Instance.Service.StartCaptureScreen();

@@ -5,7 +5,6 @@
  */
 using GarroTra.Core.Communication;
 using GarroTra.Core.Model;
-using GarroTra.Resources;
 using GarroTra.Utilities;
 
 namespace CalraRio.Core.Capture.Sockets

@@ -1,7 +1,0 @@
-namespace GarroTra.Core.Model
-{
-    public class DownloadInfo
-    {
-        public string download_url { get; set; }
-    }
-}
