@@ -1,0 +1,83 @@
+// adb stand-in with one emulated device (emulator-5554), written for this project. It answers only
+// the command lines that Core/RemoteControl/Adb builds; the run places the built adb.exe at
+// <AppData>\Cache\Adb\adb.exe. It is not the Android Debug Bridge and talks to no phone.
+using System;
+using System.Linq;
+
+namespace AdbStandIn
+{
+    internal static class Program
+    {
+        private const string Serial = "emulator-5554";
+
+        private static int Main(string[] args)
+        {
+            var rest = args.ToList();
+            if (rest.Count >= 2 && rest[0] == "-s")
+            {
+                if (rest[1] != Serial)
+                {
+                    return Fail($"error: device '{rest[1]}' not found");
+                }
+                rest.RemoveRange(0, 2);
+            }
+
+            var line = string.Join(" ", rest);
+            switch (rest.FirstOrDefault())
+            {
+                case "devices":
+                    Console.WriteLine("List of devices attached");
+                    Console.WriteLine(Serial + "\tdevice");
+                    Console.WriteLine();
+                    return 0;
+                case "kill-server":
+                    return 0;
+                case "connect" when rest.Count == 2:
+                    var target = rest[1].Contains(':') ? rest[1] : rest[1] + ":5555";
+                    Console.WriteLine("connected to " + target);
+                    return 0;
+                case "tcpip" when rest.Count == 2:
+                    Console.WriteLine("restarting in TCP mode port: " + rest[1]);
+                    return 0;
+                case "reverse" when rest.Count == 3 && rest[1].StartsWith("tcp:") && rest[2].StartsWith("tcp:"):
+                    return 0;
+                case "shell" when rest.Count == 1:
+                    return Shell();
+                case "shell" when line == "shell pm list packages":
+                    Console.WriteLine("package:com.android.settings");
+                    Console.WriteLine("package:com.android.systemui");
+                    Console.WriteLine("package:com.ellemex.garrotra.mirror");
+                    return 0;
+                case "shell" when rest.Count >= 5 && rest[1] == "am" && rest[2] == "start" && rest[3] == "-n":
+                    Console.WriteLine($"Starting: Intent {{ cmp={rest[4]} (has extras) }}");
+                    return 0;
+                default:
+                    return Fail("adb: unknown command " + line);
+            }
+        }
+
+        // Interactive shell: each line read from stdin is echoed back as received, until "exit" or
+        // end of input.
+        private static int Shell()
+        {
+            string input;
+            while ((input = Console.ReadLine()) != null)
+            {
+                input = input.Trim();
+                if (input == "exit")
+                {
+                    break;
+                }
+                Console.WriteLine("received: " + input);
+                Console.Out.Flush();
+            }
+            return 0;
+        }
+
+        private static int Fail(string message)
+        {
+            Console.Error.WriteLine(message);
+            return 1;
+        }
+    }
+}
