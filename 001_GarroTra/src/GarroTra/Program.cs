@@ -133,7 +133,7 @@ namespace GarroTra
                         MirrorManager.Instance.Service.StopMirror(MirrorError.Ok, true);
                         break;
                     case "send":
-                        Console.WriteLine("queued {0}", Send(words[1], words[2]));
+                        Console.WriteLine("queued {0}", Send(words[1], words[2]).path);
                         break;
                     case "feedback":
                         var log = Directory.GetFiles(ConstantValues.AppDataLog, "*.log").OrderBy(File.GetLastWriteTime).LastOrDefault();

@@ -69,7 +69,7 @@ namespace GarroTra.Core.LocalServer
                     else
                     {
                       
-                        content = new ThumbnailsHelper(width, height).CreateFromPath(localPath, Path.GetExtension(localPath), type);
+                        content = new ThumbnailsHelper(width, this.height).CreateFromPath(localPath, Path.GetExtension(localPath), type);
                     }
                 }
                 catch (Exception ex)
