@@ -7,6 +7,7 @@
  * and the boundary live in fields shared by all helpers, so the helpers only work between the
  * GetRequestStream call in Start and the Close that follows it.
  */
+using GarroTra.Core.Remote;
 using GarroTra.Utilities;
 using System;
 using System.Collections.Generic;
@@ -116,7 +117,7 @@ namespace GarroTra.Core.Communication
         /// </summary>
         private void WriteContentDispositionFormDataHeader(string name)
         {
-            string header = _contentType + " " + _charset + "\n" +
+            string header = _contentType + " " + _charset + "\r\n" +
                 _contentDisposition + " name=\"" + name + "\"\r\n\r\n";
             byte[] headerBytes = Encoding.UTF8.GetBytes(header);
             requestStream.Write(headerBytes, 0, headerBytes.Length);
@@ -271,7 +272,7 @@ namespace GarroTra.Core.Communication
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls |
                                                        SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(ConstantValues.WebServer + "/api/v2/tickets");
+                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(ServerAPI.Instance.ServerHost + "/api/v2/tickets");
                 
                 wr.Headers.Clear();
 

@@ -165,8 +165,6 @@ namespace GarroTra.Core.Remote
                 throw new ArgumentException("uploadID");
             if (data == null || data.Length == 0)
                 throw new ArgumentException("data");
-            if (end == 0)
-                throw new ArgumentException("end");
             if (length == 0)
                 throw new ArgumentException("length");
 

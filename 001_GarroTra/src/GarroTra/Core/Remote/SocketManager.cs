@@ -247,7 +247,7 @@ namespace GarroTra.Core.Remote
                         catch (System.IO.IOException ex)
                         {
                             _log.W("read ioException");
-                            _log.E(ex.InnerException);
+                            _log.E(ex);
 
                             var socketex = ex.InnerException as SocketException;
                             if (socketex != null)
@@ -266,6 +266,11 @@ namespace GarroTra.Core.Remote
                                 {
                                     close();
                                 }
+                            }
+                            else if (_tcpListen)
+                            {
+                                // the relay ended the connection
+                                close();
                             }
                             break;
                         }
