@@ -54,6 +54,7 @@ namespace GarroTra.Tests
             _web.Stop();
             File.Delete(Path.Combine(ConstantValues.AppDataConfig, "server.txt"));
             Restart();
+            Directory.Delete(_folder, true);
         }
 
         [Fact]
