@@ -232,6 +232,7 @@ namespace GarroTra
             lock (_found)
             {
                 _found.Clear();
+                helper.FoundDevices.Clear();
             }
             Console.WriteLine("searching");
             helper.BeginSearch();

@@ -193,7 +193,8 @@ namespace GarroTra.Core.Remote
                                             client.DeviceType = (ClientType)Enum.Parse(typeof(ClientType), type);
                                         }
 
-                                        if (!FoundDevices.ContainsKey(client.Host))
+                                        if (!FoundDevices.ContainsKey(client.Host)
+                                            && !(client.DeviceType == ClientType.PC && IPHelper.GetLocalIPStr() == client.Host))
                                         {
                                             lock (FoundDevices)
                                             {
