@@ -1,7 +1,10 @@
 // adb stand-in with one emulated device (emulator-5554), written for this project. It answers only
 // the command lines that Core/RemoteControl/Adb builds; the run places the built adb.exe at
-// <AppData>\Cache\Adb\adb.exe. It is not the Android Debug Bridge and talks to no phone.
+// <AppData>\Cache\Adb\adb.exe. It is not the Android Debug Bridge and talks to no phone. What the
+// device's shell receives is also appended to emulator-5554.log beside adb.exe, since the program
+// reads nothing back from the shell.
 using System;
+using System.IO;
 using System.Linq;
 
 namespace AdbStandIn
@@ -60,6 +63,8 @@ namespace AdbStandIn
         // end of input.
         private static int Shell()
         {
+            // The program starts adb.exe by a path with backslashes (Mono maps them with MONO_IOMAP).
+            var log = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', '/')), Serial + ".log");
             string input;
             while ((input = Console.ReadLine()) != null)
             {
@@ -70,6 +75,7 @@ namespace AdbStandIn
                 }
                 Console.WriteLine("received: " + input);
                 Console.Out.Flush();
+                File.AppendAllText(log, "received: " + input + Environment.NewLine);
             }
             return 0;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 
 namespace GarroTra.Utilities.GA
@@ -109,14 +110,19 @@ namespace GarroTra.Utilities.GA
                 {
                     if (!response.IsSuccessStatusCode)
                     {
-                        _log.W("Hit {0} returned {1}", fields["t"], (int)response.StatusCode);
+                        _log.W("Hit {0} returned {1}", Describe(fields), (int)response.StatusCode);
                     }
                 }
             }
             catch (Exception ex)
             {
-                _log.W("Hit {0} failed: {1}", fields["t"], ex.Message);
+                _log.W("Hit {0} failed: {1}", Describe(fields), ex.Message);
             }
+        }
+
+        private static string Describe(Dictionary<string, string> fields)
+        {
+            return string.Join("&", fields.Select(f => f.Key + "=" + f.Value));
         }
     }
 }
