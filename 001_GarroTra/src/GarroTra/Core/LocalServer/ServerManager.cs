@@ -12,7 +12,7 @@ using GarroTra.Utilities;
 
 namespace GarroTra.Core.LocalServer
 {
-	public static class ServerManager
+	public static partial class ServerManager
 	{
 		#region variables
 
