@@ -1,0 +1,14 @@
+namespace GarroTra.Core.Data
+{
+    /// <summary>
+    /// Mirroring actions reported to listeners.
+    /// </summary>
+    public enum ActionTypes
+    {
+        None,
+        Begin,
+        End,
+        NeedPermission,
+        BlackList,
+    }
+}
