@@ -71,7 +71,6 @@ namespace CalraRio.Core.Capture.Core
         /// suppress duplicate notifications.
         /// </summary>
         private volatile MirrorStatus mirrorStatus = MirrorStatus.Stopped;
-        private volatile MirrorQuality mirrorQuality = MirrorQuality.Normal;
         private volatile MirrorError mirrorError = MirrorError.Unknown;
         public bool NeedRate { get; private set; }
 
@@ -235,7 +234,7 @@ namespace CalraRio.Core.Capture.Core
 
         private void ReportMirrorSizeChanged()
         {
-            OnMirrorQualityChangedEvent?.Invoke(mirrorQuality);
+            OnMirrorQualityChangedEvent?.Invoke(captureScreen.MirrorQuality);
         }
 
         /// <summary>
@@ -250,7 +249,7 @@ namespace CalraRio.Core.Capture.Core
 
         public MirrorQuality getMirrorQuality()
         {
-            return mirrorQuality;
+            return captureScreen.MirrorQuality;
         }
         public void ResendMirrorFrameData(int frameIndex, int packageIndex)
         {

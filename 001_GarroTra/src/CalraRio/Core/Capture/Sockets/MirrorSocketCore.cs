@@ -307,11 +307,12 @@ namespace CalraRio.Core.Capture.Sockets
                     if (requestProcessor != null)
                     {
                         _log.WriteLine($"SendPackage  {requestProcessor.PackageEntity}");
+                        // The request waits for its reply from before it goes out, because the
+                        // reply can arrive before SendPackage returns.
+                        requestRepository.OnSendSuccessful();
                         if (socketHandler.SendPackage(requestProcessor.PackageEntity))
                         {
-                            // Success is reported to the repository, and the loop sleeps only when
-                            // nothing else is queued.
-                            requestRepository.OnSendSuccessful();
+                            // The loop sleeps only when nothing else is queued.
                             if (!requestRepository.HasAvailableRequest())
                             {
                                 WaitEvent(WAKE_INTERVAL);
@@ -319,8 +320,8 @@ namespace CalraRio.Core.Capture.Sockets
                         }
                         else
                         {
-                            // After a failed send the loop pauses up to five seconds before trying
-                            // again.
+                            // After a failed send the loop pauses up to five seconds; the request
+                            // is sent again when its reply times out.
                             WaitEvent(WAKE_INTERVAL);
                         }
 

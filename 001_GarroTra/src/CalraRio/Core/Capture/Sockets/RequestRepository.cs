@@ -252,57 +252,62 @@ namespace CalraRio.Core.Capture.Sockets
 
         public FrameDataRequestProcessor GetFrameRequest()
         {
-
-            _log.I(string.Format("frameRequestQueue :{0}", frameRequestQueue.Count));
-            if (priorTcpFrameRequestQueue.TryDequeue(out FrameDataRequestProcessor nextTcpRequest))
+            // ClearFrameData swaps the queues under the same lock, so a swap cannot fall between a
+            // check and a take here.
+            lock (this)
             {
-                return nextTcpRequest;
-            }
 
-            if (frameRequestQueue.Any())
-            {
-                long now = currentTimeMillis();
-                while (frameRequestQueue.Any())
+                _log.I(string.Format("frameRequestQueue :{0}", frameRequestQueue.Count));
+                if (priorTcpFrameRequestQueue.TryDequeue(out FrameDataRequestProcessor nextTcpRequest))
                 {
-                    frameRequestQueue.TryPeek(out (long, List<FrameDataRequestProcessor>) pair);
-                    FrameDataRequestProcessor next = pair.Item2[0];
-                    long spans = now - pair.Item1;
-                    _log.I(String.Format("{0}  timeout:{1}", next.FrameIndex,spans));
-                    seekNextFrame = false;
-                    if (spans > FRAME_REQUEST_TIME_OUT && frameRequestQueue.Count >= 2)
+                    return nextTcpRequest;
+                }
+
+                if (frameRequestQueue.Any())
+                {
+                    long now = currentTimeMillis();
+                    while (frameRequestQueue.Any())
                     {
-                        frameRequestQueue.TryDequeue(out var requestProcessorList);
-                        _log.I(String.Format("TryDequeue timeout one:{0}", requestProcessorList.Item2[0].FrameIndex));
-                        seekNextFrame = true;
-                    }
-                    else
-                    {
-                        if (seekNextFrame)
+                        frameRequestQueue.TryPeek(out (long, List<FrameDataRequestProcessor>) pair);
+                        FrameDataRequestProcessor next = pair.Item2[0];
+                        long spans = now - pair.Item1;
+                        _log.I(String.Format("{0}  timeout:{1}", next.FrameIndex,spans));
+                        seekNextFrame = false;
+                        if (spans > FRAME_REQUEST_TIME_OUT && frameRequestQueue.Count >= 2)
                         {
                             frameRequestQueue.TryDequeue(out var requestProcessorList);
-
+                            _log.I(String.Format("TryDequeue timeout one:{0}", requestProcessorList.Item2[0].FrameIndex));
+                            seekNextFrame = true;
                         }
                         else
                         {
-                            seekNextFrame = false;
-                            pair.Item2.RemoveAt(0);
-                            if (!pair.Item2.Any())
+                            if (seekNextFrame)
                             {
                                 frameRequestQueue.TryDequeue(out var requestProcessorList);
-                                if (requestProcessorList.Item2.Count > 0)
-                                {
-                                    _log.I(string.Format("TryDequeue:{0}", requestProcessorList.Item2[0].FrameIndex));
-                                }
+
                             }
-                            PutSentFrameRequest(next);
-                            _log.I(string.Format("GetFrameRequest:{0}", next.FrameIndex));
-                            return next;
+                            else
+                            {
+                                seekNextFrame = false;
+                                pair.Item2.RemoveAt(0);
+                                if (!pair.Item2.Any())
+                                {
+                                    frameRequestQueue.TryDequeue(out var requestProcessorList);
+                                    if (requestProcessorList.Item2.Count > 0)
+                                    {
+                                        _log.I(string.Format("TryDequeue:{0}", requestProcessorList.Item2[0].FrameIndex));
+                                    }
+                                }
+                                PutSentFrameRequest(next);
+                                _log.I(string.Format("GetFrameRequest:{0}", next.FrameIndex));
+                                return next;
+                            }
                         }
                     }
                 }
+                _log.I("GetFrameRequest:null");
+                return null;
             }
-            _log.I("GetFrameRequest:null");
-            return null;
         }
 
 
