@@ -1,7 +1,7 @@
 /*
  * A stand-in for a TV, written for this project; not a real device. Its HTTP server (the
  * program's SimpleHttpServer) serves the device description, the MirrorScreen SCPD and the
- * GetConnectionInfo answer built from its own settings; the device is published by SSDP (the
+ * GetConnectionInfo answer built from its own settings, and answers the mirror's probe; the device is published by SSDP (the
  * Rssdp stand-in) until standard input ends or "quit" is typed.
  */
 using System;
@@ -65,6 +65,7 @@ namespace TvStandIn
 
             Routes.Add(new Route { Name = "description", UrlRegex = "^/description$", Method = "GET", Callable = request => new HttpResponse(device.ToDescriptionDocument()) { Headers = { { "Content-Type", "text/xml" } } } });
             Routes.Add(new Route { Name = "servicedesc", UrlRegex = "^/servicedesc$", Method = "GET", Callable = new SSDPServiceDescHandler().Handle });
+            Routes.Add(new Route { Name = "probe", UrlRegex = "^/$", Method = "GET", Callable = request => new HttpResponse(name) });
             Routes.Add(new Route { Name = "control", UrlRegex = "^/control$", Method = "POST", Callable = request => Control(host, port, name, device.Uuid) });
 
             TvMirror.Start(folder, supportAudio, refuse);
