@@ -374,7 +374,7 @@ namespace GarroTra
                         Thread.Sleep(20);
                         continue;
                     }
-                    var image = Image.FromStream(new MemoryStream(frame));
+                    var image = new Bitmap(Image.FromStream(new MemoryStream(frame)));
                     OnUi(() => picture.Image = image);
                 }
             }) { IsBackground = true }.Start();

@@ -2,8 +2,8 @@
  * Central receiver for incoming packets, created once through Instance. Packets from the relay
  * socket are queued into a DecryptPriorityQueue that hands them to a SocketMessageDispatcher,
  * which passes them on to every processor added through Register. Packets from the local mirror
- * socket server bypass that queue: each one is handled on a thread-pool task, its body decoded as
- * a ToTargetBodyInfo and raised through OnMirrorArrived.
+ * socket server bypass that queue: each one is handled in arrival order on its connection's thread,
+ * its body decoded as a ToTargetBodyInfo and raised through OnMirrorArrived.
  */
 using GarroTra.Core.MessageDispatch;
 using GarroTra.Core.Model;
@@ -12,7 +12,6 @@ using SimpleHttpServer;
 using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
 using GarroTra.Utilities;
 using System;
-using System.Threading.Tasks;
 
 namespace GarroTra.Core.Communication
 {
@@ -34,9 +33,7 @@ namespace GarroTra.Core.Communication
             _dispatcher = new SocketMessageDispatcher();
             _priorityQueue = new DecryptPriorityQueue(_dispatcher);
             SocketManager.PackageArrived += (package) => handlePackage(package, false);
-            // Each mirror package gets its own task, so OnMirrorArrived handlers can run
-            // concurrently and out of arrival order.
-            MirrorSocketServer.Instance.LocalSocketServerDataArrived += (package, clientId) => Task.Run(() => handleMirrorPackage(package, clientId));
+            MirrorSocketServer.Instance.LocalSocketServerDataArrived += (package, clientId) => handleMirrorPackage(package, clientId);
         }
         public void Register(ISocketMessageProcessor processor)
         {

@@ -191,7 +191,7 @@ namespace GarroTra.Core.Data
                 process.ScreenMirrorStartTime = DateTime.Now;
                 AnalyticsHelper.TrackEvent("ScreenMirror", "StartScreenMirror", remoteInfo.name, "0");
                 // The reply carries the serialized local info as its result, which gives the
-                // feedback the type Result rather than Success.
+                // feedback the type Data rather than Received.
                 FeedbackManager.Instance.Send(clientId, id, true, true, false, GoogleProtoBufHelper.SerializeToByte(localInfo));
             }
             else if (bodyType == BodyTypes.EntityType_AppAudioData)
