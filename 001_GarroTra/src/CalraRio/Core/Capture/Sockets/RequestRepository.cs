@@ -250,64 +250,71 @@ namespace CalraRio.Core.Capture.Sockets
             }
         }
 
+        /// <summary>
+        /// ClearFrameData swaps the queues under the same lock, so a swap cannot fall between a
+        /// check and a take here.
+        /// </summary>
         public FrameDataRequestProcessor GetFrameRequest()
         {
-            // ClearFrameData swaps the queues under the same lock, so a swap cannot fall between a
-            // check and a take here.
             lock (this)
             {
+                return getFrameRequest();
+            }
+        }
 
-                _log.I(string.Format("frameRequestQueue :{0}", frameRequestQueue.Count));
-                if (priorTcpFrameRequestQueue.TryDequeue(out FrameDataRequestProcessor nextTcpRequest))
-                {
-                    return nextTcpRequest;
-                }
+        private FrameDataRequestProcessor getFrameRequest()
+        {
 
-                if (frameRequestQueue.Any())
+            _log.I(string.Format("frameRequestQueue :{0}", frameRequestQueue.Count));
+            if (priorTcpFrameRequestQueue.TryDequeue(out FrameDataRequestProcessor nextTcpRequest))
+            {
+                return nextTcpRequest;
+            }
+
+            if (frameRequestQueue.Any())
+            {
+                long now = currentTimeMillis();
+                while (frameRequestQueue.Any())
                 {
-                    long now = currentTimeMillis();
-                    while (frameRequestQueue.Any())
+                    frameRequestQueue.TryPeek(out (long, List<FrameDataRequestProcessor>) pair);
+                    FrameDataRequestProcessor next = pair.Item2[0];
+                    long spans = now - pair.Item1;
+                    _log.I(String.Format("{0}  timeout:{1}", next.FrameIndex,spans));
+                    seekNextFrame = false;
+                    if (spans > FRAME_REQUEST_TIME_OUT && frameRequestQueue.Count >= 2)
                     {
-                        frameRequestQueue.TryPeek(out (long, List<FrameDataRequestProcessor>) pair);
-                        FrameDataRequestProcessor next = pair.Item2[0];
-                        long spans = now - pair.Item1;
-                        _log.I(String.Format("{0}  timeout:{1}", next.FrameIndex,spans));
-                        seekNextFrame = false;
-                        if (spans > FRAME_REQUEST_TIME_OUT && frameRequestQueue.Count >= 2)
+                        frameRequestQueue.TryDequeue(out var requestProcessorList);
+                        _log.I(String.Format("TryDequeue timeout one:{0}", requestProcessorList.Item2[0].FrameIndex));
+                        seekNextFrame = true;
+                    }
+                    else
+                    {
+                        if (seekNextFrame)
                         {
                             frameRequestQueue.TryDequeue(out var requestProcessorList);
-                            _log.I(String.Format("TryDequeue timeout one:{0}", requestProcessorList.Item2[0].FrameIndex));
-                            seekNextFrame = true;
+
                         }
                         else
                         {
-                            if (seekNextFrame)
+                            seekNextFrame = false;
+                            pair.Item2.RemoveAt(0);
+                            if (!pair.Item2.Any())
                             {
                                 frameRequestQueue.TryDequeue(out var requestProcessorList);
-
-                            }
-                            else
-                            {
-                                seekNextFrame = false;
-                                pair.Item2.RemoveAt(0);
-                                if (!pair.Item2.Any())
+                                if (requestProcessorList.Item2.Count > 0)
                                 {
-                                    frameRequestQueue.TryDequeue(out var requestProcessorList);
-                                    if (requestProcessorList.Item2.Count > 0)
-                                    {
-                                        _log.I(string.Format("TryDequeue:{0}", requestProcessorList.Item2[0].FrameIndex));
-                                    }
+                                    _log.I(string.Format("TryDequeue:{0}", requestProcessorList.Item2[0].FrameIndex));
                                 }
-                                PutSentFrameRequest(next);
-                                _log.I(string.Format("GetFrameRequest:{0}", next.FrameIndex));
-                                return next;
                             }
+                            PutSentFrameRequest(next);
+                            _log.I(string.Format("GetFrameRequest:{0}", next.FrameIndex));
+                            return next;
                         }
                     }
                 }
-                _log.I("GetFrameRequest:null");
-                return null;
             }
+            _log.I("GetFrameRequest:null");
+            return null;
         }
 
 
