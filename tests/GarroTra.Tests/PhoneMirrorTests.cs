@@ -230,7 +230,7 @@ namespace GarroTra.Tests
                 _stream = _client.GetStream();
                 var greeting = Encoding.UTF8.GetBytes("ScreenMirror:" + name + "\r\n");
                 _stream.Write(greeting, 0, greeting.Length);
-                ClientId = WaitFor(() => MirrorSocketServer.Instance.GetAllClientItems().FirstOrDefault(c => c.Name == name)?.ClientId);
+                ClientId = WaitFor(() => MirrorSocketServer.Instance.GetAllClientItems().FirstOrDefault(c => c.ClientId.StartsWith("ScreenMirror:" + name + ":"))?.ClientId);
             }
 
             public byte[] Info { get; }

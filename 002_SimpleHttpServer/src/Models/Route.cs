@@ -15,10 +15,5 @@ namespace SimpleHttpServer.Models
         public string Method { get; set; }
 
         public Func<HttpRequest, HttpResponse> Callable { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format("{0} {1} ({2})", Method, UrlRegex, Name);
-        }
     }
 }
