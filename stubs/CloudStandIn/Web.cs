@@ -25,7 +25,6 @@ namespace CloudStandIn
         private readonly string _folder;
         private readonly Version _version;
         private readonly string _package;
-        private readonly Dictionary<string, long> _received = new Dictionary<string, long>();
         private int _count;
 
         public int Port { get; }
@@ -74,37 +73,27 @@ namespace CloudStandIn
         {
             var file = request.Content.Deserialize<UploadFileInfo>();
             var id = Guid.NewGuid().ToString("N");
-            lock (_received)
-            {
-                _received[id] = 0;
-            }
             File.Create(Path.Combine(_folder, id + "-" + Path.GetFileName(file.name))).Dispose();
             Console.WriteLine("web: upload {0} of {1} ({2} bytes)", id, file.name, file.size);
             return json(new ResultInfo<UploadResultInfo>(0, "ok", new UploadResultInfo { upload_id = id }));
         }
 
         /// <summary>
-        /// Content-Range "bytes START-END/LENGTH", END inclusive; the key is given when LENGTH
-        /// bytes are in.
+        /// Content-Range "bytes START-END/LENGTH", END inclusive; the last chunk gets the key.
         /// </summary>
         private HttpResponse chunk(HttpRequest request)
         {
             var id = request.Path;
             var range = Regex.Match(request.Headers["Content-Range"], "bytes (\\d+)-(\\d+)/(\\d+)");
-            long start = long.Parse(range.Groups[1].Value), length = long.Parse(range.Groups[3].Value);
+            long start = long.Parse(range.Groups[1].Value), end = long.Parse(range.Groups[2].Value), length = long.Parse(range.Groups[3].Value);
             var path = Directory.GetFiles(_folder, id + "-*").Single();
             using (var file = new FileStream(path, FileMode.Open, FileAccess.Write))
             {
                 file.Position = start;
                 request.Stream.CopyTo(file);
             }
-            long received;
-            lock (_received)
-            {
-                received = _received[id] += request.Stream.Length;
-            }
             Console.WriteLine("web: chunk {0} {1}", id, range.Value);
-            return json(new ResultInfo<UploadResultInfo>(0, "ok", new UploadResultInfo { upload_id = id, key = received >= length ? id : null }));
+            return json(new ResultInfo<UploadResultInfo>(0, "ok", new UploadResultInfo { upload_id = id, key = end + 1 >= length ? id : null }));
         }
 
         private HttpResponse feedback(HttpRequest request)
@@ -151,7 +140,6 @@ namespace CloudStandIn
                 size = (int)new FileInfo(_package).Length,
                 hash = HashHelper.Calculate(_package),
                 download_url = "http://" + request.Headers["Host"] + "/update/" + Path.GetFileName(_package),
-                release_notes = "stand-in package",
             };
             return json(new ResultInfo<NewJsonInfo>(0, "ok", info));
         }

@@ -9,18 +9,14 @@ namespace ManagedUPnP.Descriptions
 {
     public class DeviceDescription
     {
-        public string DeviceType { get; internal set; }
         public string FriendlyName { get; internal set; }
         public string ModelDescription { get; internal set; }
-        public string UDN { get; internal set; }
     }
 
     /// <summary>The device entry that a service belongs to.</summary>
     public class DeviceServiceDescription
     {
         public DeviceDescription Device { get; internal set; }
-        public string ServiceType { get; internal set; }
-        public string ServiceId { get; internal set; }
     }
 
     public class ArgumentDescription
@@ -28,84 +24,62 @@ namespace ManagedUPnP.Descriptions
         public string Name { get; internal set; }
         /// <summary>"in" or "out".</summary>
         public string Direction { get; internal set; }
-        public string RelatedStateVariable { get; internal set; }
-        /// <summary>UPnP data type of the related state variable (string if not declared).</summary>
+        /// <summary>The UPnP data type of its state variable.</summary>
         public string DataType { get; internal set; }
     }
 
     public class ActionDescription
     {
-        public string Name { get; internal set; }
-        public List<ArgumentDescription> Arguments { get; } = new List<ArgumentDescription>();
+        public List<ArgumentDescription> Arguments { get; internal set; }
     }
 
     public class ServiceDescription
     {
         public DeviceServiceDescription Parent { get; internal set; }
-        public Dictionary<string, ActionDescription> Actions { get; } = new Dictionary<string, ActionDescription>();
+        public Dictionary<string, ActionDescription> Actions { get; internal set; }
     }
 
     public static class ServiceExtensions
     {
         /// <summary>
-        /// Fetches and parses the service's SCPD (once; the result is kept on the service).
-        /// Returns null if the SCPD cannot be fetched or parsed.
+        /// Reads the service's SCPD once; null when it cannot be fetched or parsed.
         /// </summary>
         public static ServiceDescription Description(this Service service)
         {
-            if (service == null) throw new ArgumentNullException(nameof(service));
-            if (service.CachedDescription != null) return service.CachedDescription;
             try
             {
-                var scpd = XDocument.Parse(Http.Get(service.SCPDURL));
-                var types = scpd.Descendants().Where(e => e.Name.LocalName == "stateVariable")
-                    .GroupBy(v => Child(v, "name"))
-                    .Where(g => g.Key != null)
-                    .ToDictionary(g => g.Key, g => Child(g.First(), "dataType") ?? "string");
-
-                var description = new ServiceDescription
-                {
-                    Parent = new DeviceServiceDescription
-                    {
-                        ServiceType = service.ServiceTypeIdentifier,
-                        ServiceId = service.Id,
-                        Device = new DeviceDescription
-                        {
-                            DeviceType = service.Device.Type,
-                            FriendlyName = service.Device.FriendlyName,
-                            ModelDescription = service.Device.ModelDescription,
-                            UDN = service.Device.UniqueDeviceName,
-                        },
-                    },
-                };
-                foreach (var a in scpd.Descendants().Where(e => e.Name.LocalName == "action"))
-                {
-                    var action = new ActionDescription { Name = Child(a, "name") };
-                    if (action.Name == null) continue;
-                    foreach (var arg in a.Descendants().Where(e => e.Name.LocalName == "argument"))
-                    {
-                        var related = Child(arg, "relatedStateVariable");
-                        action.Arguments.Add(new ArgumentDescription
-                        {
-                            Name = Child(arg, "name"),
-                            Direction = (Child(arg, "direction") ?? "in").ToLowerInvariant(),
-                            RelatedStateVariable = related,
-                            DataType = related != null && types.TryGetValue(related, out var t) ? t : "string",
-                        });
-                    }
-                    action.Arguments.RemoveAll(x => x.Name == null);
-                    description.Actions[action.Name] = action;
-                }
-                return service.CachedDescription = description;
+                return service.CachedDescription ?? (service.CachedDescription = Read(service));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                System.Diagnostics.Trace.WriteLine("ManagedUPnP stand-in: SCPD " + service.SCPDURL + ": " + ex.Message);
                 return null;
             }
         }
 
-        internal static string Child(XElement e, string localName) =>
+        private static ServiceDescription Read(Service service)
+        {
+            var scpd = XDocument.Parse(Http.Send(service.SCPDURL, null, null));
+            var types = scpd.Descendants().Where(e => e.Name.LocalName == "stateVariable")
+                .ToDictionary(v => Child(v, "name"), v => Child(v, "dataType"));
+            return new ServiceDescription
+            {
+                Parent = new DeviceServiceDescription
+                {
+                    Device = new DeviceDescription { FriendlyName = service.Device.FriendlyName, ModelDescription = service.Device.ModelDescription },
+                },
+                Actions = scpd.Descendants().Where(e => e.Name.LocalName == "action").ToDictionary(a => Child(a, "name"), a => new ActionDescription
+                {
+                    Arguments = a.Descendants().Where(e => e.Name.LocalName == "argument").Select(arg => new ArgumentDescription
+                    {
+                        Name = Child(arg, "name"),
+                        Direction = Child(arg, "direction"),
+                        DataType = types[Child(arg, "relatedStateVariable")],
+                    }).ToList(),
+                }),
+            };
+        }
+
+        private static string Child(XElement e, string localName) =>
             e.Elements().FirstOrDefault(c => c.Name.LocalName == localName)?.Value.Trim();
     }
 }

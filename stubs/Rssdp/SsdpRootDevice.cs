@@ -13,20 +13,15 @@ namespace Rssdp
         public string Uuid { get; set; }
         public string ServiceType { get; set; }
         public string ServiceTypeNamespace { get; set; } = "schemas-upnp-org";
-        public int ServiceVersion { get; set; } = 1;
         public Uri ControlUrl { get; set; }
         public Uri EventSubUrl { get; set; }
         public Uri ScpdUrl { get; set; }
 
-        /// <summary>urn:{namespace}:service:{type}:{version}</summary>
-        public string FullServiceType => $"urn:{ServiceTypeNamespace}:service:{ServiceType}:{ServiceVersion}";
-        public string ServiceId => $"urn:upnp-org:serviceId:{ServiceType}";
+        public string FullServiceType => $"urn:{ServiceTypeNamespace}:service:{ServiceType}:1";
     }
 
     public class SsdpRootDevice
     {
-        private readonly List<SsdpService> _services = new List<SsdpService>();
-
         public TimeSpan CacheLifetime { get; set; }
         public string FriendlyName { get; set; }
         public string Manufacturer { get; set; }
@@ -35,27 +30,20 @@ namespace Rssdp
         public string ModelName { get; set; }
         public string ModelNumber { get; set; }
         public string DeviceType { get; set; }
-        public string DeviceTypeNamespace { get; set; } = "schemas-upnp-org";
-        public int DeviceVersion { get; set; } = 1;
         public string Uuid { get; set; }
         /// <summary>Where the description document is served (the LOCATION header).</summary>
         public Uri Location { get; set; }
         public Uri PresentationUrl { get; set; }
         public Uri UrlBase { get; set; }
 
-        /// <summary>urn:{namespace}:device:{type}:{version}</summary>
-        public string FullDeviceType => $"urn:{DeviceTypeNamespace}:device:{DeviceType}:{DeviceVersion}";
-        public string Udn => Uuid != null && Uuid.StartsWith("uuid:", StringComparison.OrdinalIgnoreCase) ? Uuid : "uuid:" + Uuid;
+        public string FullDeviceType => $"urn:schemas-upnp-org:device:{DeviceType}:1";
+        public string Udn => "uuid:" + Uuid;
 
-        public IList<SsdpService> Services
-        {
-            get { lock (_services) return _services.ToList(); }
-        }
+        internal List<SsdpService> Services { get; } = new List<SsdpService>();
 
         public void AddService(SsdpService service)
         {
-            if (service == null) throw new ArgumentNullException(nameof(service));
-            lock (_services) _services.Add(service);
+            Services.Add(service);
         }
 
         public string ToDescriptionDocument()
@@ -75,7 +63,7 @@ namespace Rssdp
                 El("presentationURL", PresentationUrl),
                 new XElement(ns + "serviceList", Services.Select(s => new XElement(ns + "service",
                     El("serviceType", s.FullServiceType),
-                    El("serviceId", s.ServiceId),
+                    El("serviceId", "urn:upnp-org:serviceId:" + s.ServiceType),
                     El("SCPDURL", s.ScpdUrl),
                     El("controlURL", s.ControlUrl),
                     El("eventSubURL", s.EventSubUrl)))));

@@ -22,21 +22,12 @@ namespace TvStandIn
     {
         private const string MinPcVersion = "2.0.0.0";
 
-        /// <summary>
-        /// The routes of the TV's HTTP server; TvMirror.Start adds its own.
-        /// </summary>
-        public static readonly List<Route> Routes = new List<Route>();
-
-        /// <summary>
-        /// Bound to its port when TvMirror.Start is called; it listens once Start returns.
-        /// </summary>
-        public static HttpServer Server { get; private set; }
-
         public static int Run(string name, int port, string folder, bool supportAudio, bool refuse)
         {
             var host = IPHelper.GetLocalIPStr();
-            Server = new HttpServer(port, Routes);
-            port = Server.UpdatePort();
+            var routes = new List<Route>();
+            var server = new HttpServer(port, routes);
+            port = server.UpdatePort();
             if (port < 0)
             {
                 Console.WriteLine("no free port");
@@ -63,13 +54,13 @@ namespace TvStandIn
                 ScpdUrl = new Uri("/servicedesc", UriKind.Relative),
             });
 
-            Routes.Add(new Route { Name = "description", UrlRegex = "^/description$", Method = "GET", Callable = request => new HttpResponse(device.ToDescriptionDocument()) { Headers = { { "Content-Type", "text/xml" } } } });
-            Routes.Add(new Route { Name = "servicedesc", UrlRegex = "^/servicedesc$", Method = "GET", Callable = new SSDPServiceDescHandler().Handle });
-            Routes.Add(new Route { Name = "probe", UrlRegex = "^/$", Method = "GET", Callable = request => new HttpResponse(name) });
-            Routes.Add(new Route { Name = "control", UrlRegex = "^/control$", Method = "POST", Callable = request => Control(host, port, name, device.Uuid) });
+            routes.Add(new Route { Name = "description", UrlRegex = "^/description$", Method = "GET", Callable = request => new HttpResponse(device.ToDescriptionDocument()) { Headers = { { "Content-Type", "text/xml" } } } });
+            routes.Add(new Route { Name = "servicedesc", UrlRegex = "^/servicedesc$", Method = "GET", Callable = new SSDPServiceDescHandler().Handle });
+            routes.Add(new Route { Name = "probe", UrlRegex = "^/$", Method = "GET", Callable = request => new HttpResponse(name) });
+            routes.Add(new Route { Name = "control", UrlRegex = "^/control$", Method = "POST", Callable = request => Control(host, port, name, device.Uuid) });
 
             TvMirror.Start(folder, supportAudio, refuse);
-            new Thread(Server.Listen) { Name = "TV http server", IsBackground = true }.Start();
+            new Thread(server.Listen) { Name = "TV http server", IsBackground = true }.Start();
 
             var publisher = new SsdpDevicePublisher(new SsdpCommunicationsServer(new SocketFactory(host)), NullLogger.Instance) { NotificationBroadcastInterval = TimeSpan.FromMinutes(1) };
             publisher.AddDevice(device);
@@ -80,7 +71,7 @@ namespace TvStandIn
             {
             }
             publisher.Dispose();
-            Server.Stop();
+            server.Stop();
             return 0;
         }
 

@@ -1,5 +1,5 @@
 // adb stand-in with one emulated device (emulator-5554), written for this project. It answers only
-// the command lines that Core/RemoteControl/Adb builds; the run places the built adb.exe at
+// the command lines that Core/RemoteControl/Adb runs; the run places the built adb.exe at
 // <AppData>\Cache\Adb\adb.exe. It is not the Android Debug Bridge and talks to no phone. What the
 // device's shell receives is also appended to emulator-5554.log beside adb.exe, since the program
 // reads nothing back from the shell.
@@ -25,37 +25,23 @@ namespace AdbStandIn
                 rest.RemoveRange(0, 2);
             }
 
-            var line = string.Join(" ", rest);
-            switch (rest.FirstOrDefault())
+            switch (string.Join(" ", rest))
             {
                 case "devices":
                     Console.WriteLine("List of devices attached");
                     Console.WriteLine(Serial + "\tdevice");
-                    Console.WriteLine();
                     return 0;
                 case "kill-server":
                     return 0;
-                case "connect" when rest.Count == 2:
-                    var target = rest[1].Contains(':') ? rest[1] : rest[1] + ":5555";
-                    Console.WriteLine("connected to " + target);
-                    return 0;
-                case "tcpip" when rest.Count == 2:
-                    Console.WriteLine("restarting in TCP mode port: " + rest[1]);
-                    return 0;
-                case "reverse" when rest.Count == 3 && rest[1].StartsWith("tcp:") && rest[2].StartsWith("tcp:"):
-                    return 0;
-                case "shell" when rest.Count == 1:
+                case "shell":
                     return Shell();
-                case "shell" when line == "shell pm list packages":
-                    Console.WriteLine("package:com.android.settings");
-                    Console.WriteLine("package:com.android.systemui");
-                    Console.WriteLine("package:com.ellemex.garrotra.mirror");
-                    return 0;
-                case "shell" when rest.Count >= 5 && rest[1] == "am" && rest[2] == "start" && rest[3] == "-n":
-                    Console.WriteLine($"Starting: Intent {{ cmp={rest[4]} (has extras) }}");
-                    return 0;
                 default:
-                    return Fail("adb: unknown command " + line);
+                    if (rest.Count == 2 && rest[0] == "connect")
+                    {
+                        Console.WriteLine("connected to " + rest[1] + ":5555");
+                        return 0;
+                    }
+                    return Fail("adb: unknown command " + string.Join(" ", rest));
             }
         }
 
@@ -66,15 +52,9 @@ namespace AdbStandIn
             // The program starts adb.exe by a path with backslashes (Mono maps them with MONO_IOMAP).
             var log = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', '/')), Serial + ".log");
             string input;
-            while ((input = Console.ReadLine()) != null)
+            while ((input = Console.ReadLine()) != null && input != "exit")
             {
-                input = input.Trim();
-                if (input == "exit")
-                {
-                    break;
-                }
                 Console.WriteLine("received: " + input);
-                Console.Out.Flush();
                 File.AppendAllText(log, "received: " + input + Environment.NewLine);
             }
             return 0;

@@ -3,9 +3,8 @@ using System;
 namespace GarroTra.Utilities
 {
     /// <summary>
-    /// Converts between .NET GUID bytes and the Java/RFC 4122 byte order used on the wire, where
-    /// the first three fields are big-endian. Guid.ToByteArray stores those fields little-endian,
-    /// so bytes 0-3, 4-5 and 6-7 are reversed; the last 8 bytes are the same in both.
+    /// GUID bytes in Java (RFC 4122) order, as on the wire: Guid.ToByteArray keeps its first three
+    /// fields little-endian, so bytes 0-3, 4-5 and 6-7 are reversed.
     /// </summary>
     public static class GuidHelper
     {
@@ -14,20 +13,8 @@ namespace GarroTra.Utilities
             return SwapFields(guid.ToByteArray());
         }
 
-        /// <summary>
-        /// Throws ArgumentNullException for null and ArgumentException when the array is not 16
-        /// bytes long.
-        /// </summary>
         public static Guid FromJavaGUIDByteArray(this byte[] data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException(nameof(data));
-            }
-            if (data.Length != 16)
-            {
-                throw new ArgumentException("A GUID needs 16 bytes.", nameof(data));
-            }
             return new Guid(SwapFields((byte[])data.Clone()));
         }
 

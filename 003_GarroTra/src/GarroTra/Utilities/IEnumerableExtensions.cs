@@ -27,7 +27,7 @@ namespace GarroTra.Utilities
         }
 
         /// <summary>
-        /// True when the sequence is null or has no items, so there is nothing to use.
+        /// Null or empty.
         /// </summary>
         public static bool IsNull<T>(this IEnumerable<T> source)
         {

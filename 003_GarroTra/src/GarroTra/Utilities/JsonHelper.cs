@@ -59,20 +59,14 @@ namespace GarroTra.Utilities
 
         }
 
-        /// <summary>
-        /// Writes the object as UTF-8 JSON, replacing the file. Errors are thrown to the caller.
-        /// </summary>
         public static void WriteToFile<T>(this T obj, string path)
         {
-            File.WriteAllText(path, JsonConvert.SerializeObject(obj), new UTF8Encoding(false));
+            File.WriteAllText(path, obj.Serialize());
         }
 
-        /// <summary>
-        /// Reads a file written by WriteToFile. Errors are thrown to the caller.
-        /// </summary>
         public static T ReadFromFile<T>(this string path)
         {
-            return Deserialize<T>(File.ReadAllText(path, Encoding.UTF8));
+            return File.ReadAllText(path).Deserialize<T>();
         }
     }
 }

@@ -1,8 +1,7 @@
 namespace GarroTra.Utilities
 {
     /// <summary>
-    /// Log levels from least to most severe; Log drops lines below LogConfigure.LogLevel by
-    /// comparing with "<", so the order matters. The name is printed in each log line.
+    /// Least to most severe: Log compares levels with "<".
     /// </summary>
     public enum LogLevels
     {

@@ -1,31 +1,15 @@
-using System;
 using System.Web;
 
 namespace GarroTra.Utilities
 {
     public static class MimeTypeHelper
     {
-        private const string DefaultMimeType = "application/octet-stream";
-
         /// <summary>
-        /// The MIME type for the file's extension, for example "image/jpeg" for "a.jpg". Unknown
-        /// extensions, null and errors give "application/octet-stream", never "".
+        /// By the extension; "application/octet-stream" when it is unknown.
         /// </summary>
         public static string GetMimeType(string path)
         {
-            if (string.IsNullOrEmpty(path))
-            {
-                return DefaultMimeType;
-            }
-            try
-            {
-                string mimeType = MimeMapping.GetMimeMapping(path);
-                return string.IsNullOrEmpty(mimeType) ? DefaultMimeType : mimeType;
-            }
-            catch (Exception)
-            {
-                return DefaultMimeType;
-            }
+            return MimeMapping.GetMimeMapping(path);
         }
     }
 }

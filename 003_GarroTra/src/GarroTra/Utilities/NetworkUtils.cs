@@ -1,15 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace GarroTra.Utilities
 {
     public static class NetworkUtils
     {
-        private static readonly Log _log = new Log("NetworkUtils");
-
         /// <summary>
-        /// The SSID of the connected Wi-Fi network. On Windows it is read from
-        /// "netsh wlan show interfaces"; elsewhere, with no Wi-Fi, or on any error it is "".
+        /// The connected Wi-Fi's SSID from "netsh wlan show interfaces" on Windows; "" elsewhere or
+        /// with no Wi-Fi.
         /// </summary>
         public static string GetWiFiName()
         {
@@ -17,35 +16,20 @@ namespace GarroTra.Utilities
             {
                 return string.Empty;
             }
-            try
+            var startInfo = new ProcessStartInfo("netsh", "wlan show interfaces")
             {
-                var startInfo = new ProcessStartInfo("netsh", "wlan show interfaces")
-                {
-                    UseShellExecute = false,
-                    CreateNoWindow = true,
-                    RedirectStandardOutput = true
-                };
-                using (var process = Process.Start(startInfo))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit(5000);
-                    foreach (var rawLine in output.Split('\n'))
-                    {
-                        // The line is "    SSID                   : name"; "BSSID" lines are skipped.
-                        string line = rawLine.Trim();
-                        int colon = line.IndexOf(':');
-                        if (colon > 0 && line.Substring(0, colon).Trim() == "SSID")
-                        {
-                            return line.Substring(colon + 1).Trim();
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardOutput = true
+            };
+            using (var process = Process.Start(startInfo))
             {
-                _log.W("GetWiFiName failed: {0}", ex.Message);
+                // "    SSID                   : name", not the "BSSID" line.
+                var ssid = process.StandardOutput.ReadToEnd().Split('\n')
+                    .Select(line => line.Split(new[] { ':' }, 2))
+                    .FirstOrDefault(parts => parts.Length == 2 && parts[0].Trim() == "SSID");
+                return ssid == null ? string.Empty : ssid[1].Trim();
             }
-            return string.Empty;
         }
     }
 }

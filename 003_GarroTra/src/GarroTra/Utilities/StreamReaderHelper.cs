@@ -1,12 +1,10 @@
-using System;
 using System.IO;
 
 namespace GarroTra.Utilities
 {
     /// <summary>
-    /// Reads the big-endian (network order) numbers that DataSender writes with
-    /// IPAddress.HostToNetworkOrder. Each read blocks until all its bytes are there and throws
-    /// EndOfStreamException when the stream ends first.
+    /// Reads the big-endian numbers DataSender writes; each read waits for all its bytes and
+    /// throws EndOfStreamException when the stream ends first.
     /// </summary>
     public static class StreamReaderHelper
     {
@@ -23,32 +21,15 @@ namespace GarroTra.Utilities
         }
 
         /// <summary>
-        /// Not an extension: Stream.ReadByte() would hide it. Call it as
-        /// StreamReaderHelper.ReadByte(stream).
+        /// Not an extension: Stream.ReadByte() would hide it.
         /// </summary>
         public static byte ReadByte(Stream stream)
         {
-            int value = stream.ReadByte();
-            if (value < 0)
-            {
-                throw new EndOfStreamException();
-            }
-            return (byte)value;
+            return ReadByteArray(stream, 1)[0];
         }
 
-        /// <summary>
-        /// Reads exactly count bytes.
-        /// </summary>
         public static byte[] ReadByteArray(this Stream stream, int count)
         {
-            if (stream == null)
-            {
-                throw new ArgumentNullException(nameof(stream));
-            }
-            if (count < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(count));
-            }
             byte[] buffer = new byte[count];
             int offset = 0;
             while (offset < count)
@@ -56,7 +37,7 @@ namespace GarroTra.Utilities
                 int read = stream.Read(buffer, offset, count - offset);
                 if (read <= 0)
                 {
-                    throw new EndOfStreamException(string.Format("Stream ended after {0} of {1} bytes.", offset, count));
+                    throw new EndOfStreamException();
                 }
                 offset += read;
             }

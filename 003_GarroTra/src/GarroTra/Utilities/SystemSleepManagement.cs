@@ -12,27 +12,14 @@ namespace GarroTra.Utilities
         private static extern uint SetThreadExecutionState(uint esFlags);
 
         /// <summary>
-        /// Resets the Windows idle timer once, so the system (and with keepDisplay also the
-        /// display) does not go to sleep for another idle period. Call it again while needed. It
-        /// does nothing on other systems.
+        /// Resets Windows' idle timer once, so the system (and with keepDisplay the display) stays
+        /// awake another idle period. Nothing elsewhere.
         /// </summary>
-        public static void ResetSleepTimer(bool keepDisplay = false)
+        public static void ResetSleepTimer(bool keepDisplay)
         {
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                return;
-            }
-            try
-            {
-                uint flags = ES_SYSTEM_REQUIRED;
-                if (keepDisplay)
-                {
-                    flags |= ES_DISPLAY_REQUIRED;
-                }
-                SetThreadExecutionState(flags);
-            }
-            catch (Exception)
-            {
+                SetThreadExecutionState(keepDisplay ? ES_SYSTEM_REQUIRED | ES_DISPLAY_REQUIRED : ES_SYSTEM_REQUIRED);
             }
         }
     }

@@ -6,9 +6,8 @@ using System.Net.Http;
 namespace GarroTra.Utilities.GA
 {
     /// <summary>
-    /// A Google Analytics Measurement Protocol (v1) client. Each call builds one hit as form
-    /// fields and POSTs it to the collect endpoint, blocking until the reply or the timeout.
-    /// Failures are logged and swallowed.
+    /// A Google Analytics Measurement Protocol (v1) client: each call POSTs one hit and waits for
+    /// the reply. Failures are logged.
     /// </summary>
     public class Tracker
     {
@@ -16,85 +15,55 @@ namespace GarroTra.Utilities.GA
 
         private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Log _log = new Log("Tracker");
+        private readonly string _trackingId;
+        private readonly string _appVersion;
+        private readonly string _lang;
+        private readonly bool _anonymizeIp;
 
         public Tracker(string trackingId, string appVersion, string lang, bool anonymizeIp)
         {
-            TrackingId = trackingId;
-            AppVersion = appVersion;
-            Language = lang;
-            AnonymizeIp = anonymizeIp;
+            _trackingId = trackingId;
+            _appVersion = appVersion;
+            _lang = lang;
+            _anonymizeIp = anonymizeIp;
         }
 
-        /// <summary>
-        /// The property id, "UA-...".
-        /// </summary>
-        public string TrackingId { get; private set; }
-
-        public string AppVersion { get; private set; }
-
-        public string Language { get; private set; }
-
-        /// <summary>
-        /// Asks Google to drop the last part of the sender's IP address (aip=1).
-        /// </summary>
-        public bool AnonymizeIp { get; private set; }
-
-        /// <summary>
-        /// The client id that groups hits from one user. When it is left empty a random one is
-        /// used for this Tracker's lifetime.
-        /// </summary>
         public string CId { get; set; }
 
         public void TrackPageView(string page)
         {
             var fields = CreateHit("pageview");
-            fields["dp"] = page ?? string.Empty;
+            fields["dp"] = page;
             Send(fields);
         }
 
-        /// <summary>
-        /// value is sent as the event value only when it is a whole number of 0 or more, which is
-        /// all that Google accepts there.
-        /// </summary>
         public void TrackEvent(string category, string action, string label, string value)
         {
             var fields = CreateHit("event");
-            fields["ec"] = category ?? string.Empty;
-            fields["ea"] = action ?? string.Empty;
-            if (!string.IsNullOrEmpty(label))
-            {
-                fields["el"] = label;
-            }
+            fields["ec"] = category;
+            fields["ea"] = action;
+            fields["el"] = label;
+            // Google takes only a whole number of 0 or more; Resize passes a fraction.
             long eventValue;
             if (long.TryParse(value, out eventValue) && eventValue >= 0)
             {
-                fields["ev"] = eventValue.ToString();
+                fields["ev"] = value;
             }
             Send(fields);
         }
 
         private Dictionary<string, string> CreateHit(string hitType)
         {
-            if (string.IsNullOrEmpty(CId))
-            {
-                CId = Guid.NewGuid().ToString();
-            }
             var fields = new Dictionary<string, string>
             {
                 ["v"] = "1",
-                ["tid"] = TrackingId ?? string.Empty,
+                ["tid"] = _trackingId,
                 ["cid"] = CId,
-                ["t"] = hitType
+                ["t"] = hitType,
+                ["av"] = _appVersion,
+                ["ul"] = _lang
             };
-            if (!string.IsNullOrEmpty(AppVersion))
-            {
-                fields["av"] = AppVersion;
-            }
-            if (!string.IsNullOrEmpty(Language))
-            {
-                fields["ul"] = Language;
-            }
-            if (AnonymizeIp)
+            if (_anonymizeIp)
             {
                 fields["aip"] = "1";
             }
@@ -108,21 +77,13 @@ namespace GarroTra.Utilities.GA
                 using (var content = new FormUrlEncodedContent(fields))
                 using (var response = _client.PostAsync(Endpoint, content).GetAwaiter().GetResult())
                 {
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        _log.W("Hit {0} returned {1}", Describe(fields), (int)response.StatusCode);
-                    }
+                    response.EnsureSuccessStatusCode();
                 }
             }
             catch (Exception ex)
             {
-                _log.W("Hit {0} failed: {1}", Describe(fields), ex.Message);
+                _log.W("Hit {0} failed: {1}", string.Join("&", fields.Select(f => f.Key + "=" + f.Value)), ex.Message);
             }
-        }
-
-        private static string Describe(Dictionary<string, string> fields)
-        {
-            return string.Join("&", fields.Select(f => f.Key + "=" + f.Value));
         }
     }
 }
