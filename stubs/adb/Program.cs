@@ -25,23 +25,34 @@ namespace AdbStandIn
                 rest.RemoveRange(0, 2);
             }
 
-            switch (string.Join(" ", rest))
+            var line = string.Join(" ", rest);
+            switch (rest.FirstOrDefault())
             {
                 case "devices":
                     Console.WriteLine("List of devices attached");
                     Console.WriteLine(Serial + "\tdevice");
+                    Console.WriteLine();
                     return 0;
                 case "kill-server":
                     return 0;
-                case "shell":
+                case "connect" when rest.Count == 2:
+                    var target = rest[1].Contains(':') ? rest[1] : rest[1] + ":5555";
+                    Console.WriteLine("connected to " + target);
+                    return 0;
+                case "reverse" when rest.Count == 3 && rest[1].StartsWith("tcp:") && rest[2].StartsWith("tcp:"):
+                    return 0;
+                case "shell" when rest.Count == 1:
                     return Shell();
+                case "shell" when line == "shell pm list packages":
+                    Console.WriteLine("package:com.android.settings");
+                    Console.WriteLine("package:com.android.systemui");
+                    Console.WriteLine("package:com.ellemex.garrotra.mirror");
+                    return 0;
+                case "shell" when rest.Count >= 5 && rest[1] == "am" && rest[2] == "start" && rest[3] == "-n":
+                    Console.WriteLine($"Starting: Intent {{ cmp={rest[4]} (has extras) }}");
+                    return 0;
                 default:
-                    if (rest.Count == 2 && rest[0] == "connect")
-                    {
-                        Console.WriteLine("connected to " + rest[1] + ":5555");
-                        return 0;
-                    }
-                    return Fail("adb: unknown command " + string.Join(" ", rest));
+                    return Fail("adb: unknown command " + line);
             }
         }
 
@@ -52,9 +63,15 @@ namespace AdbStandIn
             // The program starts adb.exe by a path with backslashes (Mono maps them with MONO_IOMAP).
             var log = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', '/')), Serial + ".log");
             string input;
-            while ((input = Console.ReadLine()) != null && input != "exit")
+            while ((input = Console.ReadLine()) != null)
             {
+                input = input.Trim();
+                if (input == "exit")
+                {
+                    break;
+                }
                 Console.WriteLine("received: " + input);
+                Console.Out.Flush();
                 File.AppendAllText(log, "received: " + input + Environment.NewLine);
             }
             return 0;
