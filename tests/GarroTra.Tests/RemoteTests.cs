@@ -99,9 +99,13 @@ namespace GarroTra.Tests
             Assert.Contains("failed:", hit);
         }
 
+        /// <summary>
+        /// Up to a minute: the analytics queue sends one hit each half second, after the hits
+        /// that earlier tests queued.
+        /// </summary>
         private static bool WaitFor(Func<bool> condition)
         {
-            for (var i = 0; i < 100; i++)
+            for (var i = 0; i < 600; i++)
             {
                 if (condition())
                 {
