@@ -202,7 +202,7 @@ namespace GarroTra.Tests
         public void QualityScalesTheScreenFittedInto1920By1080()
         {
             var fit = Math.Min(1.0, Math.Min(1920.0 / ConstantValues.ScreenWidth, 1080.0 / ConstantValues.ScreenHeight));
-            foreach (var (quality, scale) in new[] { (MirrorQuality.Ultra, 1.0), (MirrorQuality.High, 0.75), (MirrorQuality.Normal, 0.5) })
+            foreach (var (quality, scale) in new[] { (MirrorQuality.Ultra, 1.0), (MirrorQuality.High, 0.75), (MirrorQuality.Normal, 0.5), (MirrorQuality.Low, 0.25) })
             {
                 var begin = new CaptureScreen { MirrorQuality = quality }.GetMirrorBeginRequestProcessor().PackageEntity;
 

@@ -1,6 +1,6 @@
 /*
  * Defines four mirror quality levels and maps each to a fraction: Ultra 1, High 0.75, Normal 0.5,
- * and Low 0.
+ * and Low 0.25.
  */
 namespace CalraRio.Core.Capture.Core
 {
@@ -24,7 +24,9 @@ namespace CalraRio.Core.Capture.Core
                     return (float)3 / 4;
                 case MirrorQuality.Normal:
                     return (float)2 / 4;
-                // Low lands here, and so does any value cast from outside the defined range.
+                case MirrorQuality.Low:
+                    return (float)1 / 4;
+                // Any value cast from outside the defined range lands here.
                 default:
                     return (float)0 / 4;
             }
