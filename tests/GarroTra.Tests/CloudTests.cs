@@ -77,6 +77,7 @@ namespace GarroTra.Tests
                 var relay = File.ReadAllText(Path.Combine(_folder, "relay.txt"));
                 Assert.Contains("relay: connection from", relay);
                 Assert.Contains("relay: request VersionCheck " + id, relay);
+                Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(Path.Combine(_folder, "relay.txt")).Contains("relay: request Heartbeat "), 5000));
             }
             finally
             {

@@ -337,7 +337,7 @@ namespace GarroTra.Core.Communication
         /// checks how long the socket has been idle, and sends a heartbeat without feedback when
         /// the idle time reaches the interval in minutes.
         /// </summary>
-        private static void startWatch()
+        internal static void startWatch()
         {
             Task.Factory.StartNew(() =>
             {

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using SimpleHttpServer;
 using PackageInfo = CalraRio.Core.Capture.Sockets.PackageInfo;
+using GarroTra.Core.Communication;
 using GarroTra.Utilities;
 using Log = GarroTra.Utilities.Log;
 
@@ -140,6 +141,7 @@ namespace GarroTra.Core.Remote
                     _client.Connect(ServerAddress, ServerPort);
                     _tcpListen = true;
                     listen();
+                    DataSender.startWatch();
                     return true;
 
                 }
