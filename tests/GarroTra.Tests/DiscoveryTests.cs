@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -47,36 +46,17 @@ namespace GarroTra.Tests
         [Fact]
         public void SearchFindsTheTvWhileItRunsAndBuildsItsTargetFromGetConnectionInfo()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "tv-" + Guid.NewGuid().ToString("N"));
-            var tv = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" tv \"Living room\" 7001 \"{1}\"", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TvStandIn.exe"), folder))
+            using (var tv = new TvProcess("Living room"))
             {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-            });
-            try
-            {
-                var ready = tv.StandardOutput.ReadLineAsync();
-                Assert.True(ready.Wait(TimeSpan.FromSeconds(20)), "the TV did not start");
-                var port = int.Parse(ready.Result.Split(':').Last());
-
                 var printed = Search();
 
                 var target = Assert.Single(UPNPSearchHelper.Instance.GetAvailableDevice());
                 Assert.Equal(IPHelper.GetLocalIPStr(), target.Host);
-                Assert.Equal(port, target.Port);
+                Assert.Equal(tv.Port, target.Port);
                 Assert.Equal("Living room", target.DeviceName);
                 Assert.Equal(ClientType.AndroidTV, target.DeviceType);
                 Assert.Equal("2.0.0.0", target.TargetVersion);
-                Assert.Contains(string.Format("1. {0}:{1} Living room AndroidTV", target.Host, port), printed);
-            }
-            finally
-            {
-                tv.StandardInput.WriteLine("quit");
-                if (!tv.WaitForExit(10000))
-                {
-                    tv.Kill();
-                }
+                Assert.Contains(string.Format("1. {0}:{1} Living room AndroidTV", target.Host, tv.Port), printed);
             }
 
             Assert.Contains("search completed: no device found", Search());

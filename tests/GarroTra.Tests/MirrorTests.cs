@@ -262,7 +262,7 @@ namespace GarroTra.Tests
 
         private TvProcess StartTv(params string[] options)
         {
-            var tv = new TvProcess(options);
+            var tv = new TvProcess("TV", options);
             _cleanup.Add(tv);
             return tv;
         }
@@ -326,84 +326,6 @@ namespace GarroTra.Tests
             public void Dispose()
             {
                 _close();
-            }
-        }
-
-        /// <summary>
-        /// The TV stand-in (stubs/TvStandIn) as a process on a port the system chooses.
-        /// </summary>
-        private sealed class TvProcess : IDisposable
-        {
-            private readonly Process _process;
-            private readonly List<string> _lines = new List<string>();
-
-            public TvProcess(string[] options)
-            {
-                Folder = Path.Combine(Path.GetTempPath(), "tv-" + Guid.NewGuid().ToString("N"));
-                var exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(MirrorTests).Assembly.CodeBase).LocalPath), "TvStandIn.exe");
-                _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" tv TV 0 \"{1}\" {2}", exe, Folder, string.Join(" ", options)))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                });
-                _process.OutputDataReceived += (s, e) =>
-                {
-                    lock (_lines)
-                    {
-                        _lines.Add(e.Data);
-                    }
-                };
-                _process.BeginOutputReadLine();
-                Port = int.Parse(WaitFor("TV \"TV\" on ", 1)[0].Split(':').Last());
-            }
-
-            public string Folder { get; }
-
-            public int Port { get; }
-
-            public List<string> WaitFor(string prefix, int count)
-            {
-                var end = DateTime.Now + Timeout;
-                while (true)
-                {
-                    lock (_lines)
-                    {
-                        var found = _lines.Where(l => l != null && l.StartsWith(prefix)).ToList();
-                        if (found.Count >= count)
-                        {
-                            return found;
-                        }
-                        Assert.True(DateTime.Now < end, "the TV did not print " + prefix + ": " + string.Join(" | ", _lines));
-                    }
-                    Thread.Sleep(50);
-                }
-            }
-
-            public string[] Frames()
-            {
-                return Directory.GetFiles(Folder, "*.jpg").OrderBy(f => f).ToArray();
-            }
-
-            /// <summary>
-            /// Waits for frame number n (from 1) and the one after it, and decodes frame n.
-            /// </summary>
-            public Image Frame(int n)
-            {
-                var end = DateTime.Now + Timeout;
-                while (Frames().Length <= n)
-                {
-                    Assert.True(DateTime.Now < end, "only " + Frames().Length + " frames");
-                    Thread.Sleep(50);
-                }
-                return Image.FromStream(new MemoryStream(File.ReadAllBytes(Frames()[n - 1])));
-            }
-
-            public void Dispose()
-            {
-                _process.Kill();
-                _process.WaitForExit();
-                Directory.Delete(Folder, true);
             }
         }
     }
