@@ -285,7 +285,6 @@ namespace GarroTra
                 Console.WriteLine("no update: {0} is the newest", ConstantValues.AppVersion);
                 return;
             }
-            FileFolderHelper.CreateFolder(ConstantValues.AppDataUpdate);
             var path = Path.Combine(ConstantValues.AppDataUpdate, Path.GetFileName(new Uri(info.download_url).LocalPath));
             TransferStatusTypes status = TransferStatusTypes.Failed;
             new Downloader().Start(info.download_url, path, null, s => status = s).Wait();
