@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -60,8 +61,8 @@ namespace GarroTra.Tests
         [Fact]
         public void RelayConnectsAndARequestGetsTheRelaysFeedback()
         {
-            var arrived = new List<FeedbackInfo>();
-            OnFeedbackDataArrivedEventHandle handler = (f, content) => arrived.Add(f);
+            var arrived = new ConcurrentQueue<FeedbackInfo>();
+            OnFeedbackDataArrivedEventHandle handler = (f, content) => arrived.Enqueue(f);
             FeedbackManager.Instance.FeedbackDataArrived += handler;
             try
             {
@@ -73,7 +74,7 @@ namespace GarroTra.Tests
                 Assert.True(success);
                 Assert.Equal(id, feedback?.RequestID);
                 Assert.Equal(FeedbackTypes.Received, feedback.type);
-                Assert.Contains(arrived, f => f.RequestID == id);
+                Assert.True(SpinWait.SpinUntil(() => arrived.Any(f => f.RequestID == id), 5000));
                 var relay = File.ReadAllText(Path.Combine(_folder, "relay.txt"));
                 Assert.Contains("relay: connection from", relay);
                 Assert.Contains("relay: request VersionCheck " + id, relay);
