@@ -222,15 +222,15 @@ namespace GarroTra.Tests
             private readonly TcpClient _client;
             private readonly Stream _stream;
 
-            public Peer(string version)
+            public Peer(string version, string greeting = "ScreenMirror:")
             {
                 var name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
                 Info = new MirrorClientInfo { type = ClientType.Android, name = name, id = name, version = version }.SerializeToByte();
                 _client = new TcpClient("127.0.0.1", ServerManager.RunningPort) { ReceiveTimeout = 10000 };
                 _stream = _client.GetStream();
-                var greeting = Encoding.UTF8.GetBytes("ScreenMirror:" + name + "\r\n");
-                _stream.Write(greeting, 0, greeting.Length);
-                ClientId = WaitFor(() => MirrorSocketServer.Instance.GetAllClientItems().FirstOrDefault(c => c.ClientId.StartsWith("ScreenMirror:" + name + ":"))?.ClientId);
+                var line = Encoding.UTF8.GetBytes(greeting + name + "\r\n");
+                _stream.Write(line, 0, line.Length);
+                ClientId = WaitFor(() => MirrorSocketServer.Instance.GetAllClientItems().FirstOrDefault(c => c.ClientId.StartsWith(greeting + name + ":"))?.ClientId);
             }
 
             public byte[] Info { get; }
@@ -282,6 +282,45 @@ namespace GarroTra.Tests
             public void Dispose()
             {
                 _client.Close();
+            }
+        }
+
+        [Fact]
+        public void AudioWithoutAScreenMirrorIsAnnouncedAsThePCDefault()
+        {
+            var played = new List<AudioInfoEntity>();
+            OnScreenMirrorActionEventHandle handler = (clientId, action, begin, audio) => { if (action == ActionTypes.AudioPlay) played.Add(audio); };
+            AudioDataManager.Instance = null;
+            ScreenMirrorManager.Instance.OnAction += handler;
+            try
+            {
+                using (var phone = new Peer("1.0.0", "AppAudioMirror:"))
+                {
+                    phone.Send(BodyTypes.EntityType_AppAudioData, new ScreenMirrrorDataInfo { data = Payload }.SerializeToByte());
+                    Assert.Equal(ClientType.PC, WaitFor(() => played.FirstOrDefault()).type);
+                }
+            }
+            finally
+            {
+                ScreenMirrorManager.Instance.OnAction -= handler;
+            }
+        }
+
+        [Fact]
+        public void AudioOfTheFirstClientTypeComesOutInBuffers()
+        {
+            AudioDataManager.Instance = null;
+            using (var phone = new Peer("1.0.0", "AppAudioMirror:"))
+            {
+                phone.Send(BodyTypes.EntityType_AudioFormatData, new AudioInfoEntity { type = ClientType.AndroidTV, sampleRate = 48000, bitsPerChannel = 16, channels = 2 }.SerializeToByte());
+                phone.Send(BodyTypes.EntityType_AppAudioData, new ScreenMirrrorDataInfo { data = Enumerable.Repeat(Payload, 20).SelectMany(b => b).ToArray() }.SerializeToByte());
+                var process = AudioDataManager.Instance.GetAudioDataProcess(phone.ClientId);
+                var get = Task.Run(() => process.GetAudio());
+                if (!get.Wait(5000))
+                {
+                    process.Stop();
+                }
+                Assert.Equal(57600, get.Result.Length);
             }
         }
     }

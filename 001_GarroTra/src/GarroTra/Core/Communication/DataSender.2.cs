@@ -38,7 +38,7 @@ namespace GarroTra.Core.Communication
 			try
 			{
 				var finalData = getPackage(GoogleProtoBufHelper.SerializeToByte(bodyInfo), null, encryptType);
-				if (finalData == null)
+				if (finalData.Length == 0)
 				{
 					return (false, (FeedbackInfo)null);
 				}
@@ -91,7 +91,7 @@ namespace GarroTra.Core.Communication
 			try
 			{
 				var finalData = getPackage(bodyArray, extension);
-				if (finalData == null)
+				if (finalData.Length == 0)
 				{
 
 					return false;
@@ -138,7 +138,7 @@ namespace GarroTra.Core.Communication
 						};
 						_log.I("To server:{0}", bodyInfo2.ToString());
 						var finalData2 = getPackage(GoogleProtoBufHelper.SerializeToByte(bodyInfo2), null);
-						if (finalData2 == null)
+						if (finalData2.Length == 0)
 						{
 							return false;
 						}

@@ -64,7 +64,7 @@ namespace GarroTra.Core.Communication
 
                 byte[] finalData = getPackage(tbInfoBuffer, null, encryptType);
 
-                if (finalData == null)
+                if (finalData.Length == 0)
                 {
                     return (false, null);
                 }
@@ -124,7 +124,7 @@ namespace GarroTra.Core.Communication
                 // extension argument is passed to getPackage.
                 byte[] finalData = getPackage(tbInfoBuffer, extension);
 
-                if (finalData == null)
+                if (finalData.Length == 0)
                 {
                     return false;
                 }
@@ -174,7 +174,7 @@ namespace GarroTra.Core.Communication
                     // no extension, before it goes to the relay.
                     byte[] data = getPackage(transmitReqBuffer, null);
 
-                    if (data == null)
+                    if (data.Length == 0)
                     {
                         return false;
                     }

@@ -95,7 +95,7 @@ namespace GarroTra.Core.Communication
 
         private void WriteContentDispositionFormDataHeader(string name)
         {
-            string formitem = _contentType + " " + _charset + "\n" + _contentDisposition + " name=\"" + name + "\"\r\n\r\n";
+            string formitem = _contentType + " " + _charset + "\r\n" + _contentDisposition + " name=\"" + name + "\"\r\n\r\n";
             var encoder = System.Text.Encoding.UTF8;
 
             Byte[] bytes = encoder.GetBytes(formitem);

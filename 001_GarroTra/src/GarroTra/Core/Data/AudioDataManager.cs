@@ -20,7 +20,7 @@ namespace GarroTra.Core.Data
         private ClientType _currentType = ClientType.AndroidTV;
         public bool isAudioOn;
 
-        public int DecodeBufferLength;
+        public int DecodeBufferLength = 57600;
 
         Dictionary<string, AudioDataProcess> mDirAudioDataManager = new Dictionary<string, AudioDataProcess>();
 
@@ -69,7 +69,7 @@ namespace GarroTra.Core.Data
                     {
                         DecodeBufferLength = 26460;
                     }
-                    else if (value == default(ClientType))
+                    else
                     {
                         DecodeBufferLength = 57600;
                     }
@@ -135,8 +135,11 @@ namespace GarroTra.Core.Data
         public void Stop()
         {
             _log.I("AudioDataProcess Stop()");
-            tempByteArray.Clear();
-            _soundData.Clear();
+            lock (tempByteArray)
+            {
+                tempByteArray.Clear();
+                _soundData.Clear();
+            }
             _isMirror = false;
         }
 
@@ -172,11 +175,14 @@ namespace GarroTra.Core.Data
                 {
                     if (_soundData.Count >= 1)
                     {
-                        tempData = _soundData.Dequeue();
-                        if (_soundData.Count >= 20)
+                        lock (tempByteArray)
                         {
-                            _log.W("****throw outdate audios");
-                            _soundData.Clear();
+                            tempData = _soundData.Dequeue();
+                            if (_soundData.Count >= 20)
+                            {
+                                _log.W("****throw outdate audios");
+                                _soundData.Clear();
+                            }
                         }
                     }
                     else

@@ -76,8 +76,8 @@ namespace GarroTra.Core.Data
         {
             string[] spilt = clientId.Split(':');
             string target = mDirScreenMirrorDataProcess.Keys.FirstOrDefault(o => o.StartsWith("ScreenMirror") && o.Contains(spilt[1]));
-            var clientType = MultiWindowSettingManager.Instance.GetWindowSettingInfo(target)?.TargetClient?.type;
-            return (ClientType)clientType;
+            var clientType = target == null ? null : MultiWindowSettingManager.Instance.GetWindowSettingInfo(target)?.TargetClient?.type;
+            return clientType ?? default(ClientType);
         }
     }
 

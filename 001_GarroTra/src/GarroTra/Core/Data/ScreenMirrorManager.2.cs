@@ -125,6 +125,10 @@ namespace GarroTra.Core.Data
                     break;
                 case BodyTypes.ExchangeClientInfo:
                     var clientInfo = GoogleProtoBufHelper.DeserializeFromByte<MirrorClientInfo>(data);
+                    if (clientInfo == null)
+                    {
+                        return;
+                    }
 
                     Version appVersion = new Version();
 

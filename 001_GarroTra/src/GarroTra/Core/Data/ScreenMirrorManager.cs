@@ -139,6 +139,10 @@ namespace GarroTra.Core.Data
             else if (bodyType == BodyTypes.ExchangeClientInfo)
             {
                 MirrorClientInfo remoteInfo = GoogleProtoBufHelper.DeserializeFromByte<MirrorClientInfo>(data);
+                if (remoteInfo == null)
+                {
+                    return;
+                }
 
                 // If the version string does not parse, TryParse sets remoteVersion to null, and
                 // the black-list lookup then runs with null.
