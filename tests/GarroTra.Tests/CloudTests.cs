@@ -105,10 +105,11 @@ namespace GarroTra.Tests
             File.WriteAllBytes(picture, Random(1500000));
             var attached = Path.Combine(_folder, "attached.log");
             File.WriteAllBytes(attached, Random(1000));
-            var result = ServerAPI.Instance.SendUserFeedbackAsync("with a picture", 1, new[] { picture }, "me@example.com", attached).Result;
+            var result = ServerAPI.Instance.SendUserFeedbackAsync("with a picture", 1, new[] { picture }, "me@example.org", attached).Result;
 
             Assert.Equal(0, result?.code);
             Assert.Contains("\"description\":\"with a picture\"", File.ReadAllText(Directory.GetFiles(_folder, "*-feedback.json").Single()));
+            Assert.Contains("\"email\":\"me@example.org\"", File.ReadAllText(Directory.GetFiles(_folder, "*-feedback.json").Single()));
             Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(Directory.GetFiles(_folder, "*-picture.png").Single()));
             Assert.Equal(File.ReadAllBytes(attached), File.ReadAllBytes(Directory.GetFiles(_folder, "*-attached.log").Single()));
         }

@@ -9,6 +9,8 @@ using System.Threading;
 using CalraRio.Core.Remote;
 using GarroTra.Core;
 using GarroTra.Core.Remote;
+using GarroTra.Core.RemoteControl;
+using GarroTra.Core.RemoteControl.Adb;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,10 +27,7 @@ namespace GarroTra.Tests
         [Fact]
         public void AdbCommandsSetUpTheEmulatedPhoneReachItsShellAndReportItsEnd()
         {
-            var dir = Path.Combine(ConstantValues.AppDataCache, "Adb");
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe"), Path.Combine(dir, "adb.exe"), true);
-            var shellLog = Path.Combine(dir, "emulator-5554.log");
+            var shellLog = Path.Combine(PlaceAdb(), "emulator-5554.log");
 
             var output = new StringWriter();
             var console = Console.Out;
@@ -48,6 +47,28 @@ namespace GarroTra.Tests
             {
                 Console.SetOut(console);
             }
+        }
+
+        [Fact]
+        public void PhoneFoundOnlyOverWiFiKeepsItsConnectionThroughSetup()
+        {
+            var shellLog = Path.Combine(PlaceAdb(), "127.0.0.1:5555.log");
+            var remote = new RemoteControlManager(null, "127.0.0.1");
+            remote.Init();
+            Assert.Equal(ConnectionWay.WiFi, remote.ConnectionWay);
+            Assert.Equal(SetupErrorTypes.OK, remote.Setup());
+
+            remote.Exec("input tap 30 40");
+            Assert.True(WaitFor(() => File.Exists(shellLog) && Started.ReadShared(shellLog).Contains("received: input tap 30 40")));
+            remote.Exec("exit");
+        }
+
+        [Fact]
+        public void PortReversalReportsAnUnknownSerialAsAFailure()
+        {
+            PlaceAdb();
+            Assert.False(new AdbServer().SetReversePort("no-such-phone", 8888));
+            Assert.True(new AdbServer().SetReversePort("emulator-5554", 8888));
         }
 
         [Fact]
@@ -97,6 +118,17 @@ namespace GarroTra.Tests
             Assert.Equal("Receive", fields["ea"]);
             Assert.Equal("3", fields["ev"]);
             Assert.Contains("failed:", hit);
+        }
+
+        /// <summary>
+        /// Puts the adb stand-in where the program looks for adb; returns that folder.
+        /// </summary>
+        private static string PlaceAdb()
+        {
+            var dir = Path.Combine(ConstantValues.AppDataCache, "Adb");
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe"), Path.Combine(dir, "adb.exe"), true);
+            return dir;
         }
 
         /// <summary>

@@ -45,8 +45,8 @@ namespace GarroTra.Data
 
                 Log($"Marshal ready. Cost time:{time}");
 
-                // Always reports ReadBufferLength (12288), whatever len was copied.
-                return ReadBufferLength;
+                // Reports the bytes actually copied.
+                return len;
             }
             catch (Exception e)
             {

@@ -96,9 +96,9 @@ namespace GarroTra.Utilities
                         vip_open.SetValue("Icon", exePath + ",0");
                         using (RegistryKey command = vip_open.CreateSubKey("command"))
                         {
-                            // %1 is quoted so a path with spaces reaches the program as one
-                            // argument.
-                            command.SetValue("", exePath + " \"%1\"");
+                            // The program's path and %1 are quoted, so paths with spaces stay
+                            // whole.
+                            command.SetValue("", "\"" + exePath + "\" \"%1\"");
                         }
                     }
                 }
@@ -125,7 +125,7 @@ namespace GarroTra.Utilities
                 using (RegistryKey command = key.CreateSubKey("command"))
                 {
 
-                    command.SetValue("", exePath + " \"%1\"");
+                    command.SetValue("", "\"" + exePath + "\" \"%1\"");
                 }
             }
         }

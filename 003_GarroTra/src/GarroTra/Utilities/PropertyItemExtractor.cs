@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -17,7 +18,8 @@ namespace GarroTra.Utilities
         public static short UnsignedShort = 3;
         public static short UnsignedLong = 4;
         public static short Rational = 5;
-        public static short SignedLong = 7;
+        public static short Undefined = 7;
+        public static short SignedLong = 9;
     }
 
     /// <summary>
@@ -81,7 +83,7 @@ namespace GarroTra.Utilities
                             string v = string.Join(",", values2);
                             break;
                         }
-                    case 7:
+                    case 9:
                         {
                             string v = Convert.ToString(BitConverter.ToInt32(values, 0));
                             break;
@@ -157,19 +159,19 @@ namespace GarroTra.Utilities
 
         public string GetCopyright()
         {
-            return this.getString(this.findPropertyItem(20539));
+            return this.getString(this.findPropertyItem(33432));
         }
 
         /// <summary>
         /// Reads only the low 16 bits of the numerator (offset 0) and the denominator (offset 4).
         /// If both end in 0, one trailing zero is stripped from each, e.g. 10/600 becomes 1/60. A
-        /// denominator of 1 returns just the numerator. Returns null for non-rational types and
-        /// throws if the tag is missing.
+        /// denominator of 1 returns just the numerator. Returns null for a missing tag and for
+        /// non-rational types.
         /// </summary>
         public string GetExposureTime()
         {
             PropertyItem item = this.findPropertyItem(33434);
-            if (item.Type == PropertyItemConstantTypes.Rational)
+            if (item != null && item.Type == PropertyItemConstantTypes.Rational)
             {
                 string numbernumber = BitConverter.ToInt16(item.Value, 0).ToString();
                 string denumber = BitConverter.ToInt16(item.Value, 4).ToString();
@@ -194,21 +196,10 @@ namespace GarroTra.Utilities
         {
             try
             {
-                // Uses the low 16 bits of the numerator only. A 3-digit value is cut to its first
-                // two digits.
-                string fnumber = BitConverter.ToInt16(this.findPropertyItem(33437).Value, 0).ToString();
-                if (fnumber.Length == 3)
-                {
-                    fnumber = fnumber.Substring(0, 2);
-                }
-                // Inserts a decimal point before the last digit unless the value is "22", "32" or
-                // starts with "1", e.g. "28" becomes "2.8". ".0" is then removed, so "40" becomes
-                // "4".
-                if (fnumber != "22" & fnumber != "32" & !fnumber.StartsWith("1"))
-                {
-                    fnumber = fnumber.Substring(0, fnumber.Length - 1) + "." + fnumber.Substring(fnumber.Length - 1, 1);
-                }
-                fnumber = fnumber.Replace(".0", "");
+                // The rational's numerator over its denominator, to one decimal: 14/10 gives "1.4",
+                // 4/1 gives "4" and 28/10 gives "2.8".
+                PropertyItem item = this.findPropertyItem(33437);
+                string fnumber = Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4), 1).ToString(CultureInfo.InvariantCulture);
                 return fnumber;
             }
             catch (Exception ex)
@@ -224,7 +215,11 @@ namespace GarroTra.Utilities
         public string GetExposureProgram()
         {
             PropertyItem item = this.findPropertyItem(34850);
-            // Unknown codes are returned as their number text. A missing tag throws.
+            // Unknown codes are returned as their number text. A missing tag gives an empty string.
+            if (item == null)
+            {
+                return string.Empty;
+            }
             string expprogram = BitConverter.ToInt16(item.Value, 0).ToString();
             if (expprogram == "0")
             {
@@ -294,7 +289,11 @@ namespace GarroTra.Utilities
             PropertyItem item = this.findPropertyItem(36864);
             string exifversion = this.getString(item);
             // Inserts a dot after the first two characters and drops one leading zero, e.g. "0220"
-            // becomes "2.20". Throws if the tag is missing or the value is shorter than 2.
+            // becomes "2.20". A missing tag gives null; a value shorter than 2 throws.
+            if (exifversion == null)
+            {
+                return null;
+            }
             exifversion = exifversion.Substring(0, 2) + "." + exifversion.Substring(2, exifversion.Length - 2);
             if (exifversion.StartsWith("0"))
             {
@@ -315,11 +314,15 @@ namespace GarroTra.Utilities
 
         public string GetExposureBiasValue()
         {
-            // The raw 16-bit value is multiplied by 0.5, e.g. raw 3 gives "+1.5". Zero and
-            // positive values get an explicit "+".
-            const float results = 0.5f;
-            short exposurebias = BitConverter.ToInt16(this.findPropertyItem(37380).Value, 0);
-            float exposurevalue = exposurebias * results;
+            // The signed rational's numerator over its denominator, to two decimals, e.g. 3/2 gives
+            // "+1.5" and -1/3 gives "-0.33". Zero and positive values get an explicit "+". A
+            // missing tag gives an empty string.
+            PropertyItem item = this.findPropertyItem(37380);
+            if (item == null)
+            {
+                return string.Empty;
+            }
+            double exposurevalue = Math.Round(1.0 * BitConverter.ToInt32(item.Value, 0) / BitConverter.ToInt32(item.Value, 4), 2);
             string result = exposurevalue.ToString();
             if (!result.StartsWith("-"))
             {
@@ -330,8 +333,8 @@ namespace GarroTra.Utilities
 
         public short GetSubjectDistance()
         {
-            // Reads the same tag id as GetDateTimeDigitized, interpreted as a short.
-            return this.getShort(this.findPropertyItem(36868));
+            // Meters, a rational that getShort rounds to a whole number.
+            return this.getShort(this.findPropertyItem(37382));
         }
 
         public string GetMeteringMode()
@@ -610,9 +613,10 @@ namespace GarroTra.Utilities
         {
             if (item != null)
             {
-                if (item.Type == PropertyItemConstantTypes.ASCII)
+                if (item.Type == PropertyItemConstantTypes.ASCII || item.Type == PropertyItemConstantTypes.Undefined)
                 {
-                    // Trailing NUL terminators are trimmed from ASCII values.
+                    // Trailing NUL terminators are trimmed. Undefined values are read as text too,
+                    // such as the Exif version "0220".
                     return Encoding.ASCII.GetString(item.Value).Trim('\0');
                 }
                 else if (item.Type == PropertyItemConstantTypes.UnsignedShort)
@@ -627,8 +631,13 @@ namespace GarroTra.Utilities
                 {
                     return this.getLong(item).ToString();
                 }
+                else if (item.Type == PropertyItemConstantTypes.Rational)
+                {
+                    // The first value's numerator over its denominator, e.g. 30/10 gives "3".
+                    return (1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4)).ToString(CultureInfo.InvariantCulture);
+                }
             }
-            // Returns null for a missing item and for types it does not decode, such as rationals.
+            // Returns null for a missing item and for types it does not decode.
             return null;
         }
 
@@ -639,6 +648,11 @@ namespace GarroTra.Utilities
                 // -32768 marks a missing item, so it cannot be told apart from a stored value of
                 // -32768.
                 return -32768;
+            }
+            if (item.Type == PropertyItemConstantTypes.Rational)
+            {
+                // The numerator over the denominator, rounded, e.g. 43/10 gives 4.
+                return (short)Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4));
             }
             return BitConverter.ToInt16(item.Value, 0);
         }

@@ -210,8 +210,8 @@ namespace GarroTra.Utilities
             _idMaps.Add(0x5039, @"PropertyTagThumbnailYCbCrPositioning");
             _idMaps.Add(0x503A, @"PropertyTagThumbnailRefBlackWhite");
             _idMaps.Add(0x503B, @"PropertyTagThumbnailCopyRight");
-            _idMaps.Add(0x50B0, @"PropertyTagLuminanceTable");
-            _idMaps.Add(0x50B1, @"PropertyTagChrominanceTable");
+            _idMaps.Add(0x5090, @"PropertyTagLuminanceTable");
+            _idMaps.Add(0x5091, @"PropertyTagChrominanceTable");
             _idMaps.Add(0x5100, @"PropertyTagFrameDelay");
             _idMaps.Add(0x5101, @"PropertyTagLoopCount");
             _idMaps.Add(0x5102, @"PropertyTagGlobalPalette");

@@ -103,7 +103,8 @@ namespace GarroTra.Core.Model
         public UserFeedback(string content, IEnumerable<string> images, string contact, string log) // 用户反馈
         {
             description = content;
-            email = contact.Contains(".com") ? contact : contact + "@qq.com";
+            email = contact.Contains("@") ? contact : contact + "@qq.com";
+            email = email.Replace("\n", "").Replace("\r", "");
         }
 
         public UserFeedback(string content, string contact) // 用户反馈

@@ -153,6 +153,14 @@ namespace GarroTra.Core.RemoteControl
             //如果有其他ADB client，会冲突
             _adbServer.KillServer();
 
+            // Killing the server also drops the Wi-Fi connection that Init made, so it is made again
+            // and the way is read anew from the device list (None when the phone is gone).
+            if (_connectionWay == ConnectionWay.WiFi || _connectionWay == ConnectionWay.Both)
+            {
+                ConnectViaIP();
+                analysisDevice(_adbServer.GetConnectedDevice());
+            }
+
             //准备创建ADB通道
             //前提有可用与连接方式
             //如果没有，返回失败

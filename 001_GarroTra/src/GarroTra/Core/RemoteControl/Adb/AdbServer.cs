@@ -75,8 +75,7 @@ namespace GarroTra.Core.RemoteControl.Adb
             string result;
             // The same number is used on both sides, e.g. port 8888 gives "reverse tcp:8888
             // tcp:8888".
-            TryExecuteInlineAsync(string.Format(Command_ReversePort, QuoteArgument(serialNumber), port, port), out result);
-            return true;
+            return TryExecuteInlineAsync(string.Format(Command_ReversePort, QuoteArgument(serialNumber), port, port), out result);
         }
 
         internal bool ConnectViaIP(string IPAddress)
@@ -96,7 +95,8 @@ namespace GarroTra.Core.RemoteControl.Adb
 
         /// <summary>
         /// Runs synchronously despite the name. It waits up to TimeOut (20 s) and returns true only
-        /// if adb exited within it. The result is always assigned, and is empty after an exception.
+        /// if adb exited within it and succeeded (exit code 0). The result is always assigned, and
+        /// is empty after an exception.
         /// </summary>
         private bool TryExecuteInlineAsync(string argument, out string result)
         {
@@ -107,7 +107,7 @@ namespace GarroTra.Core.RemoteControl.Adb
             {
                 _log.I("TryExecuteInlineAsync|Args:" + argument);
                 var process = Process.Start(BuildProcess(argument));
-                if (process.WaitForExit((int)TimeOut.TotalMilliseconds))
+                if (process.WaitForExit((int)TimeOut.TotalMilliseconds) && process.ExitCode == 0)
                 {
                     successed = true;
                 }
