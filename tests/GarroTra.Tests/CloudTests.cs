@@ -292,6 +292,38 @@ namespace GarroTra.Tests
             }
         }
 
+        [Fact]
+        public void RelayMessagesOfAnUnhandledTypeOrUndecodableAreSkippedAndLaterOnesHandled()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var arrived = new ConcurrentQueue<FeedbackInfo>();
+            OnFeedbackDataArrivedEventHandle handler = (f, content) => arrived.Enqueue(f);
+            FeedbackManager.Instance.FeedbackDataArrived += handler;
+            try
+            {
+                PointAt(((IPEndPoint)listener.LocalEndpoint).Port, _web.Port, _web.Port);
+                Assert.True(SocketManager.Instance.Init());
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var other = GoogleProtoBufHelper.SerializeToByte(new ToTargetBodyInfo { id = Guid.NewGuid().ToJavaGUIDFormat(), type = BodyTypes.FindPhone });
+                    var feedback = Feedback();
+                    var frames = DataSender.getPackage(new byte[] { 255, 255 }, null, EncryptTypes.None)
+                        .Concat(DataSender.getPackage(other, null, EncryptTypes.None))
+                        .Concat(DataSender.getPackage(feedback, null, EncryptTypes.None)).ToArray();
+                    peer.GetStream().Write(frames, 0, frames.Length);
+
+                    var request = GoogleProtoBufHelper.DeserializeFromByte<FeedbackInfo>(GoogleProtoBufHelper.DeserializeFromByte<ToTargetBodyInfo>(feedback).content).RequestID;
+                    Assert.True(SpinWait.SpinUntil(() => arrived.Any(f => f.RequestID == request), 5000));
+                }
+            }
+            finally
+            {
+                FeedbackManager.Instance.FeedbackDataArrived -= handler;
+                listener.Stop();
+            }
+        }
+
         /// <summary>
         /// A Feedback body, the only type the program has a processor for.
         /// </summary>

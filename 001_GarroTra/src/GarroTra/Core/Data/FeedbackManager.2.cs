@@ -173,11 +173,15 @@ namespace GarroTra.Core.Data
         {
             _log.I("Start  watch");
 
-            // _isChecking is set by the watcher thread itself, so this only skips when a loop is
-            // already running.
-            if (_isChecking)
+            // _isChecking is set here under the table's lock, and cleared by the watcher under the
+            // same lock when it exits, so only one loop runs at a time.
+            lock (_timeoutList)
             {
-                return;
+                if (_isChecking)
+                {
+                    return;
+                }
+                _isChecking = true;
             }
             _thread = new Thread(checkTimeout)
             {
@@ -189,7 +193,6 @@ namespace GarroTra.Core.Data
         private void checkTimeout()
         {
             _log.I("checkTimeout   ");
-            _isChecking = true;
 
             while (true)
             {
@@ -197,36 +200,39 @@ namespace GarroTra.Core.Data
                 // starts a new one.
                 Thread.Sleep(TimeSpan.FromSeconds(10));
 
-                if (_timeoutList.Count <= 0)
+                lock (_timeoutList)
                 {
-                    break;
-                }
-
-                var list = _timeoutList.Keys.ToList();
-
-                foreach (Guid key in list)
-                {
-                    if (_timeoutList.ContainsKey(key))
+                    if (_timeoutList.Count <= 0)
                     {
-                        var past = DateTime.Now - _timeoutList[key];
-                        // Entries are scanned every 10 s and expire past 10 s, so a timeout fires
-                        // roughly 10 to 20 s after Add. For example, a request added 1 s before a
-                        // scan is still pending there and expires at the following scan, 11 s
-                        // after Add.
-                        if (past.TotalSeconds > 10)
+                        _isChecking = false;
+                        break;
+                    }
+
+                    var list = _timeoutList.Keys.ToList();
+
+                    foreach (Guid key in list)
+                    {
+                        if (_timeoutList.ContainsKey(key))
                         {
-                            // Listeners run on a task so a slow handler does not hold up the scan.
-                            Task.Factory.StartNew(() =>
+                            var past = DateTime.Now - _timeoutList[key];
+                            // Entries are scanned every 10 s and expire past 10 s, so a timeout fires
+                            // roughly 10 to 20 s after Add. For example, a request added 1 s before a
+                            // scan is still pending there and expires at the following scan, 11 s
+                            // after Add.
+                            if (past.TotalSeconds > 10)
                             {
-                                _log.I("timeout command key:{0}", key);
-                                RaiseFailFeedbackEvent(key);
-                            });
-                            _timeoutList.Remove(key);
+                                // Listeners run on a task so a slow handler does not hold up the scan.
+                                Task.Factory.StartNew(() =>
+                                {
+                                    _log.I("timeout command key:{0}", key);
+                                    RaiseFailFeedbackEvent(key);
+                                });
+                                _timeoutList.Remove(key);
+                            }
                         }
                     }
                 }
             }
-            _isChecking = false;
             _log.I("checkTimeout   exit");
         }
 
@@ -269,10 +275,13 @@ namespace GarroTra.Core.Data
             {
                 Thread.Sleep(TimeSpan.FromMilliseconds(1));
 
-                if (_waitResultList.ContainsKey(id) && _waitResultList[id] != null)
+                lock (_waitResultList)
                 {
-                    result = _waitResultList[id];
-                    break;
+                    if (_waitResultList.ContainsKey(id) && _waitResultList[id] != null)
+                    {
+                        result = _waitResultList[id];
+                        break;
+                    }
                 }
                 waitCount++;
             } while (waitCount <= (timeout) * 1000);
@@ -301,9 +310,12 @@ namespace GarroTra.Core.Data
             }
 
             // A result is stored only for ids that WaitResult has registered.
-            if (_waitResultList.ContainsKey(id))
+            lock (_waitResultList)
             {
-                _waitResultList[id] = result;
+                if (_waitResultList.ContainsKey(id))
+                {
+                    _waitResultList[id] = result;
+                }
             }
         }
     }

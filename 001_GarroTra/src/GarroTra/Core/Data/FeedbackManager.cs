@@ -176,9 +176,13 @@ namespace GarroTra.Core.Data
         public void Start()
         {
             _log.I("Start  watch");
-            if (_isChecking)
+            lock (_timeoutList)
             {
-                return;
+                if (_isChecking)
+                {
+                    return;
+                }
+                _isChecking = true;
             }
             _thread = new Thread(checkTimeout);
             _thread.IsBackground = true;
@@ -194,38 +198,40 @@ namespace GarroTra.Core.Data
         private void checkTimeout()
         {
             _log.I("checkTimeout   ");
-            _isChecking = true;
             while (true)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(10));
-                if (_timeoutList.Count <= 0)
+                lock (_timeoutList)
                 {
-                    break;
-                }
-                // The keys are copied first so that entries can be removed during the loop.
-                foreach (var key in _timeoutList.Keys.ToList())
-                {
-                    if (_timeoutList.ContainsKey(key))
+                    if (_timeoutList.Count <= 0)
                     {
-                        if ((DateTime.Now - _timeoutList[key]).TotalSeconds > 10)
+                        _isChecking = false;
+                        break;
+                    }
+                    // The keys are copied first so that entries can be removed during the loop.
+                    foreach (var key in _timeoutList.Keys.ToList())
+                    {
+                        if (_timeoutList.ContainsKey(key))
                         {
-                            #pragma warning disable 4014
-                            // The failure event is raised on its own task, so handlers run off the
-                            // watch thread.
-                            Task.Factory.StartNew(() =>
+                            if ((DateTime.Now - _timeoutList[key]).TotalSeconds > 10)
                             {
-                                _log.I("timeout command key:{0}", key);
-                                //发送失败事件  通知
-                                RaiseFailFeedbackEvent(key);
-                                return;
-                            });
-                            #pragma warning restore 4014
-                            _timeoutList.Remove(key);
+                                #pragma warning disable 4014
+                                // The failure event is raised on its own task, so handlers run off the
+                                // watch thread.
+                                Task.Factory.StartNew(() =>
+                                {
+                                    _log.I("timeout command key:{0}", key);
+                                    //发送失败事件  通知
+                                    RaiseFailFeedbackEvent(key);
+                                    return;
+                                });
+                                #pragma warning restore 4014
+                                _timeoutList.Remove(key);
+                            }
                         }
                     }
                 }
             }
-            _isChecking = false;
             _log.I("checkTimeout   exit");
         }
 
@@ -270,10 +276,13 @@ namespace GarroTra.Core.Data
             do
             {
                 Thread.Sleep(TimeSpan.FromMilliseconds(1));
-                if (_waitResultList.ContainsKey(id) && _waitResultList[id] != null)
+                lock (_waitResultList)
                 {
-                    result = _waitResultList[id];
-                    break;
+                    if (_waitResultList.ContainsKey(id) && _waitResultList[id] != null)
+                    {
+                        result = _waitResultList[id];
+                        break;
+                    }
                 }
                 time++;
             } while (time <= (timeout * 1000));
@@ -306,9 +315,12 @@ namespace GarroTra.Core.Data
                 }
             }
 
-            if (_waitResultList.ContainsKey(id))
+            lock (_waitResultList)
             {
-                _waitResultList[id] = result;
+                if (_waitResultList.ContainsKey(id))
+                {
+                    _waitResultList[id] = result;
+                }
             }
         }
         #endregion Public Methods

@@ -41,7 +41,8 @@ namespace GarroTra.Core.MessageDispatch
         public void Remove(byte[] id)
         {
             byte dummy;
-            System.Diagnostics.Debug.Assert(_runningQueue.TryRemove(id, out dummy));
+            var removed = _runningQueue.TryRemove(id, out dummy);
+            System.Diagnostics.Debug.Assert(removed);
         }
     }
 
@@ -49,6 +50,10 @@ namespace GarroTra.Core.MessageDispatch
     {
         public async Task DispatchAsync(SocketMessage message)
         {
+            if (!_dicts.ContainsKey(message.BodyType))
+            {
+                return;
+            }
             await Task.WhenAll(
                 _dicts[message.BodyType]
                     .ToList()
@@ -57,6 +62,10 @@ namespace GarroTra.Core.MessageDispatch
 
         public void Dispatch(SocketMessage message)
         {
+            if (!_dicts.ContainsKey(message.BodyType))
+            {
+                return;
+            }
             foreach (var processor in _dicts[message.BodyType].ToList())
             {
                 processor.Process(message);
@@ -86,11 +95,11 @@ namespace GarroTra.Core.MessageDispatch
             {
                 throw new ArgumentNullException(nameof(processor));
             }
-            System.Diagnostics.Debug.Assert(
-                _dicts.Values
+            var removed = _dicts.Values
                     .Select(i => i.Remove(processor))
                     .ToList()
-                    .Count(i => i) == processor.InterestedBodyTypes.Count);
+                    .Count(i => i);
+            System.Diagnostics.Debug.Assert(removed == processor.InterestedBodyTypes.Count);
         }
         private readonly Dictionary<BodyTypes, List<ISocketMessageProcessor>> _dicts =
             new Dictionary<BodyTypes, List<ISocketMessageProcessor>>();

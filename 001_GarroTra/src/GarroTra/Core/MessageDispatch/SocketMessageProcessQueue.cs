@@ -52,9 +52,16 @@ namespace GarroTra.Core.MessageDispatch
                 while (true)
                 {
                     var remoteItem = _backlog.Take();
-                    var queueItem = ProcessItem(remoteItem);
-                    // 串行执行耗时操作
-                    Dispatch(queueItem);
+                    try
+                    {
+                        var queueItem = ProcessItem(remoteItem);
+                        // 串行执行耗时操作
+                        Dispatch(queueItem);
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.W($"Failed to dispatch package {ex}");
+                    }
                 }
             })
             { Name = "SocketPriorityQueueThread", IsBackground = true };
@@ -71,6 +78,11 @@ namespace GarroTra.Core.MessageDispatch
         private void Dispatch(QueueItem item)
         {
             var bodyInfo = item.Data;
+            // A package that failed to decrypt or decode has no data; ProcessItem has logged it.
+            if (bodyInfo == null)
+            {
+                return;
+            }
             RunningQueue.Add(bodyInfo.id);
             _bookKeeper.Dispatch(new SocketMessage(item.Data.type, item.Data.content, item.Data.id, item.Extension, item.IsFromWIFI, item.Timestamp));
             RunningQueue.Remove(item.Data.id);

@@ -188,8 +188,7 @@ namespace GarroTra.Core.Remote
                                 }
                                 break;
                             }
-                            byte[] extension = new byte[extensionLength];
-                            stream.Read(extension, 0, extensionLength);
+                            byte[] extension = stream.ReadByteArray(extensionLength);
                             packageInfo.Extension = extension;
                             packageInfo.EncryptType = StreamReaderHelper.ReadByte(stream);
 
@@ -216,7 +215,16 @@ namespace GarroTra.Core.Remote
                                     {
                                         close();
                                     }
+                                    else if (_tcpListen)
+                                    {
+                                        close();
+                                    }
                                 }
+                            }
+                            else if (_tcpListen)
+                            {
+                                // the relay ended the connection
+                                close();
                             }
                             break;
                         }

@@ -268,6 +268,11 @@ namespace GarroTra.Core.Remote
                                 {
                                     close();
                                 }
+                                else if (_tcpListen)
+                                {
+                                    // any other socket error, e.g. the relay reset the connection
+                                    close();
+                                }
                             }
                             else if (_tcpListen)
                             {
