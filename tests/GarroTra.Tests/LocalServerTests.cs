@@ -89,9 +89,9 @@ namespace GarroTra.Tests
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
-        private string NewFile(int length, string extension = ".bin")
+        private string NewFile(int length, string extension = ".bin", string folder = null)
         {
-            var path = Path.Combine(Path.GetTempPath(), "lan-" + Guid.NewGuid().ToString("N") + extension);
+            var path = Path.Combine(folder ?? Path.GetTempPath(), "lan-" + Guid.NewGuid().ToString("N") + extension);
             _files.Add(path);
             File.WriteAllBytes(path, Enumerable.Range(0, length).Select(i => (byte)(i * 7 + i / 256)).ToArray());
             return path;
@@ -199,26 +199,30 @@ namespace GarroTra.Tests
         [Fact]
         public void DownloadReturnsTheFileAtTheBase64PathOr404()
         {
-            var source = NewFile(50000);
-            var answer = Call("GET", "/file/download", null, "X-Path: " + Base64(source));
+            var id = Guid.NewGuid().ToString("N");
+            Pair(id, "Reader");
+            var source = NewFile(50000, ".bin", ConstantValues.AppDataReceive);
+            var answer = Call("GET", "/file/download", null, "Device-Id: " + id, "X-Path: " + Base64(source));
             Assert.StartsWith("HTTP/1.1 200 OK", answer.Head);
             Assert.Contains("Content-Disposition: attachment; filename=\"" + Path.GetFileName(source) + "\"", answer.Head);
             Assert.Equal(File.ReadAllBytes(source), answer.Body);
 
-            Assert.Equal("HTTP/1.1 404 NotFound\nFile is not exist", Text("GET", "/file/download", "", "X-Path: " + Base64(source + ".missing")));
+            Assert.Equal("HTTP/1.1 404 NotFound\nFile is not exist", Text("GET", "/file/download", "", "Device-Id: " + id, "X-Path: " + Base64(source + ".missing")));
         }
 
         [Fact]
         public void ThumbnailsOfLargeLandscapeAndPortraitJpegsFitIn200()
         {
+            var id = Guid.NewGuid().ToString("N");
+            Pair(id, "Viewer");
             foreach (var size in new[] { new Size(1600, 900), new Size(900, 1600) })
             {
-                var path = NewFile(0, ".jpg");
+                var path = NewFile(0, ".jpg", ConstantValues.AppDataReceive);
                 using (var bitmap = new Bitmap(size.Width, size.Height))
                 {
                     bitmap.Save(path, ImageFormat.Jpeg);
                 }
-                var answer = Call("GET", "/api/v1/thumbnail", null, "X-Path: " + Base64(path));
+                var answer = Call("GET", "/api/v1/thumbnail", null, "Device-Id: " + id, "X-Path: " + Base64(path));
                 using (var thumbnail = Image.FromStream(new MemoryStream(answer.Body)))
                 {
                     Assert.Equal(200, Math.Max(thumbnail.Width, thumbnail.Height));
@@ -338,11 +342,74 @@ namespace GarroTra.Tests
             try
             {
                 Assert.Equal(Path.Combine(ConstantValues.AppDataReceive, name, "c.bin"), saved);
-                Assert.Equal(new byte[] { 1, 2, 3 }, Call("GET", "/file/download", null, "x-path: " + Base64(saved)).Body);
+                Assert.Equal(new byte[] { 1, 2, 3 }, Call("GET", "/file/download", null, "device-id: " + id, "x-path: " + Base64(saved)).Body);
             }
             finally
             {
                 Directory.Delete(Path.GetDirectoryName(saved), true);
+            }
+        }
+
+        [Fact]
+        public void DownloadAndThumbnailServeOnlyPairedDevicesAndOnlyTheReceiveFolder()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            Pair(id, "Reader");
+            var outside = NewFile(0, ".jpg");
+            using (var bitmap = new Bitmap(100, 100))
+            {
+                bitmap.Save(outside, ImageFormat.Jpeg);
+            }
+            Assert.Equal("HTTP/1.1 404 NotFound\nFile is not exist", Text("GET", "/file/download", "", "Device-Id: " + id, "X-Path: " + Base64(outside)));
+            Assert.Equal("HTTP/1.1 404 NotFound\nFile is not exist", Text("GET", "/api/v1/thumbnail", "", "Device-Id: " + id, "X-Path: " + Base64(outside)));
+
+            var inside = NewFile(10, ".bin", ConstantValues.AppDataReceive);
+            Assert.Equal("HTTP/1.1 400 BadRequest\n{\"code\":1006,\"msg\":\"Unpaired Device\"}", Text("GET", "/file/download", "", "X-Path: " + Base64(inside)));
+            Assert.StartsWith("HTTP/1.1 400", Text("GET", "/file/download", "", "Device-Id: " + Guid.NewGuid().ToString("N"), "X-Path: " + Base64(inside)));
+        }
+
+        [Fact]
+        public void UploadsAndListsWithoutAPairedDeviceIdAreRefused()
+        {
+            var name = "anon-" + Guid.NewGuid().ToString("N") + ".txt";
+            Assert.Equal(1006, (int)Json(Text("POST", "/file/upload/simple", "hello", "X-Name: " + Base64(name)))["code"]);
+            Assert.False(File.Exists(Path.Combine(ConstantValues.AppDataReceive, name)));
+
+            var unpaired = Guid.NewGuid().ToString("N");
+            Assert.True(Program.Execute($"send {unpaired} {NewFile(10)}"));
+            Assert.StartsWith("HTTP/1.1 400", Text("POST", "/file/download_list", "", "Device-Id: " + unpaired));
+            Assert.False(SettingManager.Instance.DeviceSendFileList[unpaired].Single().is_transfer);
+        }
+
+        [Fact]
+        public void UploadThatCannotBeSavedAnswersAnError()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            var name = "Blocked " + id;
+            Pair(id, name);
+            var folder = Path.Combine(ConstantValues.AppDataReceive, name);
+            Directory.CreateDirectory(Path.Combine(folder, "clash.txt"));
+            try
+            {
+                Assert.NotEqual(0, (int)Json(Text("POST", "/file/upload/simple", "hello", "Device-Id: " + id, "X-Name: " + Base64("clash.txt")))["code"]);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ThumbnailFitsAWideShortBox()
+        {
+            var path = NewFile(0, ".jpg");
+            using (var bitmap = new Bitmap(400, 300))
+            {
+                bitmap.Save(path, ImageFormat.Jpeg);
+            }
+            using (var thumbnail = Image.FromStream(new MemoryStream(new CommonUtils.ThumbnailsHelper(400, 100).CreateFromPath(path, ".jpg"))))
+            {
+                Assert.Equal(new Size(133, 100), thumbnail.Size);
             }
         }
     }

@@ -75,7 +75,7 @@ namespace CommonUtils
             // remeber width
             tempWidth = _width;
             // resize
-            if (originalImg.Width < originalImg.Height)
+            if (originalImg.Width * _height < originalImg.Height * _width)
             {
                 // resize with help of width
                 tempWidth = (Height * originalImg.Width / originalImg.Height);
@@ -92,8 +92,8 @@ namespace CommonUtils
                 // resize with help of height
                 tempHeight = _width * originalImg.Height / originalImg.Width;
 
-                // Landscape or square: the width is fixed and the height scaled, so 800x400 into
-                // 200x200 gives 200x100.
+                // At least as wide as the box in shape: the width is fixed and the height scaled, so
+                // 800x400 into 200x200 gives 200x100.
                 tempWidth = _width;
 
                 tempHeight = tempHeight < 1 ? 1 : tempHeight;

@@ -16,6 +16,12 @@ namespace GarroTra.Core.LocalServer
         {
             try
             {
+                var resp = ServerUtils.CheckAuthorization(request);
+                if (resp != null)
+                {
+                    return ServerUtils.CreateResponse(SimpleHttpServer.Models.HttpStatusCode.BadRequest, resp.Content);
+                }
+
                 ObservableCollection<Core.Data.FileStructure> fileList = new ObservableCollection<Core.Data.FileStructure>();
                 List<string> resultList = new List<string>();
                 string deviceId = string.Empty;

@@ -17,6 +17,9 @@ namespace GarroTra.Core.LocalServer {
 
         public HttpResponse Handle(HttpRequest request) {
             try {
+                var authorization = ServerUtils.CheckAuthorization(request);
+                if (authorization != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, authorization.Content);
+
                 ObservableCollection<FileStructure> observableCollection = new ObservableCollection<FileStructure>();
                 List<string> list = new List<string>();
                 string targetDeviceId = string.Empty;

@@ -2,6 +2,7 @@ using System;
 using SimpleHttpServer.Models;
 
 using System.IO;
+using System.Linq;
 using HttpRequest = SimpleHttpServer.Models.HttpRequest;
 using HttpStatusCode = SimpleHttpServer.Models.HttpStatusCode;
 using GarroTra.Utilities;
@@ -49,6 +50,8 @@ namespace GarroTra.Core.LocalServer
                     return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, resp.Content);
                 }
 
+                var deviceId = string.Empty;
+                ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
                 var transferID = string.Empty;
                 string path = string.Empty;
                 resp = ServerUtils.GetHeaderValue(request, "Path", out path);
@@ -64,6 +67,10 @@ namespace GarroTra.Core.LocalServer
                 if (string.IsNullOrEmpty(transferID))
                 {
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "downloadPath is null");
+                }
+                if (!IsQueuedForDevice(deviceId, transferID))
+                {
+                    return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");
                 }
                 if (!File.Exists(transferID))
                 {
@@ -134,6 +141,14 @@ namespace GarroTra.Core.LocalServer
             {
                 return ServerUtils.CreateResponse(HttpStatusCode.InternalServerError, e.ToString());
             }
+        }
+
+        private static bool IsQueuedForDevice(string deviceId, string filename)
+        {
+            if (deviceId == null) return false;
+            if (!Data.SettingManager.Instance.DeviceSendFileList.TryGetValue(deviceId, out var files) || files == null) return false;
+            return files.ToList().Any(o => o != null && !o.is_folder && o.path != null &&
+                string.Equals(o.path.Replace("/", "\\"), filename, StringComparison.OrdinalIgnoreCase));
         }
 
         private (long Start, long End) ParseRange(string contentRange)

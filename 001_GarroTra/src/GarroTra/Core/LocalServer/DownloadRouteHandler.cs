@@ -54,6 +54,11 @@ namespace GarroTra.Core.LocalServer
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "downloadPath is null");
                 }
 
+                if (!Path.GetFullPath(localPath).StartsWith(Path.GetFullPath(ConstantValues.AppDataReceive) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                {
+                    return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");
+                }
+
                 if(File.Exists(localPath)==false)
                 {
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");

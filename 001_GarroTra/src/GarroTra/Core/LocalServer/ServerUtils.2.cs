@@ -2,6 +2,8 @@ using SimpleHttpServer.Models;
 using SimpleHttpServer;
 using GarroTra.Utilities;
 using GarroTra.Core.Model;
+using GarroTra.Core.Data;
+using System.Linq;
 using Newtonsoft.Json;
 using CalraRio.Core.Mirror;
 using SimpleHttpServer.Helper;
@@ -64,9 +66,12 @@ namespace GarroTra.Core.LocalServer
             HttpResponse lResponse = null;
 
             #region SessionId
-            lResponse = GetHeaderValue(request, "Authorization", out authorization);
+            lResponse = GetHeaderValue(request, "Device-Id", out authorization);
             if (lResponse != null)
                 return lResponse;
+            var deviceId = authorization;
+            if (string.IsNullOrEmpty(deviceId) || SettingManager.Instance.Data.HistoryDeviceList.ToList().Find(o => o.Id == deviceId) == null)
+                return CreateResponse(ResultTypes.Error_UnPairedClient, "Unpaired Device");
             #endregion
             return null;
         }

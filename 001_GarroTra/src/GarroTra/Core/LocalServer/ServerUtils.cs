@@ -1,3 +1,5 @@
+using System.Linq;
+using GarroTra.Core.Data;
 using GarroTra.Core.Model;
 using SimpleHttpServer.Models;
 using GarroTra.Utilities;
@@ -58,10 +60,15 @@ namespace GarroTra.Core.LocalServer
 		}
 		public static HttpResponse CheckAuthorization(SimpleHttpServer.Models.HttpRequest request, out string authorization)
 		{
-			HttpResponse httpResponse = GetHeaderValue(request, "Authorization", out authorization);
+			HttpResponse httpResponse = GetHeaderValue(request, "Device-Id", out authorization);
 			if (httpResponse != null)
 			{
 				return httpResponse;
+			}
+			string deviceId = authorization;
+			if (string.IsNullOrEmpty(deviceId) || SettingManager.Instance.Data.HistoryDeviceList.ToList().Find(o => o.Id == deviceId) == null)
+			{
+				return CreateResponse(ResultTypes.Error_UnPairedClient, "Unpaired Device");
 			}
 			return null;
 		}

@@ -346,6 +346,7 @@ namespace GarroTra.Core.LocalServer
             {
 
                 _log.I("CompleteUploadImpl ex:{0}", ex);
+                throw;
             }
 
         }
