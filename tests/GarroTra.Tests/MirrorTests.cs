@@ -214,6 +214,55 @@ namespace GarroTra.Tests
             }
         }
 
+        [Fact]
+        public void AQualityChangeIsReportedAndReadBack()
+        {
+            var tv = StartTv();
+            Mirror(tv.Port);
+            WaitForStatus("Mirroring Ok");
+            try
+            {
+                Service.SetMirrorQuality(MirrorQuality.High);
+
+                Assert.Equal(new[] { MirrorQuality.Ultra, MirrorQuality.High }, _qualities.ToArray());
+                Assert.Equal(MirrorQuality.High, Service.getMirrorQuality());
+            }
+            finally
+            {
+                Service.SetMirrorQuality(MirrorQuality.Ultra);
+            }
+        }
+
+        [Fact]
+        public void MirrorAgainAfterStopAnnouncesTheAudioFormatAgain()
+        {
+            var tv = StartTv("audio");
+            Mirror(tv.Port);
+            tv.WaitFor("audio format ", 1);
+            WaitForStatus("Mirroring Ok");
+            Service.SendEndRequest();
+            Service.StopMirror(MirrorError.Ok, true);
+
+            Mirror(tv.Port);
+            tv.WaitFor("audio format ", 2);
+        }
+
+        [Fact]
+        public void ATvClosingTheConnectionDisconnectsAtOnce()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            _cleanup.Add(new Closer(listener.Stop));
+            var accepted = Task.Run(() => AcceptMirror(listener));
+            Service.SetTargetInfo(new TargetInfo { Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, DeviceName = "peer" });
+            Service.StartMirror();
+            Assert.True(accepted.Wait(Timeout));
+            Assert.Equal(BodyTypes.ExchangeClientInfo, Read(accepted.Result).type);
+
+            accepted.Result.Close();
+            WaitForStatus("Disconnected ServerClosed");
+        }
+
         private void OnStatus(MirrorStatus status, MirrorError error)
         {
             lock (_statuses)

@@ -236,8 +236,8 @@ namespace CalraRio.Core.Mirror
                     {
                         g2 = Graphics.FromImage(resized);
                         g2.DrawImage(image, new Rectangle(0, 0, resized.Width, resized.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
-                        //draw mouse
-                        g2.DrawEllipse(penMouse, new Rectangle(mouseX, mouseY, 5, 5));
+                        //draw mouse, at its place in the scaled frame
+                        g2.DrawEllipse(penMouse, new Rectangle(mouseX * resized.Width / image.Width, mouseY * resized.Height / image.Height, 5, 5));
                         resized.Save(ms, myImageCodecInfo, myEncoderParameters);
                         long presentationTime = (DateTime.Now.Ticks / 10000) - firstFrameTime;
                         var data = ms.ToArray();

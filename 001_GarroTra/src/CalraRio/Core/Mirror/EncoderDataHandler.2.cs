@@ -79,7 +79,10 @@ namespace CalraRio.Core.Mirror
                         Thread.Sleep(5);
                         continue;
                     }
-                    data = _videoArrayQueue.Dequeue();
+                    lock (_videoArrayQueue)
+                    {
+                        data = _videoArrayQueue.Count > 0 ? _videoArrayQueue.Dequeue() : null;
+                    }
                 }
                 return data;
             }
@@ -100,7 +103,10 @@ namespace CalraRio.Core.Mirror
             _isMirror = false;
             _originalDataQueue.Clear();
             _tempDict.Clear();
-            _videoArrayQueue.Clear();
+            lock (_videoArrayQueue)
+            {
+                _videoArrayQueue.Clear();
+            }
             _expectFrameIndex = 0;
             // Nothing here sets _isThreadAlive to true, so this loop exits immediately.
             while (_isThreadAlive)
@@ -167,7 +173,10 @@ namespace CalraRio.Core.Mirror
             while (tempByteArray.Count > DecodeBufferLength)
             {
                 var result = tempByteArray.Take(DecodeBufferLength).ToArray();
-                _videoArrayQueue.Enqueue(result);
+                lock (_videoArrayQueue)
+                {
+                    _videoArrayQueue.Enqueue(result);
+                }
                 tempByteArray.RemoveRange(0, DecodeBufferLength);
             }
         }

@@ -53,7 +53,10 @@ namespace CalraRio.Core.Mirror
                         Thread.Sleep(5);
                         continue;
                     }
-                    data = _videoArrayQueue.Dequeue();
+                    lock (_videoArrayQueue)
+                    {
+                        data = _videoArrayQueue.Count > 0 ? _videoArrayQueue.Dequeue() : null;
+                    }
                 }
                 return data;
             }
@@ -74,7 +77,10 @@ namespace CalraRio.Core.Mirror
             _isMirror = false;
             _originalDataQueue.Clear();
             _tempDict.Clear();
-            _videoArrayQueue.Clear();
+            lock (_videoArrayQueue)
+            {
+                _videoArrayQueue.Clear();
+            }
             _expectFrameIndex = 0;
 
             while (_isThreadAlive)
@@ -111,6 +117,7 @@ namespace CalraRio.Core.Mirror
             }
             if (data != null)
             {
+                removeOutDataData(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame));
                 _originalDataQueue.TryAdd(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame), data);
             }
             return data;
@@ -134,7 +141,10 @@ namespace CalraRio.Core.Mirror
             while (tempByteArray.Count > DecodeBufferLength)
             {
                 var arr = tempByteArray.Take(DecodeBufferLength).ToArray();
-                _videoArrayQueue.Enqueue(arr);
+                lock (_videoArrayQueue)
+                {
+                    _videoArrayQueue.Enqueue(arr);
+                }
                 tempByteArray.RemoveRange(0, DecodeBufferLength);
             }
         }

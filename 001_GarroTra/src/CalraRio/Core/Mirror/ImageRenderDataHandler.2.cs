@@ -30,7 +30,10 @@ namespace CalraRio.Core.Mirror
             {
                 var result = handleData(dataInfo);
                 if (result == null) return;
-                _cacheData.Enqueue(result);
+                lock (_cacheData)
+                {
+                    _cacheData.Enqueue(result);
+                }
             }
             catch (Exception ex)
             {
@@ -50,7 +53,10 @@ namespace CalraRio.Core.Mirror
                         Thread.Sleep(5);
                         continue;
                     }
-                    data = _cacheData.Dequeue();
+                    lock (_cacheData)
+                    {
+                        data = _cacheData.Dequeue();
+                    }
                 }
                 return data;
             }

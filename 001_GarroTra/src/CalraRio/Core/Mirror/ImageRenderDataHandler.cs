@@ -41,7 +41,10 @@ namespace CalraRio.Core.Mirror
                 {
                     return;
                 }
-                _cacheData.Enqueue(data);
+                lock (_cacheData)
+                {
+                    _cacheData.Enqueue(data);
+                }
             }
             catch (Exception e)
             {
@@ -58,11 +61,14 @@ namespace CalraRio.Core.Mirror
                 {
                     if (_cacheData.Count >= 1)
                     {
-                        buffer = _cacheData.Dequeue();
-                        if (_cacheData.Count > 3)
+                        lock (_cacheData)
                         {
-                            Debug.WriteLine("throw outdate frames");
-                            _cacheData.Clear();
+                            buffer = _cacheData.Dequeue();
+                            if (_cacheData.Count > 3)
+                            {
+                                Debug.WriteLine("throw outdate frames");
+                                _cacheData.Clear();
+                            }
                         }
                     }
                     else
@@ -110,6 +116,7 @@ namespace CalraRio.Core.Mirror
                     if (_tempDict[mirrorDataInfo.frame_index].All(o => o.Count() > 0))
                     {
                         data = _tempDict[mirrorDataInfo.frame_index].SelectMany(x => x.ToArray()).ToArray();//The buffer seized all,we can use it now.
+                        removeOutDataData(mirrorDataInfo.frame_index);
                     }
                     else
                     {
@@ -133,7 +140,7 @@ namespace CalraRio.Core.Mirror
         {
             foreach (var item in _tempDict.Keys.ToArray())
             {
-                if (item < index)
+                if (item <= index)
                 {
                     if (_tempDict.ContainsKey(item))
                     {

@@ -111,34 +111,34 @@ namespace CalraRio.Core.Capture.Core
                 _log.I($"PrepareAudio start, clientType: {clientType}");
                 SendBeginRequest();
                 frameIndex = 0;
-                firstFrameTime = DateTime.Now.Millisecond / 10000;
+                firstFrameTime = DateTime.Now.Ticks / 10000;
 
                 Task.Factory.StartNew(() =>
                 {
                     _log.I("audio capture thread start");
 
 
-                    MMDevice device = WasapiLoopbackCapture.GetDefaultLoopbackCaptureDevice();
                     WasapiCapture capture = null;
-
-                    // Android TV targets get CustomCapture with the format set explicitly to 48000
-                    // Hz, 16-bit stereo. Every other client type gets a plain loopback capture in
-                    // the device's own format.
-                    if (clientType == ClientType.AndroidTV)
-                    {
-                        capture = new CustomCapture();
-                        capture.WaveFormat = new WaveFormat(48000, 16, 2);
-                    }
-                    else
-                    {
-                        capture = new WasapiLoopbackCapture(device);
-
-                    }
-
-                    capture.ShareMode = AudioClientShareMode.Shared;
-
                     try
                     {
+                        MMDevice device = WasapiLoopbackCapture.GetDefaultLoopbackCaptureDevice();
+
+                        // Android TV targets get CustomCapture with the format set explicitly to
+                        // 48000 Hz, 16-bit stereo. Every other client type gets a plain loopback
+                        // capture in the device's own format.
+                        if (clientType == ClientType.AndroidTV)
+                        {
+                            capture = new CustomCapture();
+                            capture.WaveFormat = new WaveFormat(48000, 16, 2);
+                        }
+                        else
+                        {
+                            capture = new WasapiLoopbackCapture(device);
+
+                        }
+
+                        capture.ShareMode = AudioClientShareMode.Shared;
+
                         capture.DataAvailable += (object sender, WaveInEventArgs args) =>
                         {
                             // Data is dropped unless IsPlaySound is true, so capture can keep
@@ -169,9 +169,10 @@ namespace CalraRio.Core.Capture.Core
                     {
                         _log.E($"audio capture thread Exception: {ex}");
                     }
-                    // This runs after both a normal exit and an exception. Clearing isAudioOn
-                    // afterwards lets PrepareAudio start a fresh capture.
-                    capture.StopRecording();
+                    // This runs after both a normal exit and an exception, also one before the
+                    // capture was made. Clearing isAudioOn afterwards lets PrepareAudio start a
+                    // fresh capture.
+                    capture?.StopRecording();
                     isAudioOn = false;
                     _log.I($"audio capture thread end");
 

@@ -33,8 +33,6 @@ namespace CalraRio.Core.Capture.Core
 
         private TargetInfo _TargetInfo;
 
-        private volatile MirrorQuality mirrorQuality = MirrorQuality.Normal;
-
         public int MirrorDuration { get; set; } = 1;
 
         private Log _log = new Log("MirrorService-TV");
@@ -170,7 +168,7 @@ namespace CalraRio.Core.Capture.Core
 
         private void ReportMirrorSizeChanged()
         {
-            OnMirrorQualityChangedEvent?.Invoke(mirrorQuality);
+            OnMirrorQualityChangedEvent?.Invoke(captureScreen.MirrorQuality);
         }
 
         /// <summary>
@@ -185,7 +183,7 @@ namespace CalraRio.Core.Capture.Core
 
         public MirrorQuality getMirrorQuality()
         {
-            return mirrorQuality;
+            return captureScreen.MirrorQuality;
         }
 
         public void ResendMirrorFrameData(int frameIndex, int packageIndex)
@@ -252,8 +250,8 @@ namespace CalraRio.Core.Capture.Core
         }
 
         /// <summary>
-        /// Changing quality restarts capture and announces a new begin request, since size settings
-        /// are part of it.
+        /// Changing quality restarts capture, reports the new quality to listeners and announces a
+        /// new begin request, since size settings are part of it.
         /// </summary>
         public void SetMirrorQuality(MirrorQuality quality)
         {
@@ -262,6 +260,7 @@ namespace CalraRio.Core.Capture.Core
                 StopCaptureScreen();
                 captureScreen.MirrorQuality = quality;
                 captureScreen.Start();
+                ReportMirrorSizeChanged();
                 SendBeginRequest();
             }
         }

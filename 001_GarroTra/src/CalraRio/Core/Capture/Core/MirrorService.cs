@@ -322,7 +322,7 @@ namespace CalraRio.Core.Capture.Core
         public void SetMirrorQuality(MirrorQuality quality)
         {
             // Nothing happens if the quality is unchanged. Otherwise capture is restarted at the
-            // new quality and a new begin request is sent.
+            // new quality, listeners get it and a new begin request is sent.
             if (captureScreen.MirrorQuality != quality)
             {
                 captureScreen.IsPrepareCaptureScreen = false;
@@ -330,6 +330,7 @@ namespace CalraRio.Core.Capture.Core
                 captureScreen.MirrorQuality = quality;
                 captureScreen.Start();
 
+                ReportMirrorSizeChanged();
                 SendBeginRequest();
             }
         }

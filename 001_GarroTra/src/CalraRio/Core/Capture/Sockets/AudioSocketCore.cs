@@ -116,10 +116,10 @@ namespace CalraRio.Core.Capture.Sockets
             }
             lock (this)
             {
-                // Stops the current loop first without waking it; Stop waits at most one second,
-                // so if the old task is still running the check below fails and no second task is
-                // started.
-                Stop(false);
+                // Stops the current loop first and wakes it from an idle wait; Stop waits at most
+                // one second, so if the old task is still running the check below fails and no
+                // second task is started.
+                Stop();
                 if (sendThread == null || sendThread.IsCompleted)
                 {
 

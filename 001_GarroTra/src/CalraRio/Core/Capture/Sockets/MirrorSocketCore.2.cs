@@ -131,7 +131,7 @@ namespace CalraRio.Core.Capture.Sockets
                 {
                     // Any earlier sender is stopped and awaited first, so at most one sender
                     // thread runs.
-                    Stop(false);
+                    Stop();
                     if (sendThread == null || sendThread.IsCompleted)
                     {
                         isRunning = true;

@@ -168,9 +168,9 @@ namespace CalraRio.Core.Capture.Sockets
             }
             lock (this)
             {
-                // Stops any current loop without waking it; if the old task outlives the
-                // one-second wait, no new task is started.
-                Stop(false);
+                // Stops any current loop and wakes it from an idle wait; if the old task outlives
+                // the one-second wait, no new task is started.
+                Stop();
                 if (sendThread == null || sendThread.IsCompleted)
                 {
 

@@ -155,6 +155,7 @@ namespace CalraRio.Core.Capture.Sockets
                                 error = SocketError.ServerClosed;
                                 break;
                             case 10053:
+                                error = SocketError.ServerClosed;
                                 break;
                             case 10054:
                                 {
@@ -163,6 +164,11 @@ namespace CalraRio.Core.Capture.Sockets
                                 break;
                             default: break;
                         }
+                    }
+                    else
+                    {
+                        // The stream ended (EndOfStreamException) or failed without a socket error.
+                        error = SocketError.ServerClosed;
                     }
                     break;
                 }
