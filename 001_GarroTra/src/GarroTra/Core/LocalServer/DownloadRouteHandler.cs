@@ -54,7 +54,7 @@ namespace GarroTra.Core.LocalServer
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "downloadPath is null");
                 }
 
-                if (!Path.GetFullPath(localPath).StartsWith(Path.GetFullPath(ConstantValues.AppDataReceive) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                if (!ServerUtils.IsInReceiveFolder(localPath))
                 {
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");
                 }

@@ -58,6 +58,12 @@ namespace GarroTra.Core.LocalServer
 			string authorization = string.Empty;
 			return CheckAuthorization(request, out authorization);
 		}
+		// Files are served by path only from the folder where received files are saved.
+		public static bool IsInReceiveFolder(string path)
+		{
+			return System.IO.Path.GetFullPath(path).StartsWith(System.IO.Path.GetFullPath(ConstantValues.AppDataReceive) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase);
+		}
+
 		public static HttpResponse CheckAuthorization(SimpleHttpServer.Models.HttpRequest request, out string authorization)
 		{
 			HttpResponse httpResponse = GetHeaderValue(request, "Device-Id", out authorization);
