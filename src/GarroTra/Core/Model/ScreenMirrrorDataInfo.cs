@@ -31,7 +31,7 @@ namespace GarroTra.Core.Model
 
         public override string ToString()
         {
-            return $"{frame_index}-{package_index}/" + $"{package_total}:{IsKeyFrame}";
+            return $"{frame_index}-{package_index}/{package_total}:{IsKeyFrame}";
         }
     }
 }
