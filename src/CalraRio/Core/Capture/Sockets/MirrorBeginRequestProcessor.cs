@@ -49,7 +49,7 @@ namespace CalraRio.Core.Capture.Sockets
         {
             // Both conditions must hold to go on: a Refuse reply, or a non-refuse reply with any
             // nonzero error, stops the session as UnsupportedOperation with isStopByClick false.
-            if (feedback.type != FeedbackTypes.Refuse && feedback.error == 0)
+            if (feedback.type != FeedbackTypes.Refuse && feedback.error == FeedbackError.Ok)
             {
                 MirrorManager.Instance.Service.StartCaptureScreen();
             }

@@ -10,7 +10,7 @@ namespace CalraRio.Core.Capture.Sockets
     public class SocketThread
     {
         private volatile SocketStatus status = SocketStatus.Disconnected;
-        private volatile SocketError error = 0;
+        private volatile SocketError error = SocketError.Ok;
 
         private const int PACKAGE_LENGTH_BYTES = 4;
 
