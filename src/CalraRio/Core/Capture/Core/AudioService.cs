@@ -202,7 +202,7 @@ namespace CalraRio.Core.Capture.Core
                     {
                         byte[] array2 = tempByteArray.Take(BufferLength).ToArray();
                         // Dividing ticks (100 ns each) by 10000 gives milliseconds.
-                        long num = (long)(DateTime.Now.Ticks / 10000) - firstFrameTime;
+                        long num = DateTime.Now.Ticks / 10000 - firstFrameTime;
                         // Each packet is a standalone KeyFrame with package index 0 of total 1,
                         // sent over TCP rather than UDP.
                         AudioDataRequestProcessor processor = new AudioDataRequestProcessor(MirrorDataType.KeyFrame, frameIndex++, array2, 0, 1, array2.Length, num, false);
