@@ -29,8 +29,7 @@ namespace CalraRio.Core.Capture.Model
         private void PrepareRequest()
         {
             FrameDataRequestList = new List<FrameDataRequestProcessor>();
-            var length = data.Length;
-            var request = new FrameDataRequestProcessor(flags, frameIndex, data, 0, 1, length, presentationTime, false);
+            var request = new FrameDataRequestProcessor(flags, frameIndex, data, 0, 1, data.Length, presentationTime, false);
             FrameDataRequestList.Add(request);
         }
     }

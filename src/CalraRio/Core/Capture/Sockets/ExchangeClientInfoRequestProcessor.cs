@@ -37,8 +37,6 @@ namespace CalraRio.Core.Capture.Sockets
             {
                 try
                 {
-                    var serviceApk = mgr.Service;
-
                     MirrorClientInfo info = GoogleProtoBufHelper.DeserializeFromByte<MirrorClientInfo>(feedback.result);
 
                     if (info.id == UserDataCollection.Instance.MachineGUID)
@@ -51,7 +49,7 @@ namespace CalraRio.Core.Capture.Sockets
                         MirrorManager.Instance.AudioService.PrepareAudio(info.type);
                     }
                    
-                    serviceApk.PrepareCaptureScreen(info);
+                    mgr.Service.PrepareCaptureScreen(info);
 
                     _log.I("ExchangeCliectInfo Result");
 
