@@ -191,21 +191,21 @@ namespace CalraRio.Core.Capture.Core
         {
             try
             {
-                byte[] array = new byte[count];
+                byte[] recordedBytes = new byte[count];
                 // The copy takes only count bytes because the callback's buffer can be longer than
                 // BytesRecorded.
-                Array.Copy(data, array, count);
+                Array.Copy(data, recordedBytes, count);
                 lock (tempByteArray)
                 {
-                    tempByteArray.AddRange(array);
+                    tempByteArray.AddRange(recordedBytes);
                     while (tempByteArray.Count >= BufferLength)
                     {
-                        byte[] array2 = tempByteArray.Take(BufferLength).ToArray();
+                        byte[] packet = tempByteArray.Take(BufferLength).ToArray();
                         // Dividing ticks (100 ns each) by 10000 gives milliseconds.
-                        long num = DateTime.Now.Ticks / 10000 - firstFrameTime;
+                        long presentationTime = DateTime.Now.Ticks / 10000 - firstFrameTime;
                         // Each packet is a standalone KeyFrame with package index 0 of total 1,
                         // sent over TCP rather than UDP.
-                        AudioDataRequestProcessor processor = new AudioDataRequestProcessor(MirrorDataType.KeyFrame, frameIndex++, array2, 0, 1, array2.Length, num, false);
+                        AudioDataRequestProcessor processor = new AudioDataRequestProcessor(MirrorDataType.KeyFrame, frameIndex++, packet, 0, 1, packet.Length, presentationTime, false);
                         audioSocketCore.SendMirrorFrameData(processor);
                         // Bytes are removed from the front only after the packet built from them
                         // has been handed to the socket core.

@@ -163,9 +163,9 @@ namespace CalraRio.Core.Capture.Core
                 {
                     // For example, 125000 ms gives 125 s, which is logged as "2:5". Seconds are
                     // not zero-padded.
-                    long lastTime = (DateTime.Now.Ticks / 10000 - this.lastConnectedTime) / 1000; // 连接时长 s
-                    long min = lastTime / 60;
-                    _log.WriteLine($"Mirrored Time: {min}:{lastTime % 60}");
+                    long mirroredSeconds = (DateTime.Now.Ticks / 10000 - this.lastConnectedTime) / 1000; // 连接时长 s
+                    long min = mirroredSeconds / 60;
+                    _log.WriteLine($"Mirrored Time: {min}:{mirroredSeconds % 60}");
                 }
             }
 
