@@ -195,15 +195,15 @@ namespace CalraRio.Core.Capture.Sockets
             }
         }
 
-        public void AddFrameRequest(AudioDataRequestProcessor mirrorFrameData)
+        public void AddFrameRequest(AudioDataRequestProcessor frameRequest)
         {
-            _log.I($"Enqueue{mirrorFrameData.FrameIndex}");
+            _log.I($"Enqueue{frameRequest.FrameIndex}");
             // Past 60 waiting frames this only logs; the frame is still enqueued.
             if (frameRequestQueue.Count > MAX_WAIT_FRAMES)
             {
                 _log.I("too much frames, remove one firstly");
             }
-            frameRequestQueue.Enqueue((currentTimeMillis(), mirrorFrameData));
+            frameRequestQueue.Enqueue((currentTimeMillis(), frameRequest));
         }
 
         /// <summary>

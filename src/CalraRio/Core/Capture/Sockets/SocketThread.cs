@@ -87,13 +87,13 @@ namespace CalraRio.Core.Capture.Sockets
             return Status;
         }
 
-        public void Disconnect(bool isConnecting = true)
+        public void Disconnect(bool isRaiseEvent = true)
         {
             IsRunning = false;
 
             socket?.Close();
             networkStream?.Close();
-            if (isConnecting)
+            if (isRaiseEvent)
             {
                 ReportStatus(SocketStatus.Disconnected, error);
             }
