@@ -15,18 +15,18 @@ namespace CalraRio.Core.Capture.Sockets
 {
     public class ExchangeClientInfoRequestProcessor:RetryRequestProcessor
     {
-        private MirrorClientInfo selfCliectInfo;
+        private MirrorClientInfo selfClientInfo;
         private Log _log = new Log(nameof(ExchangeClientInfoRequestProcessor));
 
         public ExchangeClientInfoRequestProcessor()
         {
-            selfCliectInfo = MirrorManager.Instance.Service.SelfClientInfo;
+            selfClientInfo = MirrorManager.Instance.Service.SelfClientInfo;
         }
 
         protected override (BodyTypes bodyType, object content) CreateContentEntity()
         {
-            _log.I(selfCliectInfo.ToString());
-            return (BodyTypes.ExchangeClientInfo, selfCliectInfo);
+            _log.I(selfClientInfo.ToString());
+            return (BodyTypes.ExchangeClientInfo, selfClientInfo);
         }
 
         public override void OnResult(FeedbackInfo feedback)
