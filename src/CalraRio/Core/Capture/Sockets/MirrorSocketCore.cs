@@ -325,7 +325,7 @@ namespace CalraRio.Core.Capture.Sockets
                             WaitEvent(WAKE_INTERVAL);
                         }
 
-                        if (requestProcessor is CalraRio.Core.Capture.Sockets.MirrorEndRequestProcessor)
+                        if (requestProcessor is MirrorEndRequestProcessor)
                         {
                             semaphoreForMirrorEnd.Release();
                         }
