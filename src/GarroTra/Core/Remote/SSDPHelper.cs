@@ -56,8 +56,7 @@ namespace GarroTra.Core.Remote
 
         public string GetDescription()
         {
-            var s = _ssdpRootDevice?.ToDescriptionDocument();
-            return s;
+            return _ssdpRootDevice?.ToDescriptionDocument();
         }
 
 

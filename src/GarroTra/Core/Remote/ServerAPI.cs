@@ -146,8 +146,7 @@ namespace GarroTra.Core.Remote
                 var body = JsonHelper.Serialize(new UploadFileInfo { name = fileName, mime_type = mimeType, hash = hash, size = size });
                 // Returns null on any failure, including cancellation.
                 var response = await HttpHelperAsync.PostAsync(BuildParameter(url, body), token);
-                var result = JsonHelper.Deserialize<ResultInfo<UploadResultInfo>>(response);
-                return result;
+                return JsonHelper.Deserialize<ResultInfo<UploadResultInfo>>(response);
             }
             catch (Exception ex)
             {
@@ -183,8 +182,7 @@ namespace GarroTra.Core.Remote
             try
             {
                 var response = await HttpHelperAsync.PostAsync(parameter, token);
-                var result = JsonHelper.Deserialize<ResultInfo<UploadResultInfo>>(response);
-                return result;
+                return JsonHelper.Deserialize<ResultInfo<UploadResultInfo>>(response);
             }
             catch (Exception ex)
             {

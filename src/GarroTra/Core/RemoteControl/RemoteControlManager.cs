@@ -147,8 +147,6 @@ namespace GarroTra.Core.RemoteControl
         /// </summary>
         public SetupErrorTypes Setup()
         {
-            SetupErrorTypes o_result = SetupErrorTypes.OK;
-
             //杀掉ADB Server
             //如果有其他ADB client，会冲突
             _adbServer.KillServer();
@@ -179,7 +177,7 @@ namespace GarroTra.Core.RemoteControl
             //创建ADB Shell
             _adbShell.TryCreateShell();
 
-            return o_result;
+            return SetupErrorTypes.OK;
         }
 
         public bool ConnectViaIP()
