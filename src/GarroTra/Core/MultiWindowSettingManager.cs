@@ -46,8 +46,7 @@ namespace GarroTra.Core
         {
             if(!_windows.ContainsKey(clientId))
             {
-                MultiWindowSettingManager manager = new MultiWindowSettingManager();
-                _windows.Add(clientId, manager); 
+                _windows.Add(clientId, new MultiWindowSettingManager()); 
             }
             return _windows[clientId];
         }

@@ -99,9 +99,7 @@ namespace GarroTra.Core.Remote
                 _ssdpRootDevice.PresentationUrl = _ssdpRootDevice.Location;
                 _ssdpRootDevice.UrlBase = _ssdpRootDevice.Location; //This must be set if the URL of the device description is not an absolute URI.
 
-                var factory = new SocketFactory(localIP);
-
-                _ssdpDevicePublisher = new SsdpDevicePublisher(new SsdpCommunicationsServer(factory), NullLogger.Instance) { NotificationBroadcastInterval = TimeSpan.FromMinutes(1) };//设置多长时间发送一次广播消息
+                _ssdpDevicePublisher = new SsdpDevicePublisher(new SsdpCommunicationsServer(new SocketFactory(localIP)), NullLogger.Instance) { NotificationBroadcastInterval = TimeSpan.FromMinutes(1) };//设置多长时间发送一次广播消息
                 var service = new SsdpService
                 {
                     Uuid = Guid.NewGuid().ToString(),

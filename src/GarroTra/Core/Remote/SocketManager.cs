@@ -240,8 +240,7 @@ namespace GarroTra.Core.Remote
 
                             int bodyLen = totalLength - 9 - extLen;
                             _log.I("bodyLength:{0}", bodyLen);
-                            var bodyBuffer = StreamReaderHelper.ReadByteArray(ns, bodyLen);
-                            data.Body = bodyBuffer;
+                            data.Body = StreamReaderHelper.ReadByteArray(ns, bodyLen);
 
                             _log.I("Read body finished");
 

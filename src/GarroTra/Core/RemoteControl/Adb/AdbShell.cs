@@ -53,8 +53,7 @@ namespace GarroTra.Core.RemoteControl.Adb
                 // Each line reads "package:<name>". The prefix is cut by length without a check,
                 // so a shorter line throws, and the call then returns false with an empty list.
                 string content = Process.Start(BuildProcess("-s " + QuoteArgument(DeviceSerialNumber) + " shell pm list packages")).StandardOutput.ReadToEnd();
-                var splitter = new[] { Environment.NewLine };
-                var lines = content.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
+                var lines = content.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
                 packages = lines
                     .Select(i => i.Substring(Package_Prefix.Length))
