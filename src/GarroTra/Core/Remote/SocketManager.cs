@@ -254,16 +254,16 @@ namespace GarroTra.Core.Remote
                             if (socketex != null)
                             {
                                 _log.W("socketException:{0}", socketex.ErrorCode);
-                                if (socketex.ErrorCode == 10004)
+                                if (socketex.SocketErrorCode == SocketError.Interrupted)
                                 {
                                 }
-                                else if (socketex.ErrorCode == 10060)
+                                else if (socketex.SocketErrorCode == SocketError.TimedOut)
                                 {
                                     // socket breaked
                                     // read time out
                                     close();
                                 }
-                                else if (socketex.ErrorCode == 10053)
+                                else if (socketex.SocketErrorCode == SocketError.ConnectionAborted)
                                 {
                                     close();
                                 }
