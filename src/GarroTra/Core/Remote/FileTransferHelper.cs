@@ -25,16 +25,16 @@ namespace GarroTra.Core.Remote
         /// Lazy singleton without a lock; two threads reading Instance first at the same time can
         /// each build one, and each then subscribes to network changes.
         /// </summary>
-        private static FileTransferHelper _ssdpHelper = null;
+        private static FileTransferHelper _instance = null;
         public static FileTransferHelper Instance
         {
             get
             {
-                if (_ssdpHelper == null)
+                if (_instance == null)
                 {
-                    _ssdpHelper = new FileTransferHelper();
+                    _instance = new FileTransferHelper();
                 }
-                return _ssdpHelper;
+                return _instance;
             }
         }
 

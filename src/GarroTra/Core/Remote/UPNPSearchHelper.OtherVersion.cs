@@ -20,8 +20,8 @@ namespace GarroTra.Core.Remote
 
         private bool _isDisable = false;
 
-        private static UPNPSearchHelper _ssdpHelper;
-        public static UPNPSearchHelper Instance => _ssdpHelper ?? (_ssdpHelper = new UPNPSearchHelper());
+        private static UPNPSearchHelper _instance;
+        public static UPNPSearchHelper Instance => _instance ?? (_instance = new UPNPSearchHelper());
 
         Utilities.Log _log = new Utilities.Log("UPNPSearchHelper", true);
 
@@ -53,7 +53,7 @@ namespace GarroTra.Core.Remote
         {
             Task.Factory.StartNew(() =>
             {
-                lock (refershObj)
+                lock (_searchLock)
                 {
                     _log.I("BeginSearch  ");
                     if (services == null)
@@ -99,7 +99,7 @@ namespace GarroTra.Core.Remote
 
         private AutoEventedDiscoveryServices<Service> services;
 
-        private object refershObj = new object();
+        private object _searchLock = new object();
     }
 
 }

@@ -27,14 +27,14 @@ namespace GarroTra.Core.Remote
         {
             get
             {
-                if (_ssdpHelper == null)
+                if (_instance == null)
                 {
-                    _ssdpHelper = new UPNPSearchHelper();
+                    _instance = new UPNPSearchHelper();
                 }
-                return _ssdpHelper;
+                return _instance;
             }
         }
-        private static UPNPSearchHelper _ssdpHelper;
+        private static UPNPSearchHelper _instance;
 
         private AutoEventedDiscoveryServices<Service> services;
         Log _log = new Log("UPNPSearchHelper", true);
@@ -44,7 +44,7 @@ namespace GarroTra.Core.Remote
             IPHelper.NetworkAddressChanged += IPHelper_NetworkAddressChanged;
         }
 
-        private object refershObj = new object();
+        private object _searchLock = new object();
 
         private void IPHelper_NetworkAddressChanged(string ipStr, bool isAvailable = true)
         {
@@ -72,7 +72,7 @@ namespace GarroTra.Core.Remote
         {
             Task.Factory.StartNew(() =>
             {
-                lock (refershObj)
+                lock (_searchLock)
                 {
 
                     _log.I("BeginSearch  ");
