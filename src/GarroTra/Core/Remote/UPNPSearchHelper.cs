@@ -79,15 +79,15 @@ namespace GarroTra.Core.Remote
                     if (services == null)
                     {
                         services = new AutoEventedDiscoveryServices<Service>(SERVICE_IDENTIFIER);
-                        services.CanCreateServiceFor += delegate (object sender, AutoEventedDiscoveryServices<Service>.CanCreateServiceForEventArgs a)
+                        services.CanCreateServiceFor += delegate (object sender, AutoEventedDiscoveryServices<Service>.CanCreateServiceForEventArgs e)
                         {
-                            a.CanCreate = true;
+                            e.CanCreate = true;
                             return;
                         };
 
-                        services.CreateServiceFor += delegate (object sender, AutoEventedDiscoveryServices<Service>.CreateServiceForEventArgs a)
+                        services.CreateServiceFor += delegate (object sender, AutoEventedDiscoveryServices<Service>.CreateServiceForEventArgs e)
                         {
-                            a.CreatedAutoService = a.Service;
+                            e.CreatedAutoService = e.Service;
                             return;
                         };
                         services.StatusNotifyAction += new AutoEventedDiscoveryServices<Service>.StatusNotifyActionEventHandler(ServiceAction);
@@ -102,18 +102,18 @@ namespace GarroTra.Core.Remote
 
         }
 
-        void ServiceAction(object sender, AutoEventedDiscoveryServices<Service>.StatusNotifyActionEventArgs a)
+        void ServiceAction(object sender, AutoEventedDiscoveryServices<Service>.StatusNotifyActionEventArgs e)
         {
-            Service device = a.Data as Service;
+            Service service = e.Data as Service;
             try
             {
-                var sDesc = device.Description();
+                var sDesc = service.Description();
 
                 if (sDesc != null)
                 {
-                    if (device.Device.Type.Contains(SERVICE_NAME)
-                        || device.Device.Type.Contains(New_SERVICE_NAME)
-                        || device.Device.Type.Contains(Back_SERVICE_NAME))
+                    if (service.Device.Type.Contains(SERVICE_NAME)
+                        || service.Device.Type.Contains(New_SERVICE_NAME)
+                        || service.Device.Type.Contains(Back_SERVICE_NAME))
                     {
                         ActionDescription action;
                         if (sDesc.Actions.TryGetValue(ACTION_NAME, out action))
@@ -121,19 +121,19 @@ namespace GarroTra.Core.Remote
                             object[] parameters = null;
                             try
                             {
-                                parameters = device.InvokeAction(ACTION_NAME, new object[] { });
+                                parameters = service.InvokeAction(ACTION_NAME, new object[] { });
                             }
                             catch (Exception ex)
                             {
-                                var docArray = device.Device.DocumentURL.Split(':');
-                                var urlSplits1 = docArray[docArray.Length - 2].Split('/');
+                                var docArray = service.Device.DocumentURL.Split(':');
+                                var hostSplits = docArray[docArray.Length - 2].Split('/');
 
-                                var urlSplits2 = docArray[docArray.Length - 1].Split('/');
+                                var portSplits = docArray[docArray.Length - 1].Split('/');
 
 								var client = new TargetInfo
                                 {
-                                    Host = urlSplits1[urlSplits1.Length-1],
-                                    Port = urlSplits2[0].ToInt(),
+                                    Host = hostSplits[hostSplits.Length-1],
+                                    Port = portSplits[0].ToInt(),
                                     DeviceName = (sDesc.Parent as DeviceServiceDescription).Device.FriendlyName,
                                 };
                                 try
@@ -216,7 +216,7 @@ namespace GarroTra.Core.Remote
             catch (Exception pex)
             {
                 Console.WriteLine(pex.Message);
-                FoundDevices.Remove(device.Device.DeviceHost);
+                FoundDevices.Remove(service.Device.DeviceHost);
             }
         }
 

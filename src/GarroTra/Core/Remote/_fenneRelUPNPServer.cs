@@ -107,7 +107,7 @@ namespace GarroTra.Core.Remote
                 _ssdpDevicePublisher = new SsdpDevicePublisher(new Rssdp.Infrastructure.SsdpCommunicationsServer(new SocketFactory(localAddress)), NullLogger.Instance);
                 _ssdpDevicePublisher.NotificationBroadcastInterval = TimeSpan.FromMinutes(1);
 
-                var asyncDevice = new SsdpService()
+                var service = new SsdpService()
                 {
                     Uuid = Guid.NewGuid().ToString(),
                     ServiceType = SERVICE_NAME,
@@ -117,7 +117,7 @@ namespace GarroTra.Core.Remote
                     ScpdUrl = new Uri("/fenneRelDesc", UriKind.Relative),
                 };
 
-                _ssdpRootDevice.AddService(asyncDevice);
+                _ssdpRootDevice.AddService(service);
 
                 _ssdpDevicePublisher.AddDevice(_ssdpRootDevice);
                 
