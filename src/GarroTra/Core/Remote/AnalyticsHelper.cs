@@ -128,10 +128,10 @@ namespace GarroTra.Core.Remote
             // Background so the app can exit without waiting for this endless loop.
             _thread.IsBackground = true;
             _thread.Name = "Analytics Track";
-            var t = new Tracker(trackingID, appVersion, _lang, false) { CId = clientID };
+            var tracker = new Tracker(trackingID, appVersion, _lang, false) { CId = clientID };
             // The Tracker is handed over as the thread argument and lives only on the worker
             // thread.
-            _thread.Start(t);
+            _thread.Start(tracker);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace GarroTra.Core.Remote
         {
             try
             {
-                var t = obj as Tracker;
+                var tracker = obj as Tracker;
                 while (true)
                 {
                     TrackItem item = null;
@@ -166,11 +166,11 @@ namespace GarroTra.Core.Remote
                         {
                             if (item.Type == TrackItem.TrackItemType.Sceen)
                             {
-                                t.TrackPageView(item.Title);
+                                tracker.TrackPageView(item.Title);
                             }
                             else
                             {
-                                t.TrackEvent(item.Title, item.Action, item.Label, item.Value);
+                                tracker.TrackEvent(item.Title, item.Action, item.Label, item.Value);
                             }
                         }
                         catch (Exception ex)
