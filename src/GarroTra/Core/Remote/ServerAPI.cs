@@ -45,10 +45,10 @@ namespace GarroTra.Core.Remote
         /// </summary>
         public ServerAPI()
         {
-            var jsonData = new TestServerConfig().Read();
-            if (jsonData != null)
+            var testServer = new TestServerConfig().Read();
+            if (testServer != null)
             {
-                ServerHost = jsonData.WebAddress;
+                ServerHost = testServer.WebAddress;
             }
             else
             {
@@ -206,12 +206,12 @@ namespace GarroTra.Core.Remote
             try
             {
                 string url = "https://update.example/api/release/windows_update_package/config";
-                var jsonData = new TestServerConfig().Read();
+                var testServer = new TestServerConfig().Read();
                 // A configured UpdateUrl overrides this address in both the primary and fallback
                 // lookups, so with it set the fallback repeats the same request.
-                if (jsonData != null && StringHelper.IsNotNull(jsonData.UpdateUrl))
+                if (testServer != null && StringHelper.IsNotNull(testServer.UpdateUrl))
                 {
-                    url = jsonData.UpdateUrl;
+                    url = testServer.UpdateUrl;
                 }
 
                 var response = await HttpHelperAsync.GetAsync(BuildParameter(url)).ConfigureAwait(false);
@@ -236,10 +236,10 @@ namespace GarroTra.Core.Remote
             try
             {
                 string url = "https://update-cn.example/api/release/windows_update_package/config";
-                var jsonData = new TestServerConfig().Read();
-                if (jsonData != null && StringHelper.IsNotNull(jsonData.UpdateUrl))
+                var testServer = new TestServerConfig().Read();
+                if (testServer != null && StringHelper.IsNotNull(testServer.UpdateUrl))
                 {
-                    url = jsonData.UpdateUrl;
+                    url = testServer.UpdateUrl;
                 }
 
                 var response = await HttpHelperAsync.GetAsync(BuildParameter(url)).ConfigureAwait(false);
