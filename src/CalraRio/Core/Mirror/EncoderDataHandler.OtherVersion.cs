@@ -155,7 +155,7 @@ namespace CalraRio.Core.Mirror
             {
                 // Completing frame N discards every partial frame with index at or below N,
                 // including N itself.
-                removeOutDataData(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame));
+                removeOutdatedData(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame));
                 _originalDataQueue.TryAdd(
                     new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame), dataBuffer);
             }
@@ -181,7 +181,7 @@ namespace CalraRio.Core.Mirror
             }
         }
 
-        private void removeOutDataData(MirrorPackageTuple packageTuple)
+        private void removeOutdatedData(MirrorPackageTuple packageTuple)
         {
             try
             {

@@ -117,7 +117,7 @@ namespace CalraRio.Core.Mirror
             }
             if (data != null)
             {
-                removeOutDataData(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame));
+                removeOutdatedData(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame));
                 _originalDataQueue.TryAdd(new MirrorPackageTuple(mirrorDataInfo.frame_index, mirrorDataInfo.IsKeyFrame), data);
             }
             return data;
@@ -153,7 +153,7 @@ namespace CalraRio.Core.Mirror
         private bool _isMirror = true;
         private bool _isThreadAlive;
 
-        private void removeOutDataData(MirrorPackageTuple packageTuple)
+        private void removeOutdatedData(MirrorPackageTuple packageTuple)
         {
             try
             {

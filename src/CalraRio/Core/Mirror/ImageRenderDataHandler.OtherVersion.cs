@@ -118,11 +118,11 @@ namespace CalraRio.Core.Mirror
             }
             // Runs for single-package frames too, so a whole frame also discards older partial
             // frames.
-            removeOutDataData(imageInfo.frame_index);
+            removeOutdatedData(imageInfo.frame_index);
             return dataBuffer;
         }
 
-        private void removeOutDataData(int index)
+        private void removeOutdatedData(int index)
         {
             foreach (var key in _tempDict.Keys.ToArray())
             {

@@ -116,7 +116,7 @@ namespace CalraRio.Core.Mirror
                     if (_tempDict[mirrorDataInfo.frame_index].All(o => o.Count() > 0))
                     {
                         data = _tempDict[mirrorDataInfo.frame_index].SelectMany(x => x.ToArray()).ToArray();//The buffer seized all,we can use it now.
-                        removeOutDataData(mirrorDataInfo.frame_index);
+                        removeOutdatedData(mirrorDataInfo.frame_index);
                     }
                     else
                     {
@@ -136,7 +136,7 @@ namespace CalraRio.Core.Mirror
             return data;
         }
 
-        private void removeOutDataData(int index)
+        private void removeOutdatedData(int index)
         {
             foreach (var item in _tempDict.Keys.ToArray())
             {
