@@ -93,7 +93,7 @@ namespace CalraRio.Core.Mirror
             }
             var time = (int)(1000.0 / FrameRate);
 
-            Task calcuTask = new Task(() =>
+            Task pacingTask = new Task(() =>
             {
                 while (catching)
                 {
@@ -104,7 +104,7 @@ namespace CalraRio.Core.Mirror
                     }
                 }
             });
-            calcuTask.Start();
+            pacingTask.Start();
 
             tasks = new Task[ThreadCount];
             firstFrameTime = DateTime.Now.Ticks / 10000;
@@ -115,9 +115,9 @@ namespace CalraRio.Core.Mirror
                 {
                     var handle = callCaptureHandles[index];
                     Bitmap bitmap = new Bitmap(ConstantValues.ScreenWidth, ConstantValues.ScreenHeight);
-                    Bitmap bitmap2 = new Bitmap(Width, Height);
+                    Bitmap scaledBitmap = new Bitmap(Width, Height);
                     Graphics graphics = Graphics.FromImage(bitmap);
-                    Graphics graphics2 = Graphics.FromImage(bitmap2);
+                    Graphics scaledGraphics = Graphics.FromImage(scaledBitmap);
 
 
                     var jpegCodec = ImageCodecInfo.GetImageEncoders();
@@ -132,9 +132,9 @@ namespace CalraRio.Core.Mirror
                         }
                     }
 
-                    var p = new EncoderParameters(1);
+                    var encoderParameters = new EncoderParameters(1);
                     var e = Encoder.Quality;
-                    p.Param[0] = new EncoderParameter(e, CompressQuality);
+                    encoderParameters.Param[0] = new EncoderParameter(e, CompressQuality);
 
                     var pen = new Pen(Color.Red, 5);
                     while (catching)
@@ -151,18 +151,18 @@ namespace CalraRio.Core.Mirror
 
                             using (var ms = new MemoryStream())
                             {
-                                graphics2.DrawImage(bitmap, new Rectangle(0, 0, bitmap2.Width, bitmap2.Height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel);
-                                graphics2.DrawEllipse(pen, new Rectangle((int)(x * bitmap2.Width), (int)(y * bitmap2.Height), 5, 5));
-                                bitmap2.Save(ms, jpegEncoder, p);
+                                scaledGraphics.DrawImage(bitmap, new Rectangle(0, 0, scaledBitmap.Width, scaledBitmap.Height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel);
+                                scaledGraphics.DrawEllipse(pen, new Rectangle((int)(x * scaledBitmap.Width), (int)(y * scaledBitmap.Height), 5, 5));
+                                scaledBitmap.Save(ms, jpegEncoder, encoderParameters);
                                 var currentTime = DateTime.Now.Ticks / 10000;
                                 var presentationTime = currentTime - firstFrameTime;
                                 var frame = ms.ToArray();
                                 if (Directory.Exists(ConstantValues.AppDataTempMirror))
                                 {
-                                    var image9File = Path.Combine(ConstantValues.AppDataTempMirror, DateTime.Now.ToString("MM-dd-HH-mm-ss-fff") + ".jpg");
+                                    var imageFile = Path.Combine(ConstantValues.AppDataTempMirror, DateTime.Now.ToString("MM-dd-HH-mm-ss-fff") + ".jpg");
                                     try
                                     {
-                                        File.WriteAllBytes(image9File, frame);
+                                        File.WriteAllBytes(imageFile, frame);
                                     }
                                     catch { }
                                 }
@@ -180,8 +180,8 @@ namespace CalraRio.Core.Mirror
 
                     graphics.Dispose();
                     bitmap.Dispose();
-                    graphics2.Dispose();
-                    bitmap2.Dispose();
+                    scaledGraphics.Dispose();
+                    scaledBitmap.Dispose();
                 });
                 tasks[ii].Start();
             }
@@ -227,7 +227,7 @@ namespace CalraRio.Core.Mirror
             var width = defaultMonitorScreen.Bounds.Size.Width;
             var height = defaultMonitorScreen.Bounds.Size.Height;
             var bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            var graphics1 = Graphics.FromImage(bitmap);
+            var graphics = Graphics.FromImage(bitmap);
             ImageCodecInfo jpegEncoder = null;
             foreach (var imageCodecInfo in ImageCodecInfo.GetImageEncoders())
             {
@@ -241,13 +241,13 @@ namespace CalraRio.Core.Mirror
             {
                 Param = new[] { new EncoderParameter(Encoder.Quality, quality), new EncoderParameter(Encoder.Compression, 6L) }
             };
-            graphics1.Clear(Color.Transparent);
-            graphics1.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            graphics1.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
-            graphics1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
-            graphics1.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+            graphics.Clear(Color.Transparent);
+            graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
+            graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 
-            graphics1.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(width, height), CopyPixelOperation.SourceCopy);
+            graphics.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(width, height), CopyPixelOperation.SourceCopy);
             using (var ms = new MemoryStream())
             {
                 bitmap.Save(ms, jpegEncoder, encoderParameters);
@@ -258,7 +258,7 @@ namespace CalraRio.Core.Mirror
                     File.WriteAllBytes(Path.Combine(folder, DateTime.Now.ToString("MM-dd-HH-mm-ss-fff") + ".jpg"), bytes);
                 }
             }
-            graphics1.Dispose();
+            graphics.Dispose();
             bitmap.Dispose();
         }
     }

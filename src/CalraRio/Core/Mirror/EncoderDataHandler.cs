@@ -140,10 +140,10 @@ namespace CalraRio.Core.Mirror
 
             while (tempByteArray.Count > DecodeBufferLength)
             {
-                var arr = tempByteArray.Take(DecodeBufferLength).ToArray();
+                var chunk = tempByteArray.Take(DecodeBufferLength).ToArray();
                 lock (_videoArrayQueue)
                 {
-                    _videoArrayQueue.Enqueue(arr);
+                    _videoArrayQueue.Enqueue(chunk);
                 }
                 tempByteArray.RemoveRange(0, DecodeBufferLength);
             }

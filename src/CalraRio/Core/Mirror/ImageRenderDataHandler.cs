@@ -30,10 +30,10 @@ namespace CalraRio.Core.Mirror
                 var data = handleData(dataInfo);
                 if (Directory.Exists(ConstantValues.AppDataTempMirror) && _isWriteToFolder)
                 {
-                    var image9File = Path.Combine(ConstantValues.AppDataTempMirror, DateTime.Now.ToString("MM-dd-HH-mm-ss-fff") + ".jpg");
+                    var imageFile = Path.Combine(ConstantValues.AppDataTempMirror, DateTime.Now.ToString("MM-dd-HH-mm-ss-fff") + ".jpg");
                     try
                     {
-                        File.WriteAllBytes(image9File, data);
+                        File.WriteAllBytes(imageFile, data);
                     }
                     catch { }
                 }
