@@ -29,8 +29,8 @@ namespace CalraRio.Core.Mirror
         public int CompressQuality { get; set; } = 100;
 
         public MirrorQuality MirrorQuality { get; set; } = MirrorQuality.Ultra;
-        public int Width => (int)(baseWidth * CalraRio.Core.Capture.Core.MirrorQualityExtension.Value(MirrorQuality));
-        public int Height => (int)(baseHeight * CalraRio.Core.Capture.Core.MirrorQualityExtension.Value(MirrorQuality));
+        public int Width => (int)(baseWidth * MirrorQualityExtension.Value(MirrorQuality));
+        public int Height => (int)(baseHeight * MirrorQualityExtension.Value(MirrorQuality));
         public DateTime CaptureScreenStartTime { get; set; } = DateTime.Now;
         private long firstFrameTime;
         private Stopwatch stopwatch = new Stopwatch();
@@ -120,10 +120,9 @@ namespace CalraRio.Core.Mirror
                     Graphics scaledGraphics = Graphics.FromImage(scaledBitmap);
 
 
-                    var jpegCodec = ImageCodecInfo.GetImageEncoders();
                     ImageCodecInfo jpegEncoder = null;
 
-                    foreach (var item in jpegCodec)
+                    foreach (var item in ImageCodecInfo.GetImageEncoders())
                     {
                         if (item.FormatID == ImageFormat.Jpeg.Guid)
                         {
@@ -133,8 +132,7 @@ namespace CalraRio.Core.Mirror
                     }
 
                     var encoderParameters = new EncoderParameters(1);
-                    var e = Encoder.Quality;
-                    encoderParameters.Param[0] = new EncoderParameter(e, CompressQuality);
+                    encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, CompressQuality);
 
                     var pen = new Pen(Color.Red, 5);
                     while (catching)
@@ -167,8 +165,7 @@ namespace CalraRio.Core.Mirror
                                     catch { }
                                 }
 
-                                OnFrameReached mirrorDelegate = OnFrameReachedEvent;
-                                mirrorDelegate?.Invoke(new MirrorFrameData(frame, MirrorDataType.KeyFrame, frameIndex++, presentationTime));
+                                OnFrameReachedEvent?.Invoke(new MirrorFrameData(frame, MirrorDataType.KeyFrame, frameIndex++, presentationTime));
                                 _log.I(string.Format("finish..{0}", frameIndex));
                             }
                         }

@@ -28,8 +28,7 @@ namespace CalraRio.Core.Mirror
         {
             try
             {
-                var buffer = handleData(dataInfo);
-                pushByte(buffer);
+                pushByte(handleData(dataInfo));
             }
             catch (Exception e)
             {
