@@ -141,7 +141,7 @@ namespace CalraRio.Core.Mirror
             tasks = new Task[ThreadCount];
             // Presentation times are milliseconds relative to this instant (ticks are 100 ns, so
             // /10000 gives ms).
-            firstFrameTime = DateTime.Now.Ticks / 10000;
+            firstFrameTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             for (int i = 0; i < tasks.Length; i++)
             {
                 int index = i;
@@ -239,7 +239,7 @@ namespace CalraRio.Core.Mirror
                         //draw mouse, at its place in the scaled frame
                         g2.DrawEllipse(penMouse, new Rectangle(mouseX * resized.Width / image.Width, mouseY * resized.Height / image.Height, 5, 5));
                         resized.Save(ms, myImageCodecInfo, myEncoderParameters);
-                        long presentationTime = (DateTime.Now.Ticks / 10000) - firstFrameTime;
+                        long presentationTime = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - firstFrameTime;
                         var data = ms.ToArray();
                         // Frames are also dumped to disk only when this folder exists; write
                         // errors are ignored so capture continues.

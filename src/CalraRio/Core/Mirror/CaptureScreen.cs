@@ -107,7 +107,7 @@ namespace CalraRio.Core.Mirror
             pacingTask.Start();
 
             tasks = new Task[ThreadCount];
-            firstFrameTime = DateTime.Now.Ticks / 10000;
+            firstFrameTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             for (int ii = 0; ii < tasks.Length; ++ii)
             {
                 int index = ii;
@@ -152,7 +152,7 @@ namespace CalraRio.Core.Mirror
                                 scaledGraphics.DrawImage(bitmap, new Rectangle(0, 0, scaledBitmap.Width, scaledBitmap.Height), 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel);
                                 scaledGraphics.DrawEllipse(pen, new Rectangle((int)(x * scaledBitmap.Width), (int)(y * scaledBitmap.Height), 5, 5));
                                 scaledBitmap.Save(ms, jpegEncoder, encoderParameters);
-                                var currentTime = DateTime.Now.Ticks / 10000;
+                                var currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                                 var presentationTime = currentTime - firstFrameTime;
                                 var frame = ms.ToArray();
                                 if (Directory.Exists(ConstantValues.AppDataTempMirror))
