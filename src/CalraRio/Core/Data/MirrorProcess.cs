@@ -21,8 +21,7 @@ namespace CalraRio.Core.Data
             var processInfo = new ProcessStartInfo();
             processInfo.CreateNoWindow = true;
             processInfo.FileName = @"E:\GitHub\ffmpeg\bin\ffmpeg.exe";
-            var cmd = $"-i - -vcodec h264 -pix_fmt rgba -f asf -r 20  -an  -preset ultrafast -tune zerolatency -y -";
-            processInfo.Arguments = cmd;
+            processInfo.Arguments = "-i - -vcodec h264 -pix_fmt rgba -f asf -r 20  -an  -preset ultrafast -tune zerolatency -y -";
             processInfo.RedirectStandardInput = true;
             processInfo.RedirectStandardOutput = true;
             processInfo.RedirectStandardError = true;
@@ -42,7 +41,7 @@ namespace CalraRio.Core.Data
         public static void Write(byte[] data)
         {
             writeLog(" This frame is:" + data[4].ToString() + "        length:" + data.Length.ToString());
-            _sourceStream.Write(data.ToArray(), 0, data.Length);
+            _sourceStream.Write(data, 0, data.Length);
         }
 
         private static void Pro_ErrorDataReceived(object sender, DataReceivedEventArgs e)
@@ -59,8 +58,7 @@ namespace CalraRio.Core.Data
             var processInfo = new ProcessStartInfo();
             processInfo.CreateNoWindow = true;
             processInfo.FileName = @"E:\GitHub\ffmpeg\bin\ffplay.exe";
-            var cmd = $" -i - -x 540 -y 960";
-            processInfo.Arguments = cmd;
+            processInfo.Arguments = " -i - -x 540 -y 960";
             processInfo.RedirectStandardInput = true;
             processInfo.RedirectStandardError = true;
             processInfo.RedirectStandardOutput = true;

@@ -172,7 +172,7 @@ namespace CalraRio.Core.Mirror
                     {//Remove earlier items
                         if (_originalDataQueue.ContainsKey(item))
                         {
-                            _originalDataQueue.TryRemove(item, out var array);
+                            _originalDataQueue.TryRemove(item, out _);
                         }
                     }
                 }

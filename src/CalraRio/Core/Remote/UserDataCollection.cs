@@ -561,7 +561,7 @@ namespace CalraRio.Core.Remote
                     webRequest.ContentType = "application/json";
                     webRequest.Referer = url;
 
-                    var postBody = Encoding.UTF8.GetBytes(jsonMessages.ToString().TrimEnd('&'));
+                    var postBody = Encoding.UTF8.GetBytes(jsonMessages.TrimEnd('&'));
 
                     // The length counts UTF-8 bytes rather than characters and must be set before
                     // the request stream is opened.
