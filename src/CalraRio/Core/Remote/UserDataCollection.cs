@@ -92,11 +92,11 @@ namespace CalraRio.Core.Remote
         {
             MD5 md5 = MD5.Create();
             byte[] bytes = Encoding.ASCII.GetBytes(input);
-            byte[] target = md5.ComputeHash(bytes);
+            byte[] hash = md5.ComputeHash(bytes);
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < target.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sb.Append(target[i].ToString("X2"));
+                sb.Append(hash[i].ToString("X2"));
             }
             return sb.ToString();
         }
@@ -602,15 +602,15 @@ namespace CalraRio.Core.Remote
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("Select * from Win32_ComputerSystem")))
                 {
-                    foreach (ManagementObject share in searcher.Get())
+                    foreach (ManagementObject computerSystem in searcher.Get())
                     {
-                        share.Get();
+                        computerSystem.Get();
                         Console.WriteLine("/*********Operating System Information ***************/");
 
-                        Console.WriteLine("{0}{1}", "System Manufacturer:", share["Manufacturer"]);
-                        Console.WriteLine("{0}{1}", " System Model:", share["Model"]);
-                        Manufacturer = share["Manufacturer"].ToString();
-                        Model = share["Model"].ToString();
+                        Console.WriteLine("{0}{1}", "System Manufacturer:", computerSystem["Manufacturer"]);
+                        Console.WriteLine("{0}{1}", " System Model:", computerSystem["Model"]);
+                        Manufacturer = computerSystem["Manufacturer"].ToString();
+                        Model = computerSystem["Model"].ToString();
                         Manufacturer = Manufacturer.Trim();
                         Model = Model.Trim();
                     }
