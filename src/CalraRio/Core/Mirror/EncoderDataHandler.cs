@@ -102,7 +102,7 @@ namespace CalraRio.Core.Mirror
                     _tempDict[mirrorDataInfo.frame_index][mirrorDataInfo.package_index] = mirrorDataInfo.data;
                     if (_tempDict[mirrorDataInfo.frame_index].All(o => o.Count() > 0))
                     {
-                        data = _tempDict[mirrorDataInfo.frame_index].SelectMany(x => x.ToArray()).ToArray();//The buffer seized all,we can use it now.
+                        data = _tempDict[mirrorDataInfo.frame_index].SelectMany(x => x).ToArray();//The buffer seized all,we can use it now.
                     }
                 }
                 catch (Exception e)
