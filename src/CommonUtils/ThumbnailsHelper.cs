@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System;
 
-using D2DGraphics = System.Drawing.Graphics;
-
 using GarroTra.Utilities;
 
 namespace CommonUtils
@@ -111,7 +109,7 @@ namespace CommonUtils
             thumImg = new Bitmap(tempWidth, tempHeight);
 
             // new Image
-            D2DGraphics grap = D2DGraphics.FromImage(thumImg);
+            Graphics grap = Graphics.FromImage(thumImg);
             // The background shows only through transparent source pixels. Only PNG output keeps
             // the default Transparent.
             grap.Clear(_backgroundColor);
