@@ -109,16 +109,16 @@ namespace CommonUtils
             thumImg = new Bitmap(tempWidth, tempHeight);
 
             // new Image
-            Graphics grap = Graphics.FromImage(thumImg);
+            Graphics graphics = Graphics.FromImage(thumImg);
             // The background shows only through transparent source pixels. Only PNG output keeps
             // the default Transparent.
-            grap.Clear(_backgroundColor);
-            grap.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            grap.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
-            grap.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+            graphics.Clear(_backgroundColor);
+            graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
             // The source rectangle is the whole image, so the picture is scaled, not cropped.
-            grap.DrawImage(originalImg,
+            graphics.DrawImage(originalImg,
                 new Rectangle(0, 0, tempWidth, tempHeight),
                 0, 0, originalImg.Width, originalImg.Height,
                 GraphicsUnit.Pixel);
@@ -128,7 +128,7 @@ namespace CommonUtils
             originalImg.Dispose();
             // originalImg is disposed above, so this method takes ownership and callers must not
             // use the Image afterwards.
-            grap.Dispose();
+            graphics.Dispose();
             
 
             MemoryStream ostream = new MemoryStream();

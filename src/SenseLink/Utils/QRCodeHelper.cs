@@ -28,7 +28,7 @@ namespace SenseLink.Utils
                 QRCode qrCode = new QRCode(code);
 
                 // 20 pixels per QR module.
-                Bitmap b = qrCode.GetGraphic(20);
+                Bitmap bitmap = qrCode.GetGraphic(20);
                 
                 string directory = Path.GetDirectoryName(cachePath);
 
@@ -59,8 +59,8 @@ namespace SenseLink.Utils
 
                 // Saving happens after the generator objects are disposed, because the bitmap is
                 // independent of them.
-                b.Save(cachePath, System.Drawing.Imaging.ImageFormat.Png);
-                b.Dispose();
+                bitmap.Save(cachePath, System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Dispose();
 
                 _log.I("CreateQRImage ready");
 
