@@ -90,11 +90,11 @@ namespace GarroTra.Utilities
                 if (!string.IsNullOrEmpty(subMenuText))
                 {
                     using (RegistryKey shell = topKey.CreateSubKey("shell"))
-                    using (RegistryKey vip_open = shell.CreateSubKey(subMenuName))
+                    using (RegistryKey subMenuKey = shell.CreateSubKey(subMenuName))
                     {
-                        vip_open.SetValue("MUIVerb", subMenuText);
-                        vip_open.SetValue("Icon", exePath + ",0");
-                        using (RegistryKey command = vip_open.CreateSubKey("command"))
+                        subMenuKey.SetValue("MUIVerb", subMenuText);
+                        subMenuKey.SetValue("Icon", exePath + ",0");
+                        using (RegistryKey command = subMenuKey.CreateSubKey("command"))
                         {
                             // The program's path and %1 are quoted, so paths with spaces stay
                             // whole.

@@ -22,12 +22,12 @@ namespace GarroTra.Utilities
                 return null;
             try
             {
-                using (MemoryStream _memory = new MemoryStream())
+                using (MemoryStream memory = new MemoryStream())
                 {
                     // protobuf-net can only serialize types it has a contract for; other types
                     // throw and end up in the catch below.
-                    Serializer.Serialize(_memory, obj);
-                    return _memory.ToArray();
+                    Serializer.Serialize(memory, obj);
+                    return memory.ToArray();
                 }
             }
             catch (Exception ex)
@@ -45,9 +45,9 @@ namespace GarroTra.Utilities
         {
             try
             {
-                using (MemoryStream _memory = new MemoryStream(data))
+                using (MemoryStream memory = new MemoryStream(data))
                 {
-                    return Serializer.Deserialize<T>(_memory);
+                    return Serializer.Deserialize<T>(memory);
                 }
             }
             catch (Exception ex)

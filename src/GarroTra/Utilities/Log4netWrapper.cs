@@ -77,13 +77,13 @@ namespace GarroTra.Utilities
 
                 // The logger name is fixed, so every wrapper adds its appender to the same
                 // "LoggerA" instance, and lines can reach several module files.
-                var root = hierarchy.LoggerFactory.CreateLogger(hierarchy, @"LoggerA"); 
-                root.Hierarchy = hierarchy;
-                root.AddAppender(CreateFileAppender(loggerName, fileName));
-                root.Repository.Configured = true;
-                root.Level = Level.Debug;
+                var logger = hierarchy.LoggerFactory.CreateLogger(hierarchy, @"LoggerA"); 
+                logger.Hierarchy = hierarchy;
+                logger.AddAppender(CreateFileAppender(loggerName, fileName));
+                logger.Repository.Configured = true;
+                logger.Level = Level.Debug;
 
-                return new LogImpl(root);
+                return new LogImpl(logger);
             }
             catch(Exception)
             {

@@ -67,12 +67,12 @@ namespace GarroTra.Utilities
         /// </summary>
         Task<string> ReadContent(HttpContent content)
         {
-            StringContent scontent = content as StringContent;
-            if (scontent != null)
-                return scontent.ReadAsStringAsync();
-            FormUrlEncodedContent fucontent = content as FormUrlEncodedContent;
-            if (fucontent != null)
-                return fucontent.ReadAsStringAsync();
+            StringContent stringContent = content as StringContent;
+            if (stringContent != null)
+                return stringContent.ReadAsStringAsync();
+            FormUrlEncodedContent formContent = content as FormUrlEncodedContent;
+            if (formContent != null)
+                return formContent.ReadAsStringAsync();
             StreamContent streamContent = content as StreamContent;
             if (streamContent != null && content.Headers.ContentType != null)
             {
