@@ -53,11 +53,11 @@ namespace GarroTra.Utilities
         /// </summary>
         public void PrintAll()
         {
-            PropertyItemIdMaps p = new PropertyItemIdMaps();
+            PropertyItemIdMaps idMaps = new PropertyItemIdMaps();
             foreach (int id in this._image.PropertyIdList)
             {
                 PropertyItem prop = this._image.GetPropertyItem(id);
-                string tag = p.getTypeName(prop.Id);
+                string tag = idMaps.getTypeName(prop.Id);
                 short type = prop.Type;
                 int length = prop.Len;
                 byte[] values = prop.Value;
@@ -79,8 +79,8 @@ namespace GarroTra.Utilities
                         }
                     case 5:
                         {
-                            var values2 = this.getDoubleString(prop);
-                            string v = string.Join(",", values2);
+                            var valueStrings = this.getDoubleString(prop);
+                            string v = string.Join(",", valueStrings);
                             break;
                         }
                     case 9:
@@ -90,8 +90,8 @@ namespace GarroTra.Utilities
                         }
                     case 10:
                         {
-                            var values2 = this.getDoubleString(prop);
-                            string v = string.Join(",", values2);
+                            var valueStrings = this.getDoubleString(prop);
+                            string v = string.Join(",", valueStrings);
                             break;
                         }
                 }
@@ -173,20 +173,20 @@ namespace GarroTra.Utilities
             PropertyItem item = this.findPropertyItem(33434);
             if (item != null && item.Type == PropertyItemConstantTypes.Rational)
             {
-                string numbernumber = BitConverter.ToInt16(item.Value, 0).ToString();
-                string denumber = BitConverter.ToInt16(item.Value, 4).ToString();
-                if (numbernumber.EndsWith("0") & denumber.EndsWith("0"))
+                string numerator = BitConverter.ToInt16(item.Value, 0).ToString();
+                string denominator = BitConverter.ToInt16(item.Value, 4).ToString();
+                if (numerator.EndsWith("0") & denominator.EndsWith("0"))
                 {
-                    numbernumber = numbernumber.Substring(0, numbernumber.Length - 1);
-                    denumber = denumber.Substring(0, denumber.Length - 1);
+                    numerator = numerator.Substring(0, numerator.Length - 1);
+                    denominator = denominator.Substring(0, denominator.Length - 1);
                 }
-                if (denumber == "1")
+                if (denominator == "1")
                 {
-                    return numbernumber;
+                    return numerator;
                 }
                 else
                 {
-                    return numbernumber + "/" + denumber;
+                    return numerator + "/" + denominator;
                 }
             }
             return null;
