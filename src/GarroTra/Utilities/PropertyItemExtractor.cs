@@ -132,7 +132,7 @@ namespace GarroTra.Utilities
         {
             // Only unsigned-short items match. If the tag is missing, getShort returns -32768,
             // which the converters treat as the default orientation.
-            return this.getShort(this.findPropertyItem(274, (short)PropertyItemConstantTypes.UnsignedShort));
+            return this.getShort(this.findPropertyItem(274, PropertyItemConstantTypes.UnsignedShort));
         }
 
         public RotateFlipType GetRotateFlipType()
