@@ -137,14 +137,12 @@ namespace GarroTra.Utilities
 
         public RotateFlipType GetRotateFlipType()
         {
-            short o = this.GetOrientation();
-            return this.convertOrientationToFlipType(o);
+            return this.convertOrientationToFlipType(this.GetOrientation());
         }
 
         public int GetRotateAngle()
         {
-            short o = this.GetOrientation();
-            return this.convertOrientationToAngle(o);
+            return this.convertOrientationToAngle(this.GetOrientation());
         }
 
         public string GetSoftware()
@@ -199,8 +197,7 @@ namespace GarroTra.Utilities
                 // The rational's numerator over its denominator, to one decimal: 14/10 gives "1.4",
                 // 4/1 gives "4" and 28/10 gives "2.8".
                 PropertyItem item = this.findPropertyItem(33437);
-                string fnumber = Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4), 1).ToString(CultureInfo.InvariantCulture);
-                return fnumber;
+                return Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4), 1).ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -265,23 +262,17 @@ namespace GarroTra.Utilities
 
         public string GetMaxAperture()
         {
-            PropertyItem item = this.findPropertyItem(37381);
-            string val = this.getString(item);
-            return val;
+            return this.getString(this.findPropertyItem(37381));
         }
 
         public string GetSpectralSensitivity()
         {
-            PropertyItem item = this.findPropertyItem(34852);
-            string val = this.getString(item);
-            return val;
+            return this.getString(this.findPropertyItem(34852));
         }
 
         public string GetISO()
         {
-            PropertyItem item = this.findPropertyItem(34855);
-            string val = this.getString(item);
-            return val;
+            return this.getString(this.findPropertyItem(34855));
         }
 
         public string GetExifVersion()
@@ -517,7 +508,7 @@ namespace GarroTra.Utilities
         {
             // The first matching item is returned. A null type or length matches any value, and
             // null is returned when nothing matches.
-            var ret = this._image.PropertyItems.FirstOrDefault(item =>
+            return this._image.PropertyItems.FirstOrDefault(item =>
             {
                 if (item.Id == id && ((item.Type == (type ?? 0)) || !type.HasValue))
                 {
@@ -528,8 +519,6 @@ namespace GarroTra.Utilities
                 }
                 return false;
             });
-            
-            return ret;
         }
 
         /// <summary>
@@ -581,8 +570,7 @@ namespace GarroTra.Utilities
             int itemcount = item.Len / 4;
             for (int i = 0; i < itemcount; i++)
             {
-                string results = Convert.ToString(BitConverter.ToInt16(item.Value, i));
-                returndoublestring.Add(results);
+                returndoublestring.Add(Convert.ToString(BitConverter.ToInt16(item.Value, i)));
             }
             return returndoublestring;
         }
@@ -600,8 +588,7 @@ namespace GarroTra.Utilities
                 int hour = int.Parse(defDateTime.Substring(11, 2));
                 int minute = int.Parse(defDateTime.Substring(14, 2));
                 int second = int.Parse(defDateTime.Substring(17, 2));
-                DateTime dt = new DateTime(year, month, day, hour, minute, second);
-                return dt;
+                return new DateTime(year, month, day, hour, minute, second);
             }
             else
             {
