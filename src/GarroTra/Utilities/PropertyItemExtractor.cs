@@ -634,7 +634,7 @@ namespace GarroTra.Utilities
             {
                 // -32768 marks a missing item, so it cannot be told apart from a stored value of
                 // -32768.
-                return -32768;
+                return short.MinValue;
             }
             if (item.Type == PropertyItemConstantTypes.Rational)
             {
