@@ -16,8 +16,7 @@ namespace GarroTra.Utilities
             // Returns an empty string when the file does not exist, so callers cannot tell a
             // missing file from a failure by result alone.
             string result = string.Empty;
-            bool fileExist = System.IO.File.Exists(file);
-            if (fileExist)
+            if (System.IO.File.Exists(file))
             {
                 using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                 {

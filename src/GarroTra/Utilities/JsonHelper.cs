@@ -22,8 +22,7 @@ namespace GarroTra.Utilities
         /// </summary>
         public static string SerializeAndBase64Encode(this object obj)
         {
-            string jsonStr = obj.Serialize();
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonStr));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(obj.Serialize()));
         }
 
 
@@ -33,8 +32,7 @@ namespace GarroTra.Utilities
         /// </summary>
         public static byte[] SerializeToByteAndBase64Encode(this object obj)
         {
-            string jsonStr = obj.Serialize();
-            return Encoding.UTF8.GetBytes(jsonStr);
+            return Encoding.UTF8.GetBytes(obj.Serialize());
         }
 
 
@@ -44,8 +42,7 @@ namespace GarroTra.Utilities
         /// </summary>
         public static T DeserializeAndBase64Decode<T>(this string text)
         {
-            var data = Convert.FromBase64String(text);
-            return Deserialize<T>(Encoding.UTF8.GetString(data));
+            return Deserialize<T>(Encoding.UTF8.GetString(Convert.FromBase64String(text)));
 
         }
 
