@@ -22,7 +22,7 @@ namespace GarroTra.Core.Data
 
         public int DecodeBufferLength = 57600;
 
-        Dictionary<string, AudioDataProcess> mDirAudioDataManager = new Dictionary<string, AudioDataProcess>();
+        Dictionary<string, AudioDataProcess> mDirAudioDataProcess = new Dictionary<string, AudioDataProcess>();
 
         private AudioDataManager()
         {
@@ -87,23 +87,23 @@ namespace GarroTra.Core.Data
             if(clientId.StartsWith("ScreenMirror:"))
             {
                 string[] spilt = clientId.Split(':');
-                string key = mDirAudioDataManager.Keys.FirstOrDefault(o => o.Contains(spilt[1]));
+                string key = mDirAudioDataProcess.Keys.FirstOrDefault(o => o.Contains(spilt[1]));
                 if (!string.IsNullOrEmpty(key))
-                    return mDirAudioDataManager[key];
+                    return mDirAudioDataProcess[key];
                 else
                     return null;
             }
-            lock (mDirAudioDataManager)
+            lock (mDirAudioDataProcess)
             {
-                if (!mDirAudioDataManager.Keys.Contains(clientId))
+                if (!mDirAudioDataProcess.Keys.Contains(clientId))
                 {
                     AudioDataProcess process = new AudioDataProcess(clientId);
                     _log.I("create AudioDataProcess for: " + clientId);
-                    mDirAudioDataManager.Add(clientId, process);
+                    mDirAudioDataProcess.Add(clientId, process);
                 }
             }
 
-            return mDirAudioDataManager[clientId];
+            return mDirAudioDataProcess[clientId];
         }
     }
 
