@@ -86,8 +86,8 @@ namespace GarroTra.Core.Data
             //disable audio client id, format: ScreenMirror:ClientID:Index
             if(clientId.StartsWith("ScreenMirror:"))
             {
-                string[] spilt = clientId.Split(':');
-                string key = mDirAudioDataProcess.Keys.FirstOrDefault(o => o.Contains(spilt[1]));
+                string[] parts = clientId.Split(':');
+                string key = mDirAudioDataProcess.Keys.FirstOrDefault(o => o.Contains(parts[1]));
                 if (!string.IsNullOrEmpty(key))
                     return mDirAudioDataProcess[key];
                 else

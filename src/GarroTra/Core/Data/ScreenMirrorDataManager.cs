@@ -74,8 +74,8 @@ namespace GarroTra.Core.Data
 
         public ClientType GetAudioRelatedClientType(string clientId)
         {
-            string[] spilt = clientId.Split(':');
-            string target = mDirScreenMirrorDataProcess.Keys.FirstOrDefault(o => o.StartsWith("ScreenMirror") && o.Contains(spilt[1]));
+            string[] parts = clientId.Split(':');
+            string target = mDirScreenMirrorDataProcess.Keys.FirstOrDefault(o => o.StartsWith("ScreenMirror") && o.Contains(parts[1]));
             var clientType = target == null ? null : MultiWindowSettingManager.Instance.GetWindowSettingInfo(target)?.TargetClient?.type;
             return clientType ?? default(ClientType);
         }
