@@ -17,7 +17,7 @@ namespace GarroTra.Core.Data
         /// Holds the CREATE TABLE statement passed to Init. Hash is the primary key, so there is at
         /// most one row per hash.
         /// </summary>
-        const string tableName = "CREATE TABLE `history` (\r\n\t`hash`\tTEXT NOT NULL,\r\n\t`file_name`\tTEXT NOT NULL,\r\n\t`save_path`\tTEXT NOT NULL,\r\n\t`data1`\tTEXT,\r\n\t`data2`\tTEXT,\r\n\tPRIMARY KEY(`hash`)\r\n);";
+        const string CreateTableSQL = "CREATE TABLE `history` (\r\n\t`hash`\tTEXT NOT NULL,\r\n\t`file_name`\tTEXT NOT NULL,\r\n\t`save_path`\tTEXT NOT NULL,\r\n\t`data1`\tTEXT,\r\n\t`data2`\tTEXT,\r\n\tPRIMARY KEY(`hash`)\r\n);";
         const string SelectSQL = "select file_name,save_path from history  where hash=\"{0}\" limit 1";
         const string SelectByNameSQL = "select save_path from history where file_name=\"{0}\" limit 1";
 
@@ -60,7 +60,7 @@ namespace GarroTra.Core.Data
             // The database file sits in the app's DB folder, and Init registers the history table
             // there.
             string dbPath = Path.Combine(ConstantValues.AppDataDB, "cache1.9.db");
-            Init("history", tableName, dbPath);
+            Init("history", CreateTableSQL, dbPath);
         }
 
         public CacheFileInfo Check(string hash, string name)
