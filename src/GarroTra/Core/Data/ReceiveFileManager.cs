@@ -67,7 +67,7 @@ namespace GarroTra.Core.Data
         public static FileDeleted OnReceiveFileDeleted;
 
         public delegate void ListUpdated();
-        public delegate void FileDeleted(string s);
+        public delegate void FileDeleted(string savePath);
 
         /// <summary>
         /// Subscribes before it looks up the device. If no device matches the id, CurrentDeviceInfo
@@ -161,8 +161,8 @@ namespace GarroTra.Core.Data
                 {
                     // Splits the original name at its last dot. A name without a dot gets the
                     // suffix at the end with no extension added.
-                    var (path, ext) = ParseRange(fileName);
-                    receiveFileName = $"{path}" + $"_{i++}" + (ext.IsNullOrEmpty() ? "" : "." + ext);
+                    var (name, ext) = SplitExtension(fileName);
+                    receiveFileName = $"{name}" + $"_{i++}" + (ext.IsNullOrEmpty() ? "" : "." + ext);
                 }
             }
 
@@ -284,17 +284,17 @@ namespace GarroTra.Core.Data
         /// ""), and "name." gives ("name", "") because the empty extension plus its dot are cut
         /// off.
         /// </summary>
-        private (string head, string ext) ParseRange(string contentRange)
+        private (string head, string ext) SplitExtension(string fileName)
         {
-            var files = contentRange.Split('.');
+            var parts = fileName.Split('.');
             string ext = string.Empty;
-            if (files.Length > 1)
+            if (parts.Length > 1)
             {
-                ext = files[files.Length - 1];
+                ext = parts[parts.Length - 1];
             }
 
             // The head is cut from the original string, so inner dots stay as they were.
-            return (files.Length > 1 ? contentRange.Substring(0, contentRange.Length - ext.Length - 1) : contentRange, ext);
+            return (parts.Length > 1 ? fileName.Substring(0, fileName.Length - ext.Length - 1) : fileName, ext);
         }
 
         #endregion
@@ -308,9 +308,9 @@ namespace GarroTra.Core.Data
         /// </summary>
         public long GetTimeStamp(DateTime time)
         {
-            TimeSpan cha = (time - new DateTime(1970, 1, 1, 0, 0, 0, 0));
+            TimeSpan span = (time - new DateTime(1970, 1, 1, 0, 0, 0, 0));
             // Convert.ToInt64 rounds the fractional milliseconds to the nearest whole number.
-            long t = Convert.ToInt64(cha.TotalMilliseconds);
+            long t = Convert.ToInt64(span.TotalMilliseconds);
             t = t > 0 ? t : 0;
             return t;
         }
