@@ -73,10 +73,10 @@ namespace GarroTra.Core.Data
         {
             try
             {
-                var exePath = ConstantValues.AppSetting;
+                var settingPath = ConstantValues.AppSetting;
 
                 var json = JsonConvert.SerializeObject(Data);
-                File.WriteAllText(exePath, json);
+                File.WriteAllText(settingPath, json);
             }
             catch (Exception ex)
             {
@@ -89,16 +89,16 @@ namespace GarroTra.Core.Data
         #region Private Methods
         private SettingConfiguration ReadFromDisk()
         {
-            string exePath = ConstantValues.AppSetting;
+            string settingPath = ConstantValues.AppSetting;
             // A missing file yields the defaults without logging anything.
-            if (!File.Exists(exePath))
+            if (!File.Exists(settingPath))
             {
                 return new SettingConfiguration();
             }
 
             try
             {
-                var json = File.ReadAllText(exePath);
+                var json = File.ReadAllText(settingPath);
                 // Empty or "null" JSON deserializes to null; the inner block then throws on
                 // setting.HistoryDeviceList, the catch swallows it, and the final check returns
                 // the defaults.
