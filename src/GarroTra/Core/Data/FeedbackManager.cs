@@ -102,20 +102,20 @@ namespace GarroTra.Core.Data
                 {
                     return false;
                 }
-                FeedbackInfo f = new FeedbackInfo();
-                f.type = result == null ? (isSuccess ? FeedbackTypes.Received :
+                FeedbackInfo feedback = new FeedbackInfo();
+                feedback.type = result == null ? (isSuccess ? FeedbackTypes.Received :
                                                     FeedbackTypes.Refuse)
                                         : FeedbackTypes.Data;
-                f.message = string.Empty;
-                f.result = result;
-                f.request_id = id;
+                feedback.message = string.Empty;
+                feedback.result = result;
+                feedback.request_id = id;
                 // The feedback gets a new id that also serves as the message id, while request_id
                 // points back to the request being answered.
                 byte[] newid = Guid.NewGuid().ToJavaGUIDFormat();
-                f.id = newid;
+                feedback.id = newid;
 
-                byte[] sendbyte = GoogleProtoBufHelper.SerializeToByte(f);
-                _log.I("Send:{0}", f);
+                byte[] sendbyte = GoogleProtoBufHelper.SerializeToByte(feedback);
+                _log.I("Send:{0}", feedback);
                 return DataSender.SendToTarget(sendbyte, newid, BodyTypes.Feedback, client, isOnlyLAN: isFromWiFi);
             });
 
