@@ -144,8 +144,8 @@ namespace GarroTra.Core.Communication
         }
         private void WriteString(string data)
         {
-            byte[] headerBytes = Encoding.UTF8.GetBytes(data);
-            requestStream.Write(headerBytes, 0, headerBytes.Length);
+            byte[] dataBytes = Encoding.UTF8.GetBytes(data);
+            requestStream.Write(dataBytes, 0, dataBytes.Length);
             if (_test)
             {
                 _formData += data;
@@ -224,14 +224,14 @@ namespace GarroTra.Core.Communication
                                 // is already nested, the outer pattern wraps it: name inside user
                                 // becomes user[name], and city inside addr inside user becomes
                                 // user[addr[city]].
-                                var f = prop.Name + "[{0}]";
+                                var nestedFormat = prop.Name + "[{0}]";
 
                                 if (!string.IsNullOrEmpty(format))
                                 {
-                                    f = string.Format(format, f);
+                                    nestedFormat = string.Format(format, nestedFormat);
                                 }
 
-                                WriteLines(value, f);
+                                WriteLines(value, nestedFormat);
                             }
                         }
                         else
