@@ -30,11 +30,11 @@ namespace GarroTra.Core.Communication
             _log.I("Upload file:{0}", file);
             FileInfo fileInfo = new FileInfo(file);
 
-            var res = await InitUploadAsync(fileInfo, uploadFileType);
+            var initResult = await InitUploadAsync(fileInfo, uploadFileType);
 
-            string key = res.key;
-            string uploadID = res.uploadID;
-            TransferStatusTypes transferResult = res.transferStatus;
+            string key = initResult.key;
+            string uploadID = initResult.uploadID;
+            TransferStatusTypes transferResult = initResult.transferStatus;
 
             // An empty upload id means there is nothing to send: the init phase either failed or
             // already returned a key, and transferResult carries Failed, DataPlanExceeded or
@@ -45,9 +45,9 @@ namespace GarroTra.Core.Communication
                 return key;
             }
 
-            var res2 = await ChunkUploadAsync(fileInfo, uploadID, uploadingCallback);
-            key = res2.key;
-            transferResult = res2.transferStatus;
+            var chunkResult = await ChunkUploadAsync(fileInfo, uploadID, uploadingCallback);
+            key = chunkResult.key;
+            transferResult = chunkResult.transferStatus;
 
             transferFinishedCallback?.Invoke(transferResult);
             return key;
