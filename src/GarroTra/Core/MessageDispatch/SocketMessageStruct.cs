@@ -6,12 +6,12 @@ namespace GarroTra.Core.MessageDispatch
 {
     public struct SocketMessage
     {
-        public SocketMessage(BodyTypes bodyType, byte[] body, byte[] iD, byte[] extension, bool isFromWIFI, long timeStamp)
+        public SocketMessage(BodyTypes bodyType, byte[] body, byte[] id, byte[] extension, bool isFromWIFI, long timeStamp)
         {
             this = default(SocketMessage);
             BodyType = bodyType;
             Body = body;
-            ID = iD;
+            ID = id;
             Extension = extension;
             IsFromWIFI = isFromWIFI;
             TimeStamp = timeStamp;
