@@ -94,9 +94,7 @@ namespace GarroTra.Core.Communication
                             if (totalLength != null)
                                 progress = 100.0 * totalRead / totalLength.Value;
 
-                            ProgressInfo info = new ProgressInfo() { Finished = totalRead, Percent = progress };
-
-                            downloadingCallback?.Invoke(info);
+                            downloadingCallback?.Invoke(new ProgressInfo() { Finished = totalRead, Percent = progress });
                         }
                     }
                 }

@@ -117,9 +117,7 @@ namespace GarroTra.Core.Communication
                         // remainder is zero, and the next Read ends the loop.
                         if (fs.Length - fs.Position < bufferLength)
                         {
-                            var endsize = fs.Length - fs.Position;
-
-                            buffer = new byte[endsize];
+                            buffer = new byte[fs.Length - fs.Position];
                         }
                     }
                 }
