@@ -139,7 +139,6 @@ namespace GarroTra.Core.Data
             BodyTypes bodyType = message.BodyType;
             byte[] data = message.Body;
             byte[] id = message.ID;
-            byte[] extension = message.Extension;
             bool isFromWiFi = message.IsFromWIFI;
 
             Debug.Assert(InterestedBodyTypes.Contains(bodyType));

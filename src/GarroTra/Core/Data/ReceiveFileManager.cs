@@ -182,8 +182,7 @@ namespace GarroTra.Core.Data
             // The analytics event uses the extension of the incoming name, not the renamed one.
             // The two always match, because renaming keeps the extension.
             FileInfo fi = new FileInfo(fileName);
-            var ext1 = fi.Extension;
-            AnalyticsHelper.TrackEvent("FileTransfer", "Receive", ext1, "0");
+            AnalyticsHelper.TrackEvent("FileTransfer", "Receive", fi.Extension, "0");
 
             // New records go to the end, and SelectInfos relies on that to show them newest first.
             ReceiveFileInfoList.Add(info);
@@ -449,10 +448,9 @@ namespace GarroTra.Core.Data
         /// Formats a byte count with 1024 steps and two decimals. The decimal mark follows the
         /// current culture. Examples: 0 gives "0 Byte", 1536 gives "1.5 KB", 1048576 gives "1 MB".
         /// </summary>
-        public string CountSize(long Size)
+        public string CountSize(long length)
         {
             string result = "";
-            long length = Size;
             if (length < 1024d)
             {
                 // Sizes under 1024, including negative ones, are shown as plain bytes with no

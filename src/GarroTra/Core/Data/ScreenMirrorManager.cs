@@ -321,9 +321,8 @@ namespace GarroTra.Core.Data
             {
                 mirror_size_percent = (float)sizePercent
             };
-            var success = DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(result), Guid.NewGuid().ToJavaGUIDFormat(),
+            return DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(result), Guid.NewGuid().ToJavaGUIDFormat(),
                 BodyTypes.ResizeScreenMirror, clientId);
-            return success;
         }
 
         /// <summary>
@@ -401,8 +400,7 @@ namespace GarroTra.Core.Data
         {
             MissingFrameInfo data = new MissingFrameInfo(frameIndex, packageIndex);
             var requestId = Guid.NewGuid();
-            bool success = DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(data), requestId.ToJavaGUIDFormat(), BodyTypes.ResendMirrorData, clientId);
-            return success;
+            return DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(data), requestId.ToJavaGUIDFormat(), BodyTypes.ResendMirrorData, clientId);
         }
         #endregion Public Methods
 
