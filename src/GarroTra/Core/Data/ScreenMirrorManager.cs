@@ -317,11 +317,11 @@ namespace GarroTra.Core.Data
         public bool Resize(double sizePercent, string clientId)
         {
             AnalyticsHelper.TrackEvent("ScreenMirror", "ChangeQuality", "SizePercent", sizePercent.ToString());
-            ScreenMirrrorStartDataInfo result = new ScreenMirrrorStartDataInfo()
+            ScreenMirrrorStartDataInfo startData = new ScreenMirrrorStartDataInfo()
             {
                 mirror_size_percent = (float)sizePercent
             };
-            return DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(result), Guid.NewGuid().ToJavaGUIDFormat(),
+            return DataSender.SendToTargetViaMirrorChannel(GoogleProtoBufHelper.SerializeToByte(startData), Guid.NewGuid().ToJavaGUIDFormat(),
                 BodyTypes.ResizeScreenMirror, clientId);
         }
 
