@@ -111,7 +111,7 @@ namespace CalraRio.Core.Capture.Core
                 _log.I($"PrepareAudio start, clientType: {clientType}");
                 SendBeginRequest();
                 frameIndex = 0;
-                firstFrameTime = DateTime.Now.Ticks / 10000;
+                firstFrameTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                 Task.Factory.StartNew(() =>
                 {
@@ -202,7 +202,7 @@ namespace CalraRio.Core.Capture.Core
                     {
                         byte[] packet = tempByteArray.Take(BufferLength).ToArray();
                         // Dividing ticks (100 ns each) by 10000 gives milliseconds.
-                        long presentationTime = DateTime.Now.Ticks / 10000 - firstFrameTime;
+                        long presentationTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - firstFrameTime;
                         // Each packet is a standalone KeyFrame with package index 0 of total 1,
                         // sent over TCP rather than UDP.
                         AudioDataRequestProcessor processor = new AudioDataRequestProcessor(MirrorDataType.KeyFrame, frameIndex++, packet, 0, 1, packet.Length, presentationTime, false);

@@ -152,7 +152,7 @@ namespace CalraRio.Core.Capture.Core
             if(status == SocketStatus.Connected)
             {
                 mirrorSocketCore.SendMirrorRequest(new ExchangeClientInfoRequestProcessor());
-                lastConnectedTime = DateTime.Now.Ticks / 10000;
+                lastConnectedTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             }
             else if(status == SocketStatus.Disconnected)
             {
@@ -163,7 +163,7 @@ namespace CalraRio.Core.Capture.Core
                 {
                     // For example, 125000 ms gives 125 s, which is logged as "2:5". Seconds are
                     // not zero-padded.
-                    long mirroredSeconds = (DateTime.Now.Ticks / 10000 - this.lastConnectedTime) / 1000; // 连接时长 s
+                    long mirroredSeconds = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - this.lastConnectedTime) / 1000; // 连接时长 s
                     long min = mirroredSeconds / 60;
                     _log.WriteLine($"Mirrored Time: {min}:{mirroredSeconds % 60}");
                 }

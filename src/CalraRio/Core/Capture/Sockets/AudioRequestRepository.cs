@@ -48,7 +48,7 @@ namespace CalraRio.Core.Capture.Sockets
         /// Ticks are 100 ns, so dividing by 10000 gives milliseconds; only differences between
         /// these values are used.
         /// </summary>
-        public static long currentTimeMillis() { return (DateTime.Now.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000; }
+        public static long currentTimeMillis() { return (DateTime.Now.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / TimeSpan.TicksPerMillisecond; }
         private AudioSocketCore audioSocketCore = null;
 
         public AudioRequestRepository(AudioSocketCore socketCore)

@@ -18,7 +18,7 @@ namespace CalraRio.Core.Capture.Sockets
         {
             long nowTicks = DateTime.Now.Ticks;
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0,0);
-            return (nowTicks - dt.Ticks) / 10000;
+            return (nowTicks - dt.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
         private Dictionary<int, (long, RequestProcessor)> RequestMap = new Dictionary<int, (long, RequestProcessor)>();
