@@ -33,7 +33,7 @@ namespace GarroTra.Core.LocalServer
 
 		private static List<Route> _route_config = new List<Route>();
 
-		private static int _defaultPort = 6001;
+		private static int _defaultPort = ConstantValues.DefaultTVPort;
 		#endregion //variables
 
 

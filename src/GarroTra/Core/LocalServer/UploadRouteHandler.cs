@@ -249,7 +249,7 @@ namespace GarroTra.Core.LocalServer
             string tempDir = Path.Combine(Path.Combine(ConstantValues.AppDataTemp, "upload"));
             Directory.CreateDirectory(tempDir);
 
-            if (FileFolderHelper.GetFreeSpace(tempDir) <= 50L * 1024 * 1024)
+            if (FileFolderHelper.GetFreeSpace(tempDir) <= ConstantValues.MinimalBackupFreeSpace)
             {
                 filePath = string.Empty;
                 return false;
