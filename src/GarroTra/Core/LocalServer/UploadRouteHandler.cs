@@ -99,7 +99,7 @@ namespace GarroTra.Core.LocalServer
 
 
             return ServerUtils.CreateResponse(
-                Newtonsoft.Json.JsonConvert.SerializeObject(new FileTransferResultInfo<FiletansferResultInfo>(((int)ResultTypes.OK).ToInt(), result2))
+                Newtonsoft.Json.JsonConvert.SerializeObject(new FileTransferResultInfo<FiletansferResultInfo>((int)ResultTypes.OK, result2))
             );
         }
         #endregion HandleInit
