@@ -23,9 +23,7 @@ namespace GarroTra.Core.LocalServer {
                 ms.Seek(0, SeekOrigin.Begin);
 
                 var byteArray = ms.ToArray();
-                var jsonData = Encoding.UTF8.GetString(byteArray);
-
-                Skeleton = jsonData;
+                Skeleton = Encoding.UTF8.GetString(byteArray);
             }
         }
 
@@ -42,12 +40,11 @@ namespace GarroTra.Core.LocalServer {
         }
 
         public HttpResponse Handle(HttpRequest request) {
-            var response = new HttpResponse(GetControlXML()) {
+            return new HttpResponse(GetControlXML()) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
                 StatusCode = "200",
                 Headers = { { "Content-Type", "text/xml;charset=utf-8" }, { "Server", "UPnP/1.1" }, { "Ext", "" }, { "Date", System.DateTime.Now.ToUniversalTime().ToString("r") } },
             };
-            return response;
         }
     }
 }

@@ -132,8 +132,7 @@ namespace GarroTra.Core.LocalServer {
         }
 
         public Stream BytesToStream(byte[] bytes) {
-            Stream stream = new MemoryStream(bytes);
-            return stream;
+            return new MemoryStream(bytes);
         }
     }
 }

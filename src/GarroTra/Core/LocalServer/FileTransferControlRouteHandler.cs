@@ -77,12 +77,11 @@ namespace GarroTra.Core.LocalServer
                     resultString = string.Format(resultString, 0);
                 }
             }
-            var response = new HttpResponse(resultString) {
+            return new HttpResponse(resultString) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
                 StatusCode = "200",
                 Headers = { { "Content-Type", "text/xml;charset=utf-8" }, { "Server", "UPnP/1.1" }, { "Ext", "" }, { "Date", System.DateTime.Now.ToUniversalTime().ToString("r") } },
             };
-            return response;
         }
     }
 }

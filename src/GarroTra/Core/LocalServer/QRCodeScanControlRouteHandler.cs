@@ -35,10 +35,9 @@ namespace GarroTra.Core.LocalServer
 
                     var transfer_id = ConfigManager.Instance.SelfClientInfo.transfer_id;
                     var _name = ConstantValues.MachineName;
-                    var response = ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<QRCodePairResult>(0, "",
+                    return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<QRCodePairResult>(0, "",
                     new QRCodePairResult(_name, transfer_id))).Replace("\"Device_Name\"", "\"Device-Name\"")
                     .Replace("\"Device_Id\"", "\"Device-Id\""));
-                    return response;
                 }
             }
             catch

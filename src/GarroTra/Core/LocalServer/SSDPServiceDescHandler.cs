@@ -33,12 +33,11 @@ namespace GarroTra.Core.LocalServer {
         }
 
         public HttpResponse Handle(HttpRequest request) {
-            var response = new HttpResponse(ServiceDescriptor) {
+            return new HttpResponse(ServiceDescriptor) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
                 StatusCode = "200",
                 Headers = { { "Connection", "keep-alive" }, { "Content-Type", "text/xml" } },
             };
-            return response;
         }
     }
 }

@@ -20,19 +20,16 @@ namespace GarroTra.Core.LocalServer {
                 ms.Seek(0, SeekOrigin.Begin);
 
                 var byteArray = ms.ToArray();
-                var jsonData = Encoding.UTF8.GetString(byteArray);
-
-                ServiceFileTransfer = jsonData;
+                ServiceFileTransfer = Encoding.UTF8.GetString(byteArray);
             }
         }
 
         public HttpResponse Handle(HttpRequest request) {
-            var response = new HttpResponse(ServiceFileTransfer) {
+            return new HttpResponse(ServiceFileTransfer) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
                 StatusCode = "200",
                 Headers = { { "Content-Type", "text/xml" } },
             };
-            return response;
         }
     }
 }

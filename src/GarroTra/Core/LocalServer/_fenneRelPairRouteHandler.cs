@@ -68,12 +68,10 @@ namespace GarroTra.Core.LocalServer {
             {
                 var transfer_id = ConfigManager.Instance.SelfClientInfo.transfer_id;
                 var _name = ConstantValues.MachineName;
-                int confirm = fileTransferControlConfirm;
 
-                var response = ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<_fenneRelPairResult>(0, "",
-                        new _fenneRelPairResult(_name, transfer_id, confirm))).Replace("\"Device_Name\"", "\"Device-Name\"")
+                return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<_fenneRelPairResult>(0, "",
+                        new _fenneRelPairResult(_name, transfer_id, fileTransferControlConfirm))).Replace("\"Device_Name\"", "\"Device-Name\"")
                     .Replace("\"Device_Id\"", "\"Device-Id\""));
-                return response;
             }
         }
 
@@ -129,12 +127,11 @@ namespace GarroTra.Core.LocalServer {
                     resultString = string.Format(resultString, 0);
                 }
             }
-            var response = new HttpResponse(resultString) {
+            return new HttpResponse(resultString) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
                 StatusCode = "200",
                 Headers = { { "Content-Type", "text/xml;charset=utf-8" }, { "Server", "UPnP/1.1" }, { "Ext", "" }, { "Date", System.DateTime.Now.ToUniversalTime().ToString("r") } },
             };
-            return response;
         }
     }
 }
