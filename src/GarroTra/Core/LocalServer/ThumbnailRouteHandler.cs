@@ -24,7 +24,6 @@ namespace GarroTra.Core.LocalServer
                 {
                     return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
                 }
-                string errorStr = string.Empty;
                 string filepath = string.Empty;
                 checkResponse = ServerUtils.GetHeaderValue(request, "X-Path", out filepath);
                 if (checkResponse != null)

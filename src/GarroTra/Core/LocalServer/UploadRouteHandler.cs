@@ -110,7 +110,6 @@ namespace GarroTra.Core.LocalServer
             try
             {
                 #region Check
-                string errorStr = string.Empty;
                 if (string.IsNullOrEmpty(uploadID))
                 {
                     return ServerUtils.CreateResponse(ResultTypes.Error_ParamIsNull, "uploadID is null");
