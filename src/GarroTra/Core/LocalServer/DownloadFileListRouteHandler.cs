@@ -27,7 +27,7 @@ namespace GarroTra.Core.LocalServer {
                 SettingManager.Instance.DeviceSendFileList.TryGetValue(targetDeviceId, out observableCollection);
                 if (observableCollection != null && observableCollection.Count > 0) {
                     foreach (FileStructure item in observableCollection) {
-                        if (!(((!item.is_transfer) ? true : false) & ((!item.is_folder) ? true : false))) continue;
+                        if (item.is_transfer || item.is_folder) continue;
                         item.is_transfer = true;
                         item.path = item.path.Replace("\\", "/");
                         list.Add(JsonConvert.SerializeObject(item));

@@ -38,13 +38,13 @@ namespace GarroTra.Core.LocalServer
                 if (pairRequestParamsNodes != null && pairRequestParamsNodes.Count > 0) {
                     foreach (XmlNode item in pairRequestParamsNodes.Item(0)) {
                         if (item.Name == "Name") {
-                            PairDevice.Name = (item.InnerText);
+                            PairDevice.Name = item.InnerText;
                         }
                         else if (item.Name == "Id") {
-                            PairDevice.Id = (item.InnerText);
+                            PairDevice.Id = item.InnerText;
                         }
                         else if (item.Name == "Type") {
-                            PairDevice.Type = (item.InnerText);
+                            PairDevice.Type = item.InnerText;
                         }
                     }
                 }
