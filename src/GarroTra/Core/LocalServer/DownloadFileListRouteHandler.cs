@@ -17,8 +17,8 @@ namespace GarroTra.Core.LocalServer {
 
         public HttpResponse Handle(HttpRequest request) {
             try {
-                var authorization = ServerUtils.CheckAuthorization(request);
-                if (authorization != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, authorization.Content);
+                var checkResponse = ServerUtils.CheckAuthorization(request);
+                if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
                 ObservableCollection<FileStructure> observableCollection = new ObservableCollection<FileStructure>();
                 List<string> list = new List<string>();

@@ -26,16 +26,16 @@ namespace GarroTra.Core.LocalServer {
 
         public HttpResponse Handle(HttpRequest request) {
             try {
-                var authorization = ServerUtils.CheckAuthorization(request);
-                if (authorization != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, authorization.Content);
+                var checkResponse = ServerUtils.CheckAuthorization(request);
+                if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
                 var deviceId = string.Empty;
                 ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
                 var device = Data.SettingManager.Instance.Data.HistoryDeviceList.ToList().Find(o => o.Id == deviceId);
                 var filename = string.Empty;
                 var path = string.Empty;
-                authorization = ServerUtils.GetHeaderValue(request, "Path", out path);
-                if (authorization != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, authorization.Content);
+                checkResponse = ServerUtils.GetHeaderValue(request, "Path", out path);
+                if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
                 filename = System.Web.HttpUtility.UrlDecode(path);
                 filename = filename.Replace("/", "\\");
@@ -54,8 +54,8 @@ namespace GarroTra.Core.LocalServer {
                 if (IsOpen)
                     return ServerUtils.CreateResponse(HttpStatusCode.MethodNotAllowed, "Close the file to resend");
 
-                FileInfo FileExtension = new FileInfo(filename);
-                string type = FileExtension.Extension;
+                FileInfo fileInfo = new FileInfo(filename);
+                string type = fileInfo.Extension;
 
                 FileStream fs;
                 byte[] bytes = new byte[0];
@@ -63,7 +63,7 @@ namespace GarroTra.Core.LocalServer {
                 string contentLength = string.Empty;
 
                 string Contents = string.Empty;
-                authorization = ServerUtils.GetHeaderValue(request, "Range", out Contents);
+                checkResponse = ServerUtils.GetHeaderValue(request, "Range", out Contents);
                 
                 if (StringHelper.IsNullOrEmpty(Contents)) {
                     fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);

@@ -22,13 +22,13 @@ namespace GarroTra.Core.LocalServer
             try
             {
                 PairDevice = new HistoryDeviceInfo();
-                string deviceId = string.Empty;
-                ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
-                PairDevice.Id = deviceId;
-                ServerUtils.GetHeaderValue(request, "Type", out deviceId);
-                PairDevice.Type = deviceId;
-                ServerUtils.GetHeaderValue(request, "name", out deviceId);
-                PairDevice.Name = deviceId;
+                string headerValue = string.Empty;
+                ServerUtils.GetHeaderValue(request, "Device-Id", out headerValue);
+                PairDevice.Id = headerValue;
+                ServerUtils.GetHeaderValue(request, "Type", out headerValue);
+                PairDevice.Type = headerValue;
+                ServerUtils.GetHeaderValue(request, "name", out headerValue);
+                PairDevice.Name = headerValue;
                 PairDevicePopup?.Invoke();
                 AnalyticsHelper.TrackEvent("FileTransfer", "QRCodeScanPair", PairDevice.Type, "0");
                 { 

@@ -11,10 +11,10 @@ namespace GarroTra.Core.LocalServer
 	{
 		private static Log _log = new Log("ServerUtils", ServerManager.Log4netWrapper);
 
-		public static HttpResponse CreateResponse(ResultTypes error, string msg)
+		public static HttpResponse CreateResponse(ResultTypes resultType, string msg)
 		{
 			ResultInfo resultInfo = new ResultInfo();
-			resultInfo.ResultType = error;
+			resultInfo.ResultType = resultType;
 			resultInfo.msg = msg;
 			string json = JsonConvert.SerializeObject(resultInfo);
 			HttpResponse httpResponse = new HttpResponse(json);

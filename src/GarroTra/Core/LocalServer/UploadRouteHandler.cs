@@ -20,8 +20,8 @@ namespace GarroTra.Core.LocalServer
         #region Handle
         public HttpResponse Handle(HttpRequest request)
         {
-            string errorMsg = string.Empty;
-            var authResponse = ServerUtils.CheckAuthorization(request, out errorMsg);
+            string deviceId = string.Empty;
+            var authResponse = ServerUtils.CheckAuthorization(request, out deviceId);
             if (authResponse != null)
             {
                 return authResponse;

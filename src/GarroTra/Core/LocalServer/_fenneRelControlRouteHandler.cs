@@ -40,10 +40,10 @@ namespace GarroTra.Core.LocalServer {
         }
 
         public HttpResponse Handle(HttpRequest request) {
-            var sourceIP = string.Empty;
-            ServerUtils.GetHeaderValue(request, "SOAPACTION", out sourceIP);
+            var soapAction = string.Empty;
+            ServerUtils.GetHeaderValue(request, "SOAPACTION", out soapAction);
 
-            if (sourceIP != null && sourceIP.Contains("PairDevice")) return new _fenneRelPairRouteHandler().Handle(request);
+            if (soapAction != null && soapAction.Contains("PairDevice")) return new _fenneRelPairRouteHandler().Handle(request);
             
             return new HttpResponse(GetControlXML()) {
                 WriteDelay = System.TimeSpan.FromSeconds(2),
