@@ -20,23 +20,23 @@ namespace GarroTra.Core.LocalServer {
                 var checkResponse = ServerUtils.CheckAuthorization(request);
                 if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
-                ObservableCollection<FileStructure> observableCollection = new ObservableCollection<FileStructure>();
-                List<string> list = new List<string>();
+                ObservableCollection<FileStructure> files = new ObservableCollection<FileStructure>();
+                List<string> paths = new List<string>();
                 string targetDeviceId = string.Empty;
                 ServerUtils.GetHeaderValue(request, "Device-Id", out targetDeviceId);
-                SettingManager.Instance.DeviceSendFileList.TryGetValue(targetDeviceId, out observableCollection);
-                if (observableCollection != null && observableCollection.Count > 0) {
-                    foreach (FileStructure item in observableCollection) {
+                SettingManager.Instance.DeviceSendFileList.TryGetValue(targetDeviceId, out files);
+                if (files != null && files.Count > 0) {
+                    foreach (FileStructure item in files) {
                         if (item.is_transfer || item.is_folder) continue;
                         item.is_transfer = true;
                         item.path = item.path.Replace("\\", "/");
-                        list.Add(JsonConvert.SerializeObject(item));
+                        paths.Add(JsonConvert.SerializeObject(item));
                         item.path = item.path.Replace("/", "\\");
                     }
                 }
 
                 AnalyticsHelper.TrackSimpleEvent("FileTransfer", "GetDownloadListRequest");
-                return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<SendFilePath<List<string>>>(0, "", new SendFilePath<List<string>>(list))));
+                return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<SendFilePath<List<string>>>(0, "", new SendFilePath<List<string>>(paths))));
             }
             catch (Exception ex) {
                 return ServerUtils.CreateResponse(HttpStatusCode.InternalServerError, ex.ToString());

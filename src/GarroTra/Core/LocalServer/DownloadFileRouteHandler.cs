@@ -41,7 +41,7 @@ namespace GarroTra.Core.LocalServer {
                 filename = filename.Replace("/", "\\");
 
                 _log.I("download:{0}", filename);
-                bool IsOpen = IsFileOpened(filename);
+                bool isOpen = IsFileOpened(filename);
                 if (string.IsNullOrEmpty(filename))
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "downloadPath is null");
 
@@ -51,7 +51,7 @@ namespace GarroTra.Core.LocalServer {
                 if (!System.IO.File.Exists(filename))
                     return ServerUtils.CreateResponse(HttpStatusCode.NotFound, "File is not exist");
 
-                if (IsOpen)
+                if (isOpen)
                     return ServerUtils.CreateResponse(HttpStatusCode.MethodNotAllowed, "Close the file to resend");
 
                 FileInfo fileInfo = new FileInfo(filename);
@@ -62,23 +62,23 @@ namespace GarroTra.Core.LocalServer {
                 string contentRange = string.Empty;
                 string contentLength = string.Empty;
 
-                string Contents = string.Empty;
-                checkResponse = ServerUtils.GetHeaderValue(request, "Range", out Contents);
+                string range = string.Empty;
+                checkResponse = ServerUtils.GetHeaderValue(request, "Range", out range);
                 
-                if (StringHelper.IsNullOrEmpty(Contents)) {
+                if (StringHelper.IsNullOrEmpty(range)) {
                     fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                     contentRange = string.Format("bytes 0-{0}/{1}", fs.Length, fs.Length);
                     AnalyticsHelper.TrackEvent("FileTransfer", "Send", type, "0");
                     CalraRio.Core.Remote.UserDataCollection.Instance.SendUserData(CalraRio.Core.Remote.UserDataType.SendFile, "Send", device?.Type, deviceId, type, Math.Round((fs.Length / 1024.0 / 1024), 2).ToString()); //success
                 }
                 else {
-                    var (start, end) = ParseRange(Contents);
+                    var (start, end) = ParseRange(range);
 
                     bytes = new byte[end - start + 1];
                     fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    BinaryReader BinReader = new BinaryReader(fs);
+                    BinaryReader binReader = new BinaryReader(fs);
                     fs.Seek(start, SeekOrigin.Begin);
-                    bytes = BinReader.ReadBytes(bytes.Length);
+                    bytes = binReader.ReadBytes(bytes.Length);
                     contentRange = string.Format("bytes {0}-{1}/{2}", start, end, fs.Length);
 
                     contentLength = bytes.Length.ToString();
@@ -125,9 +125,9 @@ namespace GarroTra.Core.LocalServer {
 
         (long start, long end) ParseRange(string contentRange) {
             contentRange = contentRange.Replace("bytes=", "");
-            var titems = contentRange.Split('-');
-            long start = System.Int64.Parse(titems[0]);
-            long end = System.Int64.Parse(titems[1]);
+            var bounds = contentRange.Split('-');
+            long start = System.Int64.Parse(bounds[0]);
+            long end = System.Int64.Parse(bounds[1]);
             return (start, end);
         }
 

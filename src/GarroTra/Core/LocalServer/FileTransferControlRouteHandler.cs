@@ -26,7 +26,7 @@ namespace GarroTra.Core.LocalServer
 
         public HttpResponse Handle(HttpRequest request)
         {
-            string _requestID = System.Guid.NewGuid().ToString();
+            string requestID = System.Guid.NewGuid().ToString();
             try {
                 PairDevice = new HistoryDeviceInfo();
                 
@@ -67,7 +67,7 @@ namespace GarroTra.Core.LocalServer
             }
 
             if (StringHelper.IsNullOrEmpty(PairDevice.Name) == false) {
-                PairDevicePopup?.Invoke(_requestID);
+                PairDevicePopup?.Invoke(requestID);
                 if (PairDeviceSuccess) {
                     AnalyticsHelper.TrackEvent("FileTransfer", "PairDeviceRequest", PairDevice.Type, "0");
                     resultString = string.Format(resultString, 1);

@@ -34,9 +34,9 @@ namespace GarroTra.Core.LocalServer
                 { 
 
                     var transfer_id = ConfigManager.Instance.SelfClientInfo.transfer_id;
-                    var _name = ConstantValues.MachineName;
+                    var machineName = ConstantValues.MachineName;
                     return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<QRCodePairResult>(0, "",
-                    new QRCodePairResult(_name, transfer_id))).Replace("\"Device_Name\"", "\"Device-Name\"")
+                    new QRCodePairResult(machineName, transfer_id))).Replace("\"Device_Name\"", "\"Device-Name\"")
                     .Replace("\"Device_Id\"", "\"Device-Id\""));
                 }
             }

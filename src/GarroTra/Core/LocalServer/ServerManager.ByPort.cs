@@ -16,10 +16,10 @@ namespace GarroTra.Core.LocalServer
                     return;
                 }
 
-                var lServer = GetHttpServerByPort(port);
-                if (lServer != null)
+                var httpServer = GetHttpServerByPort(port);
+                if (httpServer != null)
                 {
-                    lServer.Stop();
+                    httpServer.Stop();
                 }
 
                 ClearHttpServerList();
@@ -30,14 +30,14 @@ namespace GarroTra.Core.LocalServer
         {
             lock (_httpServerList)
             {
-                var lServer = _httpServerList.Find(o => o.RunningPort == port);
+                var httpServer = _httpServerList.Find(o => o.RunningPort == port);
 
-                if (lServer == null || lServer.RunningPort == -1)
+                if (httpServer == null || httpServer.RunningPort == -1)
                 {
                     _log.E($"GetHttpServer Error,Port:{port}");
                     return null;
                 }
-                return lServer;
+                return httpServer;
             }
         }
     }

@@ -54,18 +54,18 @@ namespace GarroTra.Core.LocalServer
                 {
                  
                     System.Drawing.RotateFlipType type= System.Drawing.RotateFlipType.RotateNoneFlipNone;
-                    int whidth = 0, height = 0;
+                    int imageWidth = 0, imageHeight = 0;
                     try
                     {
                         using (var extractor= new PropertyItemExtractor(localPath))
                         {
-                            whidth = extractor.GetImageWidth();
-                            height = extractor.GetImageHeight();
+                            imageWidth = extractor.GetImageWidth();
+                            imageHeight = extractor.GetImageHeight();
                             type = extractor.GetRotateFlipType();
                         }
                     }
                     catch { }
-                    if (height > 0 && whidth > 0 && height < this.height && whidth < width)
+                    if (imageHeight > 0 && imageWidth > 0 && imageHeight < this.height && imageWidth < width)
                     {
                         content = File.ReadAllBytes(localPath);
 

@@ -92,14 +92,14 @@ namespace GarroTra.Core.LocalServer
             string uploadID = CacheManager.AddUpload(uploadFileInfo);
 
             _log.I("uploadID:{0}", uploadID);
-            var result2 = new FiletansferResultInfo()
+            var initResult = new FiletansferResultInfo()
             {
                 upload_id = uploadID
             };
 
 
             return ServerUtils.CreateResponse(
-                Newtonsoft.Json.JsonConvert.SerializeObject(new FileTransferResultInfo<FiletansferResultInfo>((int)ResultTypes.OK, result2))
+                Newtonsoft.Json.JsonConvert.SerializeObject(new FileTransferResultInfo<FiletansferResultInfo>((int)ResultTypes.OK, initResult))
             );
         }
         #endregion HandleInit
@@ -230,11 +230,11 @@ namespace GarroTra.Core.LocalServer
         private ValueTuple<long, long, long> ParseRange(string contentRange)
         {
             contentRange = contentRange.Replace("bytes ", "");
-            var bb = contentRange.Split('/');
-            var totalSize = Int64.Parse(bb[1]);
-            var aa = bb[0].Split('-');
-            var startSize = Int64.Parse(aa[0]);
-            var endSize = Int64.Parse(aa[1]);
+            var rangeAndTotal = contentRange.Split('/');
+            var totalSize = Int64.Parse(rangeAndTotal[1]);
+            var startAndEnd = rangeAndTotal[0].Split('-');
+            var startSize = Int64.Parse(startAndEnd[0]);
+            var endSize = Int64.Parse(startAndEnd[1]);
 
             return new ValueTuple<long, long, long>(startSize, endSize, totalSize);
         }

@@ -67,10 +67,10 @@ namespace GarroTra.Core.LocalServer {
 
             {
                 var transfer_id = ConfigManager.Instance.SelfClientInfo.transfer_id;
-                var _name = ConstantValues.MachineName;
+                var machineName = ConstantValues.MachineName;
 
                 return ServerUtils.CreateResponse(JsonConvert.SerializeObject(new FileSendResultInfo<_fenneRelPairResult>(0, "",
-                        new _fenneRelPairResult(_name, transfer_id, fileTransferControlConfirm))).Replace("\"Device_Name\"", "\"Device-Name\"")
+                        new _fenneRelPairResult(machineName, transfer_id, fileTransferControlConfirm))).Replace("\"Device_Name\"", "\"Device-Name\"")
                     .Replace("\"Device_Id\"", "\"Device-Id\""));
             }
         }
