@@ -3,7 +3,7 @@ using SimpleHttpServer;
 namespace GarroTra.Core.LocalServer
 {
     /// <summary>
-    /// From the port version of ServerManager, the members that ServerManager.cs does not have.
+    /// Stopping and finding an HTTP server by its port.
     /// </summary>
     public static partial class ServerManager
     {
