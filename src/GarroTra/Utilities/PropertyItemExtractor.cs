@@ -197,7 +197,7 @@ namespace GarroTra.Utilities
                 // The rational's numerator over its denominator, to one decimal: 14/10 gives "1.4",
                 // 4/1 gives "4" and 28/10 gives "2.8".
                 PropertyItem item = this.findPropertyItem(33437);
-                return Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4), 1).ToString(CultureInfo.InvariantCulture);
+                return Math.Round(this.getRational(item), 1).ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -621,7 +621,7 @@ namespace GarroTra.Utilities
                 else if (item.Type == PropertyItemConstantTypes.Rational)
                 {
                     // The first value's numerator over its denominator, e.g. 30/10 gives "3".
-                    return (1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4)).ToString(CultureInfo.InvariantCulture);
+                    return this.getRational(item).ToString(CultureInfo.InvariantCulture);
                 }
             }
             // Returns null for a missing item and for types it does not decode.
@@ -639,9 +639,15 @@ namespace GarroTra.Utilities
             if (item.Type == PropertyItemConstantTypes.Rational)
             {
                 // The numerator over the denominator, rounded, e.g. 43/10 gives 4.
-                return (short)Math.Round(1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4));
+                return (short)Math.Round(this.getRational(item));
             }
             return BitConverter.ToInt16(item.Value, 0);
+        }
+
+        // The first unsigned rational's numerator over its denominator.
+        private double getRational(PropertyItem item)
+        {
+            return 1.0 * BitConverter.ToUInt32(item.Value, 0) / BitConverter.ToUInt32(item.Value, 4);
         }
 
         private int getLong(PropertyItem item)
