@@ -201,7 +201,6 @@ namespace CalraRio.Core.Capture.Core
                     while (tempByteArray.Count >= BufferLength)
                     {
                         byte[] packet = tempByteArray.Take(BufferLength).ToArray();
-                        // Dividing ticks (100 ns each) by 10000 gives milliseconds.
                         long presentationTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - firstFrameTime;
                         // Each packet is a standalone KeyFrame with package index 0 of total 1,
                         // sent over TCP rather than UDP.

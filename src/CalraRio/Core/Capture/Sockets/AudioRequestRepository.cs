@@ -45,8 +45,7 @@ namespace CalraRio.Core.Capture.Sockets
         /// </summary>
         private volatile int posted = 0;
         /// <summary>
-        /// Ticks are 100 ns, so dividing by 10000 gives milliseconds; only differences between
-        /// these values are used.
+        /// Milliseconds since 1970; only differences between these values are used.
         /// </summary>
         public static long currentTimeMillis() { return (DateTime.Now.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / TimeSpan.TicksPerMillisecond; }
         private AudioSocketCore audioSocketCore = null;
