@@ -4,7 +4,7 @@
 // device's shell receives is also appended to <serial>.log beside adb.exe, since the program
 // reads nothing back from the shell. `connect IP` adds the Wi-Fi device IP:5555, which adb devices
 // then lists and -s reaches, until kill-server drops it, as adb's server does; the connections are
-// kept in connections.txt beside adb.exe.
+// kept in connections.txt beside adb.exe. An empty address is refused, as adb refuses it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +47,8 @@ namespace AdbStandIn
                 case "kill-server":
                     File.Delete(Connections);
                     return 0;
+                case "connect" when rest.Count == 2 && rest[1] == "":
+                    return Fail("error: empty address");
                 case "connect" when rest.Count == 2:
                     var target = rest[1].Contains(':') ? rest[1] : rest[1] + ":5555";
                     if (!connected.Contains(target))

@@ -42,6 +42,9 @@ namespace GarroTra.Tests
 
                 Program.Execute("adb-exec exit");
                 Assert.True(WaitFor(() => output.ToString().Contains("adb shell is dead")));
+
+                Program.Execute("adb no-such-serial");
+                Assert.Contains("adb setup: NoUSBDevice", output.ToString());
             }
             finally
             {
