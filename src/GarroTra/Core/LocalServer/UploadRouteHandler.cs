@@ -58,13 +58,6 @@ namespace GarroTra.Core.LocalServer
                 return result;
             }
 
-            string deviceID = string.Empty;
-            ServerUtils.GetHeaderValue(request, "Device-Id", out deviceID);
-            if (!StringHelper.IsNullOrEmpty(deviceID) && SettingManager.Instance.Data.HistoryDeviceList.ToList().Find(o => o.Id == deviceID) == null)
-            {
-                return ServerUtils.CreateResponse(ResultTypes.Error_UnPairedClient, "Unpaired Device");
-            }
-
             _log.I("content:{0}", content);
             if (string.IsNullOrEmpty(content))
             {
