@@ -17,13 +17,12 @@ namespace GarroTra.Core.LocalServer {
 
         public HttpResponse Handle(HttpRequest request) {
             try {
-                var checkResponse = ServerUtils.CheckAuthorization(request);
+                string targetDeviceId = string.Empty;
+                var checkResponse = ServerUtils.CheckAuthorization(request, out targetDeviceId);
                 if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
                 ObservableCollection<FileStructure> files = new ObservableCollection<FileStructure>();
                 List<string> paths = new List<string>();
-                string targetDeviceId = string.Empty;
-                ServerUtils.GetHeaderValue(request, "Device-Id", out targetDeviceId);
                 SettingManager.Instance.DeviceSendFileList.TryGetValue(targetDeviceId, out files);
                 if (files != null && files.Count > 0) {
                     foreach (FileStructure item in files) {

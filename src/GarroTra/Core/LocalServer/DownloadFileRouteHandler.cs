@@ -26,11 +26,10 @@ namespace GarroTra.Core.LocalServer {
 
         public HttpResponse Handle(HttpRequest request) {
             try {
-                var checkResponse = ServerUtils.CheckAuthorization(request);
+                var deviceId = string.Empty;
+                var checkResponse = ServerUtils.CheckAuthorization(request, out deviceId);
                 if (checkResponse != null) return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, checkResponse.Content);
 
-                var deviceId = string.Empty;
-                ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
                 var device = Data.SettingManager.Instance.Data.HistoryDeviceList.ToList().Find(o => o.Id == deviceId);
                 var filename = string.Empty;
                 var path = string.Empty;
