@@ -16,7 +16,8 @@ namespace GarroTra.Core.LocalServer
         {
             try
             {
-                var resp = ServerUtils.CheckAuthorization(request);
+                string deviceId = string.Empty;
+                var resp = ServerUtils.CheckAuthorization(request, out deviceId);
                 if (resp != null)
                 {
                     return ServerUtils.CreateResponse(SimpleHttpServer.Models.HttpStatusCode.BadRequest, resp.Content);
@@ -24,8 +25,6 @@ namespace GarroTra.Core.LocalServer
 
                 ObservableCollection<Core.Data.FileStructure> fileList = new ObservableCollection<Core.Data.FileStructure>();
                 List<string> resultList = new List<string>();
-                string deviceId = string.Empty;
-                ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
                 Data.SettingManager.Instance.DeviceSendFileList.TryGetValue(deviceId, out fileList);
                 if (fileList != null && fileList.Count > 0)
                 {

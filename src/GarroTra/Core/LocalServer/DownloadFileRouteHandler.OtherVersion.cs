@@ -44,14 +44,13 @@ namespace GarroTra.Core.LocalServer
         {
             try
             {
-                var resp = ServerUtils.CheckAuthorization(request);
+                var deviceId = string.Empty;
+                var resp = ServerUtils.CheckAuthorization(request, out deviceId);
                 if (resp != null)
                 {
                     return ServerUtils.CreateResponse(HttpStatusCode.BadRequest, resp.Content);
                 }
 
-                var deviceId = string.Empty;
-                ServerUtils.GetHeaderValue(request, "Device-Id", out deviceId);
                 var transferID = string.Empty;
                 string path = string.Empty;
                 resp = ServerUtils.GetHeaderValue(request, "Path", out path);
